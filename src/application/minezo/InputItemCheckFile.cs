@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Xml;
-using zentaLio.io.minezo;
+using zentaLio.application.windsys;
 
 
 namespace zentaLio.application.minezo

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using zentaLio.application.windsys;
 
 
 namespace zentaLio.application.minezo

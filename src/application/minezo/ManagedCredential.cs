@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices.ComTypes;
+using zentaLio.application.windsys;
 
 namespace zentaLio.application.minezo
 {

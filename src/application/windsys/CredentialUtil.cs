@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Text;
+using zentaLio.application.minezo;
 
 
 namespace zentaLio.application.windsys {

@@ -2,6 +2,7 @@ using zentaLio.application.common;
 using zentaLio.Properties;
 using ICSharpCode.SharpZipLib.Zip;
 using System.IO.Compression;
+using System.Reflection;
 
 namespace zentaLio.application.windsys;
 

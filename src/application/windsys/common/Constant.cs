@@ -1,4 +1,3 @@
-using zentaLio.infra.utils;
 
 namespace zentaLio.application.windsys.common
 {

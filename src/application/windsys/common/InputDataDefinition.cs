@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Xml;
 using System.Reflection;
-using zentaLio.application.windsys.data;
 
 namespace zentaLio.application.windsys.common
 {
