@@ -1,0 +1,59 @@
+// Stand-in for MAUI's Mac Catalyst drag-and-drop event details (PlatformDragEventArgs.DropSession and
+// SetDropProposal, PlatformDropEventArgs.DropSession), for building and running the Mac Catalyst code on
+// Linux. Plain net10.0 MAUI's platform args are empty; here each one can carry what the Mac hands over. A test
+// that plays the user dragging files makes them with MacCatalystDragDrop.CreateDragArgs/CreateDropArgs and
+// passes them to DragEventArgs/DropEventArgs.
+using System;
+using System.Runtime.CompilerServices;
+using Foundation;
+using UIKit;
+
+namespace Microsoft.Maui.Controls
+{
+    public static class MacCatalystDragDrop
+    {
+        sealed class Details : IUIDropSession
+        {
+            public UIDragItem[] Items { get; init; }
+            public UIDropProposal Proposal { get; set; }
+        }
+
+        static readonly ConditionalWeakTable<object, Details> details = new();
+
+        /// <summary>The platform details of a drag of these files or folders over a drop target.</summary>
+        public static PlatformDragEventArgs CreateDragArgs(params string[] paths) => Attach<PlatformDragEventArgs>(paths);
+
+        /// <summary>The platform details of a drop of these files or folders.</summary>
+        public static PlatformDropEventArgs CreateDropArgs(params string[] paths) => Attach<PlatformDropEventArgs>(paths);
+
+        /// <summary>The proposal the drop target made for the drag (SetDropProposal), if any.</summary>
+        public static UIDropProposal GetDropProposal(PlatformDragEventArgs args) =>
+            args != null && details.TryGetValue(args, out var d) ? d.Proposal : null;
+
+        static T Attach<T>(string[] paths) where T : class
+        {
+            var args = (T)Activator.CreateInstance(typeof(T), nonPublic: true);
+            var items = Array.ConvertAll(paths, p =>
+                new UIDragItem(new NSItemProvider(NSUrl.FromPath(p, System.IO.Directory.Exists(p)))));
+            details.Add(args, new Details { Items = items });
+            return args;
+        }
+
+        extension(PlatformDragEventArgs args)
+        {
+            /// <summary>What is being dragged (null when the event did not come from a drag of items).</summary>
+            public IUIDropSession DropSession => args != null && details.TryGetValue(args, out var d) ? d : null;
+
+            public void SetDropProposal(UIDropProposal proposal)
+            {
+                if (args != null && details.TryGetValue(args, out var d)) d.Proposal = proposal;
+            }
+        }
+
+        extension(PlatformDropEventArgs args)
+        {
+            /// <summary>What is dropped (null when the event did not come from a drop of items).</summary>
+            public IUIDropSession DropSession => args != null && details.TryGetValue(args, out var d) ? d : null;
+        }
+    }
+}
