@@ -1,7 +1,6 @@
 using System.Security.Cryptography.X509Certificates;
 using zentaLio.application.windsys.common;
 using zentaLio.Models.View;
-using zentaLio.Views;
 using Microsoft.Maui.Storage;
 
 namespace zentaLio;

@@ -1,4 +1,3 @@
-using zentaLio.application.uticommon;
 using zentaLio.application.windsys.common;
 using zentaLio.JPKI;
 using System.Runtime.InteropServices;

@@ -4,7 +4,6 @@ using zentaLio.application.windsys;
 using zentaLio.bean;
 using zentaLio.Properties;
 using zentaLio.shim;
-using com.NORBERIO.f51_WindsysLibrary;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -2,7 +2,6 @@ using CommunityToolkit.Maui.Views;
 using zentaLio.application.windsys;
 using zentaLio.bean;
 using zentaLio.shim;
-using zentaLio.util;
 using log4net;
 
 namespace zentaLio;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using zentaLio.JPKI;
-using zentaLio.jpki.exceptions;
 using zentaLio.shim;
 
 namespace zentaLio.application.windsys.common.newCommon;
