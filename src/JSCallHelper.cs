@@ -40,6 +40,11 @@ namespace zentaLio
             /// 配列型
             /// </summary>
 			Array,
+
+            /// <summary>
+            /// 未定義（undefined）
+            /// </summary>
+			Undefined,
 		}
 
 

@@ -7,6 +7,7 @@ using System.Web;
 using CommunityToolkit.Maui.Views;
 using zentaLio;
 using zentaLio.application.common;
+using zentaLio.application.minezo;
 using zentaLio.application.windsys;
 using zentaLio.PlatformAbstractionLayer;
 using zentaLio.shim;
@@ -78,6 +79,14 @@ namespace zentaLio
 		}
 
 		public static Main? Instance { get; private set; }
+
+		/// <summary>
+		/// 画面表示時の最初の遷移（起動処理は Main_Restarted が行う）
+		/// </summary>
+		private void Main_Load(object? sender, EventArgs e)
+		{
+			RaiseRestart(InitialUrl);
+		}
 
 		public WebBrowserEx? GetWebBrowserEx()
 		{

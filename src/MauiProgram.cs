@@ -1,10 +1,10 @@
 using CommunityToolkit.Maui;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls.Hosting;
-using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Hosting;
 using System;
+using System.IO.Compression;
 using System.Linq;
 
 namespace zentaLio

@@ -79,7 +79,8 @@ namespace zentaLio.PlatformAbstractionLayer
             {
                 context = new InitializationContext
                           {
-                                  servletUrl = "https://shinsei.e-gov.go.jp",
+                                  // ZENTALIO_PORTAL_URL points the program at another portal (e.g. http://127.0.0.1:5080)
+                                  servletUrl = Environment.GetEnvironmentVariable("ZENTALIO_PORTAL_URL") ?? "https://shinsei.e-gov.go.jp",
                                   formalUrl = "/recept",
                                   hasErrors = false,
                                   useRFC8252 = true,
@@ -92,7 +93,6 @@ namespace zentaLio.PlatformAbstractionLayer
                     argsList.Add(Args[i]);
                 }
 
-                // Because servletUrl is fixed as an https address here, this is always true.
                 context.https = context.servletUrl.Contains("https:");
                 context.url = context.servletUrl + context.formalUrl;
                 if (argsList.Count >= 1)

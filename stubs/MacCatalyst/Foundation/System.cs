@@ -56,6 +56,7 @@ namespace Foundation
 
     public enum NSSearchPathDirectory : ulong
     {
+        ApplicationSupportDirectory = 14,
         DownloadsDirectory = 15,
     }
 
@@ -81,6 +82,8 @@ namespace Foundation
             string path = directory switch
             {
                 NSSearchPathDirectory.DownloadsDirectory => Path.Combine(home, "Downloads"),
+                // this machine's place for per-user application data (~/.local/share)
+                NSSearchPathDirectory.ApplicationSupportDirectory => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify),
                 _ => null,
             };
             if (path == null) return Array.Empty<NSUrl>();

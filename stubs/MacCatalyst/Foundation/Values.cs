@@ -62,6 +62,14 @@ namespace Foundation
 
     public class NSData : NSObject
     {
+        readonly string text = string.Empty;
+
+        public static NSData FromString(string s) => new NSData(s ?? string.Empty);
+
+        public NSData() { }
+        NSData(string s) { text = s; }
+
+        public override string ToString() => text;
     }
 
     public class NSArray : NSObject, IEnumerable<NSObject>

@@ -34,6 +34,9 @@ namespace UIKit
         /// </summary>
         public static event EventHandler Launched;
 
+        /// <summary>Raised with a web or file URL that OpenUrl hands to another application (the browser).</summary>
+        public static event EventHandler<string> ExternalUrlOpened;
+
         public UIApplicationDelegate Delegate { get; private set; }
 
         /// <summary>
@@ -89,12 +92,19 @@ namespace UIKit
         /// <summary>
         /// Opens a URL as macOS does: a link with a custom scheme (such as "myapp://...") goes to this
         /// application, whose delegate's OpenUrl gets it on the main thread; this waits for that. A web or file
-        /// URL would go to another application, which is not here: false.
+        /// URL goes to another application (the browser): whoever plays it gets <see cref="ExternalUrlOpened"/>;
+        /// with nobody listening, this machine's xdg-open is asked, else false.
         /// </summary>
         public bool OpenUrl(NSUrl url)
         {
             var scheme = url?.Scheme?.ToLowerInvariant();
-            if (scheme == null || scheme is "http" or "https" or "file" or "mailto" or "about") return false;
+            if (scheme is "http" or "https" or "file")
+            {
+                if (ExternalUrlOpened != null) { ExternalUrlOpened(this, url.AbsoluteString); return true; }
+                try { System.Diagnostics.Process.Start("xdg-open", url.AbsoluteString)?.Dispose(); return true; }
+                catch (System.ComponentModel.Win32Exception) { return false; }
+            }
+            if (scheme == null || scheme is "mailto" or "about") return false;
             var del = Delegate;
             if (del == null) return false;
             MainLoop.Invoke(() => del.OpenUrl(this, url, new NSDictionary()));
