@@ -218,6 +218,8 @@ namespace zentaLio
 			// The saved folder is created first so that both folders exist before their Hidden
 			// attribute is added; GetAttributes throws on a missing path.
 			Directory.CreateDirectory(AppliCommonUtility.CLIENT_MANAGE_SAVED_FOLDER);
+			Directory.CreateDirectory(AppliCommonUtility.CLIENT_WORK_FOLDER);
+			Directory.CreateDirectory(AppliCommonUtility.CLIENT_LOG_FOLDER);
 			SetAttribute(AppliCommonUtility.CLIENT_MANAGE_SAVED_FOLDER, FileAttributes.Hidden);
 			SetAttribute(AppliCommonUtility.CLIENT_MANAGE_FOLDER, FileAttributes.Hidden);
 

@@ -76,9 +76,11 @@ public class WebBrowserEx : WebView, IWebBrowserEx
         clientApi = new ClientApi(this);
         PropertyChanged += (s, e) =>
         {
-            // MAUI の WebView ハンドラーの代わりに、設定されたユーザーエージェントを WKWebView に渡す
+            // MAUI の WebView ハンドラーの代わりに、設定されたユーザーエージェントと表示先を WKWebView に渡す
             if (e.PropertyName == nameof(UserAgent) && PlatformWebView != null)
                 PlatformWebView.CustomUserAgent = UserAgent;
+            else if (e.PropertyName == nameof(Source) && Source is UrlWebViewSource source)
+                (Handler as WebBrowserExHandler)?.LoadURL(new Uri(source.Url));
         };
     }
 
