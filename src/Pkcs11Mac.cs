@@ -5,6 +5,9 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Security.Cryptography.X509Certificates;
 using static zentaLio.JPKI.JPKIMacNativeInterop;
+using static zentaLio.JPKI.JPKIMacNativeInterop.AttributeTypes;
+using static zentaLio.JPKI.JPKIMacNativeInterop.ObjectClasses;
+using static zentaLio.JPKI.JPKIMacNativeInterop.MechanismTypes;
 
 namespace zentaLio
 {
@@ -238,7 +241,7 @@ namespace zentaLio
 
             // 証明書候補一覧取得
             ulong[] foundCertIds = new ulong[2];
-            uint foundCertCount = 0;
+            ulong foundCertCount = 0;
             r = Functions.C_FindObjects(hSession, foundCertIds, (uint)foundCertIds.Length, out foundCertCount);
             if (JPKIMacNativeInterop.IsFailed(r))
             {
@@ -355,7 +358,7 @@ namespace zentaLio
                 0x05,0x00,
                 0x04,0x20
             };
-            uint diagInfoLen = (uint)diagInfo.Length;
+            ulong diagInfoLen = (uint)diagInfo.Length;
 
             var data_ptr = Marshal.AllocCoTaskMem(data.Length);
             Marshal.Copy(data, 0, data_ptr, data.Length);
@@ -378,13 +381,14 @@ namespace zentaLio
                     Marshal.Copy(pkey_n, 0, attributeModulus.pValue, pkey_n.Length);
 
                     CK_ATTRIBUTE attributePublicExponent = JPKIMacNativeInterop.CreateAttributeNone(CKA_PUBLIC_EXPONENT);
-                    // The exponent is stored as 4 big-endian bytes: BitConverter gives
-                    // little-endian on this platform, so it is reversed, e.g. 65537 becomes 00 01
-                    // 00 01.
-                    attributePublicExponent.ulValueLen = 4;
-                    attributePublicExponent.AllocBuffer();
+                    // The exponent is stored big-endian without leading zero bytes, as a token
+                    // keeps it: BitConverter gives little-endian on this platform, so it is
+                    // reversed and its leading zeros dropped, e.g. 65537 becomes 01 00 01.
                     byte[] pk_e_byte = BitConverter.GetBytes(pkey_e);
                     Array.Reverse(pk_e_byte);
+                    pk_e_byte = pk_e_byte.SkipWhile(b => b == 0).ToArray();
+                    attributePublicExponent.ulValueLen = (ulong)pk_e_byte.Length;
+                    attributePublicExponent.AllocBuffer();
                     Marshal.Copy(pk_e_byte, 0, attributePublicExponent.pValue, pk_e_byte.Length);
 
                     CK_ATTRIBUTE[] template = new CK_ATTRIBUTE[]
@@ -407,7 +411,7 @@ namespace zentaLio
 
                     // 秘密鍵検索実行
                     ulong[] privateKeyIds = new ulong[1];
-                    uint foundObjCount = 0;
+                    ulong foundObjCount = 0;
                     r = Functions.C_FindObjects(hSession, privateKeyIds, (uint)privateKeyIds.Length, out foundObjCount);
                     if (JPKIMacNativeInterop.IsFailed(r))
                     {
@@ -454,7 +458,7 @@ namespace zentaLio
                 }
 
                 // Hash計算(Buffer Length取得)
-                uint digest_len = 0;
+                ulong digest_len = 0;
                 // Passing a null buffer returns only the digest length; the operation stays active
                 // for the second C_DigestFinal.
                 r_h = Functions.C_DigestFinal(hSession, 0, out digest_len);
@@ -493,7 +497,7 @@ namespace zentaLio
                 }
 
                 // 署名(Buffer Length取得)
-                uint signed_len = 0;
+                ulong signed_len = 0;
                 // Same two-call pattern: the length query keeps the sign operation open for the
                 // real call.
                 r_h = Functions.C_Sign(hSession, diag_data_ptr, diagInfoLen, 0, out signed_len);
@@ -568,9 +572,10 @@ namespace zentaLio
                 // 秘密鍵検索のため, 署名アルゴリズムと秘密鍵構成値を指定
                 CK_ATTRIBUTE attributeModulus = JPKIMacNativeInterop.CreateAttributeData(CKA_MODULUS, pkey_n);
 
-                // Same big-endian 4-byte exponent encoding as in SignInternal.
+                // Same big-endian exponent encoding without leading zeros as in SignInternal.
                 byte[] pk_e_byte = BitConverter.GetBytes(pkey_e);
                 Array.Reverse(pk_e_byte);
+                pk_e_byte = pk_e_byte.SkipWhile(b => b == 0).ToArray();
                 CK_ATTRIBUTE attributePublicExponent = JPKIMacNativeInterop.CreateAttributeData(CKA_PUBLIC_EXPONENT, pk_e_byte);
 
                 CK_ATTRIBUTE[] template = new CK_ATTRIBUTE[]
@@ -590,7 +595,7 @@ namespace zentaLio
                     ThrowPkcs11Exception(r, "InitPrivateKey::C_FindObjectsInit");
                 }
 
-                uint foundObjCount = 0;
+                ulong foundObjCount = 0;
                 r = Functions.C_FindObjects(hSession, PrivateKeyObject, (uint)PrivateKeyObject.Length, out foundObjCount);
                 if (JPKIMacNativeInterop.IsFailed(r))
                 {

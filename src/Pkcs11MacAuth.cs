@@ -5,7 +5,13 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using zentaLio.JPKI;
 using static zentaLio.JPKI.JPKIMacNativeInteropAuth;
+using CKA = zentaLio.JPKI.JPKIMacNativeInteropAuth.AttributeTypes;
+using CKO = zentaLio.JPKI.JPKIMacNativeInteropAuth.ObjectClasses;
+using CKM = zentaLio.JPKI.JPKIMacNativeInteropAuth.MechanismTypes;
+using CKU = zentaLio.JPKI.JPKIMacNativeInteropAuth.UserTypes;
+using CKR = zentaLio.JPKI.JPKIMacNativeInteropAuth.ResultValues;
 
 namespace zentaLio
 {
@@ -87,7 +93,7 @@ namespace zentaLio
             var result = Functions.C_Initialize(IntPtr.Zero);
             if (JPKIMacNativeInteropAuth.IsFailed(result))
             {
-                if (result != (uint)JPKIMacNativeInteropAuth.CKR.CKR_CRYPTOKI_ALREADY_INITIALIZED)
+                if (result != (uint)JPKIMacNativeInteropAuth.ResultValues.CKR_CRYPTOKI_ALREADY_INITIALIZED)
                     ThrowPkcs11Exception(result, "C_Initialize");
             }
             bInitialized = true;
@@ -135,7 +141,7 @@ namespace zentaLio
 
             result = Functions.C_OpenSession(
                     pSlotList[0],
-                    (uint)JPKIMacNativeInteropAuth.CKF.CKF_SERIAL_SESSION,
+                    (uint)JPKIMacNativeInteropAuth.SessionFlags.CKF_SERIAL_SESSION,
                     IntPtr.Zero, IntPtr.Zero, out hSession);
 
             if (JPKIMacNativeInteropAuth.IsFailed(result))
@@ -249,7 +255,7 @@ namespace zentaLio
             // At most two objects are fetched in one call; any further certificates on the token
             // are not returned.
             ulong[] pObject = new ulong[2];
-            uint pulObjectCount = 0;
+            ulong pulObjectCount = 0;
             result = Functions.C_FindObjects(this.hSession, pObject, (uint)pObject.Length, out pulObjectCount);
 
             if (JPKIMacNativeInteropAuth.IsFailed(result))
@@ -364,7 +370,7 @@ namespace zentaLio
             // DER DigestInfo prefix for SHA-256; CKM_RSA_PKCS only pads, so the prefix plus the
             // 32-byte digest form the DigestInfo to sign.
             byte[] SHA256DERHeader = { 0x30, 0x31, 0x30, 0x0D, 0x06, 0x09, 0x60, 0x86, 0x48, 0x01, 0x65, 0x03, 0x04, 0x02, 0x01, 0x05, 0x00, 0x04, 0x20 };
-            uint headerLength = (uint)SHA256DERHeader.Length;
+            ulong headerLength = (uint)SHA256DERHeader.Length;
             
             IntPtr pAllocArea = Marshal.AllocCoTaskMem(data.Length);           // 署名対象データを保持するメモリ領域
             Marshal.Copy(data, 0, pAllocArea, data.Length);
@@ -391,15 +397,15 @@ namespace zentaLio
 
                     CK_ATTRIBUTE pCKE;
                     pCKE = CreateAttributeNone((uint)CKA.CKA_PUBLIC_EXPONENT);
-                    // The exponent is sent as 4 bytes, big-endian: 65537 becomes 00 01 00 01, with
-                    // any leading zero bytes kept.
-                    pCKE.ulValueLen = 4;
-                    pCKE.AllocBuffer();
-
+                    // The exponent is sent big-endian without leading zero bytes, as a token
+                    // keeps it: 65537 becomes 01 00 01.
                     byte[] pkey_e_byte = BitConverter.GetBytes(pkey_e);
                     // BitConverter gives host byte order; reversing turns it big-endian on a
                     // little-endian host, which PKCS#11 big integers require.
                     Array.Reverse(pkey_e_byte);
+                    pkey_e_byte = pkey_e_byte.SkipWhile(b => b == 0).ToArray();
+                    pCKE.ulValueLen = (ulong)pkey_e_byte.Length;
+                    pCKE.AllocBuffer();
                     Marshal.Copy(pkey_e_byte, 0, pCKE.pValue, pkey_e_byte.Length);
 
                     //鍵検索条件を定義
@@ -426,7 +432,7 @@ namespace zentaLio
                     }
 
                     ulong[] pObject = new ulong[1];
-                    uint pulObjectCount = 0;
+                    ulong pulObjectCount = 0;
                     result = Functions.C_FindObjects(this.hSession, pObject, (uint)pObject.Length, out pulObjectCount);
                     if (JPKIMacNativeInteropAuth.IsFailed(result))
                     {
@@ -470,7 +476,7 @@ namespace zentaLio
                     ThrowPkcs11Exception(result, "C_DigestUpdate");
                 }
 
-                uint finLen = 0;
+                ulong finLen = 0;
                 // Null output asks only for the digest length; the buffer is then allocated with
                 // room for the DER prefix in front of it.
                 result = Functions.C_DigestFinal(this.hSession, IntPtr.Zero, out finLen);
@@ -508,7 +514,7 @@ namespace zentaLio
                     ThrowPkcs11Exception(result, "C_SignInit");
                 }
 
-                uint pulSignatureLength = 0;
+                ulong pulSignatureLength = 0;
                 // Null output asks only for the signature length; the second call fills a buffer
                 // of that size.
                 result = Functions.C_Sign(this.hSession, pDigestArea, headerLength, IntPtr.Zero, out pulSignatureLength);
@@ -582,6 +588,7 @@ namespace zentaLio
 
                 byte[] pkey_e_byte = BitConverter.GetBytes(pkey_e);
                 Array.Reverse(pkey_e_byte);
+                pkey_e_byte = pkey_e_byte.SkipWhile(b => b == 0).ToArray();
                 CK_ATTRIBUTE pCKE;
                 pCKE = CreateAttributeData((uint)CKA.CKA_PUBLIC_EXPONENT, pkey_e_byte);
 
@@ -605,7 +612,7 @@ namespace zentaLio
                     ThrowPkcs11Exception(result, "InitPrivateKey::C_FindObjectsInit");
                 }
 
-                uint pulObjectCount = 0;
+                ulong pulObjectCount = 0;
                 // Writes the found handle straight into PrivateKeyObject[0], which Sign2 then
                 // uses.
                 result = Functions.C_FindObjects(this.hSession, PrivateKeyObject, (uint)PrivateKeyObject.Length, out pulObjectCount);

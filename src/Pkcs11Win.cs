@@ -2,6 +2,12 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using zentaLio.application.windsys.common;
 using static zentaLio.JPKI.JPKIWinNativeInterop;
+using static zentaLio.JPKI.JPKIWinNativeInterop.AttributeTypes;
+using static zentaLio.JPKI.JPKIWinNativeInterop.ObjectClasses;
+using static zentaLio.JPKI.JPKIWinNativeInterop.MechanismTypes;
+using static zentaLio.JPKI.JPKIWinNativeInterop.ResultValues;
+using static zentaLio.JPKI.JPKIWinNativeInterop.SessionFlags;
+using static zentaLio.JPKI.JPKIWinNativeInterop.UserTypes;
 
 namespace zentaLio
 {
@@ -89,7 +95,7 @@ namespace zentaLio
             // PKCS#11 インタフェースの初期化
             uint ret = FunctionList.C_Initialize!(IntPtr.Zero);
             // An already initialized library is accepted so that a second open does not fail.
-            if (IsFailed(ret) && ret != CKR_ALREADY_INITIALIZED)
+            if (IsFailed(ret) && ret != CKR_CRYPTOKI_ALREADY_INITIALIZED)
             {
                 ThrowPkcs11Exception(ret, "C_Initialize");
             }

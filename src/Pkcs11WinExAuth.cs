@@ -87,7 +87,7 @@ namespace zentaLio
                 // when it was already initialized. bInitialized is still set, so CloseSession will
                 // call C_Finalize either way.
                 var ret = Functions.C_Initialize(IntPtr.Zero);
-                if (JPKI.JPKIWinNativeInteropExAuth.IsFailed(ret) && (ret != JPKI.JPKIWinNativeInteropExAuth.CKR_CRYPTOKI_ALREADY_INITIALIZED))
+                if (JPKI.JPKIWinNativeInteropExAuth.IsFailed(ret) && (ret != JPKI.JPKIWinNativeInteropExAuth.ResultValues.CKR_CRYPTOKI_ALREADY_INITIALIZED))
                 {
                     ThrowPkcs11Exception(ret, nameof(JPKI.JPKIWinNativeInteropExAuth.CK_FUNCTION_LIST.C_Initialize));
                 }
@@ -145,7 +145,7 @@ namespace zentaLio
                 // sign. Its handle is kept in hSession for every later call.
                 var ret = Functions.C_OpenSession(
                     SlotList[0],
-                    JPKI.JPKIWinNativeInteropExAuth.CKF_SERIAL_SESSION,
+                    JPKI.JPKIWinNativeInteropExAuth.SessionFlags.CKF_SERIAL_SESSION,
                     IntPtr.Zero, IntPtr.Zero, out hSession);
                 if (JPKI.JPKIWinNativeInteropExAuth.IsFailed(ret))
                 {
@@ -165,7 +165,7 @@ namespace zentaLio
         {
             // The length passed is the character count of the string. A null pin throws before the
             // driver is called, and a wrong PIN surfaces as E0007 through ThrowPkcs11Exception.
-            var ret = Functions.C_Login(hSession, JPKI.JPKIWinNativeInteropExAuth.CKU_USER, pin, pin.Length);
+            var ret = Functions.C_Login(hSession, JPKI.JPKIWinNativeInteropExAuth.UserTypes.CKU_USER, pin, pin.Length);
             if (JPKI.JPKIWinNativeInteropExAuth.IsFailed(ret))
             {
                 ThrowPkcs11Exception(ret, nameof(JPKI.JPKIWinNativeInteropExAuth.CK_FUNCTION_LIST.C_Login));
@@ -232,10 +232,10 @@ namespace zentaLio
             JPKI.JPKIWinNativeInteropExAuth.CK_ATTRIBUTE[] Attributes = new JPKI.JPKIWinNativeInteropExAuth.CK_ATTRIBUTE[]
             {
                 JPKI.JPKIWinNativeInteropExAuth.CreateAttribute4(
-                    JPKI.JPKIWinNativeInteropExAuth.CKA_CLASS,
-                    JPKI.JPKIWinNativeInteropExAuth.CKO_CERTIFICATE),
+                    JPKI.JPKIWinNativeInteropExAuth.AttributeTypes.CKA_CLASS,
+                    JPKI.JPKIWinNativeInteropExAuth.ObjectClasses.CKO_CERTIFICATE),
                 JPKI.JPKIWinNativeInteropExAuth.CreateAttribute1(
-                    JPKI.JPKIWinNativeInteropExAuth.CKA_TOKEN, 1)
+                    JPKI.JPKIWinNativeInteropExAuth.AttributeTypes.CKA_TOKEN, 1)
             };
 
             // 識別情報の検索対象を指定
@@ -274,8 +274,8 @@ namespace zentaLio
                 // から、証明書のラベルと証明書情報を取得
                 JPKI.JPKIWinNativeInteropExAuth.CK_ATTRIBUTE[] cert_attributes = new JPKI.JPKIWinNativeInteropExAuth.CK_ATTRIBUTE[]
                 {
-                    JPKI.JPKIWinNativeInteropExAuth.CreateAttributeNone(JPKI.JPKIWinNativeInteropExAuth.CKA_LABEL),
-                    JPKI.JPKIWinNativeInteropExAuth.CreateAttributeNone(JPKI.JPKIWinNativeInteropExAuth.CKA_VALUE)
+                    JPKI.JPKIWinNativeInteropExAuth.CreateAttributeNone(JPKI.JPKIWinNativeInteropExAuth.AttributeTypes.CKA_LABEL),
+                    JPKI.JPKIWinNativeInteropExAuth.CreateAttributeNone(JPKI.JPKIWinNativeInteropExAuth.AttributeTypes.CKA_VALUE)
                 };
                 {
                     // The first call passes attributes with no buffers, so the driver fills in
@@ -405,14 +405,14 @@ namespace zentaLio
 
 
                 // 秘密鍵を特定するための属性情報
-                JPKI.JPKIWinNativeInteropExAuth.CK_ATTRIBUTE pubKeyModulus = JPKI.JPKIWinNativeInteropExAuth.CreateAttributeNone(JPKI.JPKIWinNativeInteropExAuth.CKA_MODULUS);
+                JPKI.JPKIWinNativeInteropExAuth.CK_ATTRIBUTE pubKeyModulus = JPKI.JPKIWinNativeInteropExAuth.CreateAttributeNone(JPKI.JPKIWinNativeInteropExAuth.AttributeTypes.CKA_MODULUS);
                 // The private key is located by the modulus and exponent of the matching public
                 // key, so the caller must pass the certificate's own key values.
                 pubKeyModulus.ulValueLen = (uint)pkey_n.Length;
                 pubKeyModulus.AllocBuffer();
                 Marshal.Copy(pkey_n, 0, pubKeyModulus.pValue, pkey_n.Length);
 
-                JPKI.JPKIWinNativeInteropExAuth.CK_ATTRIBUTE pubKeyExponent = JPKI.JPKIWinNativeInteropExAuth.CreateAttributeNone(JPKI.JPKIWinNativeInteropExAuth.CKA_PUBLIC_EXPONENT);
+                JPKI.JPKIWinNativeInteropExAuth.CK_ATTRIBUTE pubKeyExponent = JPKI.JPKIWinNativeInteropExAuth.CreateAttributeNone(JPKI.JPKIWinNativeInteropExAuth.AttributeTypes.CKA_PUBLIC_EXPONENT);
                 pubKeyExponent.ulValueLen = 4;
                 pubKeyExponent.AllocBuffer();
                 // GetBytes gives host byte order. Reversing it gives the big-endian form that
@@ -424,10 +424,10 @@ namespace zentaLio
                 JPKI.JPKIWinNativeInteropExAuth.CK_ATTRIBUTE[] Attributes = new JPKI.JPKIWinNativeInteropExAuth.CK_ATTRIBUTE[]
                 {
                     JPKI.JPKIWinNativeInteropExAuth.CreateAttribute4(
-                        JPKI.JPKIWinNativeInteropExAuth.CKA_CLASS,
-                        JPKI.JPKIWinNativeInteropExAuth.CKO_PRIVATE_KEY),
+                        JPKI.JPKIWinNativeInteropExAuth.AttributeTypes.CKA_CLASS,
+                        JPKI.JPKIWinNativeInteropExAuth.ObjectClasses.CKO_PRIVATE_KEY),
                     JPKI.JPKIWinNativeInteropExAuth.CreateAttribute1(
-                        JPKI.JPKIWinNativeInteropExAuth.CKA_TOKEN, 1),
+                        JPKI.JPKIWinNativeInteropExAuth.AttributeTypes.CKA_TOKEN, 1),
                     pubKeyModulus,
                     pubKeyExponent
                 };
@@ -471,7 +471,7 @@ namespace zentaLio
                 if (PrivateKeyCount == 0)
                 {
                     // A missing key is mapped to CKR_FUNCTION_FAILED so that it reports as E0015.
-                    uint ret = JPKI.JPKIWinNativeInteropExAuth.CKR_FUNCTION_FAILED;
+                    uint ret = JPKI.JPKIWinNativeInteropExAuth.ResultValues.CKR_FUNCTION_FAILED;
                     ThrowPkcs11Exception(ret, nameof(JPKI.JPKIWinNativeInteropExAuth.CK_FUNCTION_LIST.C_FindObjects) + " -> PrivateKeyが存在しない");
                 }
 
@@ -479,7 +479,7 @@ namespace zentaLio
                 // ダイジェストのメカニズム
                 JPKI.JPKIWinNativeInteropExAuth.CK_MECHANISM DigestMechanism = new JPKI.JPKIWinNativeInteropExAuth.CK_MECHANISM()
                 {
-                    mechanism = JPKI.JPKIWinNativeInteropExAuth.CKM_SHA256,
+                    mechanism = JPKI.JPKIWinNativeInteropExAuth.MechanismTypes.CKM_SHA256,
                     pParameter = IntPtr.Zero,
                     ulParameterLen = 0,
                 };
@@ -534,7 +534,7 @@ namespace zentaLio
                 // hand above.
                 JPKI.JPKIWinNativeInteropExAuth.CK_MECHANISM SignMechanism = new JPKI.JPKIWinNativeInteropExAuth.CK_MECHANISM()
                 {
-                    mechanism = JPKI.JPKIWinNativeInteropExAuth.CKM_RSA_PKCS,
+                    mechanism = JPKI.JPKIWinNativeInteropExAuth.MechanismTypes.CKM_RSA_PKCS,
                     pParameter = IntPtr.Zero,
                     ulParameterLen = 0
                 };
@@ -607,21 +607,21 @@ namespace zentaLio
             {
                 // Device and token recognition failures are both reported as E0006, the same code
                 // used for a rejected token label.
-                case JPKI.JPKIWinNativeInteropExAuth.CKR_DEVICE_ERROR:
-                case JPKI.JPKIWinNativeInteropExAuth.CKR_TOKEN_NOT_RECOGNIZED:
+                case JPKI.JPKIWinNativeInteropExAuth.ResultValues.CKR_DEVICE_ERROR:
+                case JPKI.JPKIWinNativeInteropExAuth.ResultValues.CKR_TOKEN_NOT_RECOGNIZED:
                     throw new SignatureException(MessageCode.E0006);
 
-                case JPKI.JPKIWinNativeInteropExAuth.CKR_DEVICE_REMOVED:
-                case JPKI.JPKIWinNativeInteropExAuth.CKR_TOKEN_NOT_PRESENT:
+                case JPKI.JPKIWinNativeInteropExAuth.ResultValues.CKR_DEVICE_REMOVED:
+                case JPKI.JPKIWinNativeInteropExAuth.ResultValues.CKR_TOKEN_NOT_PRESENT:
                     throw new SignatureException(MessageCode.E0004);
 
-                case JPKI.JPKIWinNativeInteropExAuth.CKR_PIN_INCORRECT:
+                case JPKI.JPKIWinNativeInteropExAuth.ResultValues.CKR_PIN_INCORRECT:
                     throw new SignatureException(MessageCode.E0007);
 
-                case JPKI.JPKIWinNativeInteropExAuth.CKR_PIN_LOCKED:
+                case JPKI.JPKIWinNativeInteropExAuth.ResultValues.CKR_PIN_LOCKED:
                     throw new SignatureException(MessageCode.E0008);
 
-                case JPKI.JPKIWinNativeInteropExAuth.CKR_FUNCTION_FAILED:
+                case JPKI.JPKIWinNativeInteropExAuth.ResultValues.CKR_FUNCTION_FAILED:
                     throw new SignatureException(MessageCode.E0015);
             }
             throw new SignatureException(MessageCode.E0005);

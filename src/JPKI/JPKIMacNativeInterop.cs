@@ -311,32 +311,32 @@ namespace zentaLio.JPKI
         public class FunctionDelegates
         {
             /// <summary>
-            /// Every function in this set returns through a U8 marshalling hint while the managed
-            /// return type is UInt32; callers compare the result against ResultValues constants, so
-            /// success detection relies on the low bits matching CKR_OK.
+            /// Every function in this set returns CK_RV, an 8-byte unsigned long, read as its low
+            /// 4 bytes (U4) into UInt32; every ResultValues code fits there. CK_ULONG parameters
+            /// are 8-byte UInt64 values.
             /// </summary>
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_CloseAllSessions(UInt64 slotID);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_CloseSession(UInt64 hSession);
 
-            [return: MarshalAs(UnmanagedType.U8)]
-            public delegate UInt32 C_Digest(UInt64 hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] uint ulDataLen, IntPtr pDigest, [MarshalAs(UnmanagedType.U8)] out uint pulDigestLen);
+            [return: MarshalAs(UnmanagedType.U4)]
+            public delegate UInt32 C_Digest(UInt64 hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] UInt64 ulDataLen, IntPtr pDigest, [MarshalAs(UnmanagedType.U8)] out UInt64 pulDigestLen);
 
-            [return: MarshalAs(UnmanagedType.U8)]
-            public delegate UInt32 C_DigestFinal(UInt64 hSession, IntPtr pDigest, [MarshalAs(UnmanagedType.U8)] out uint pulDigestLen);
+            [return: MarshalAs(UnmanagedType.U4)]
+            public delegate UInt32 C_DigestFinal(UInt64 hSession, IntPtr pDigest, [MarshalAs(UnmanagedType.U8)] out UInt64 pulDigestLen);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_DigestInit(UInt64 hSession, ref CK_MECHANISM pMechanism);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_DigestKey(UInt64 hSession, UInt64 hKey);
 
-            [return: MarshalAs(UnmanagedType.U8)]
-            public delegate UInt32 C_DigestUpdate(UInt64 hSession, IntPtr pPart, [MarshalAs(UnmanagedType.U8)] uint ulPartLen);
+            [return: MarshalAs(UnmanagedType.U4)]
+            public delegate UInt32 C_DigestUpdate(UInt64 hSession, IntPtr pPart, [MarshalAs(UnmanagedType.U8)] UInt64 ulPartLen);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_Finalize(IntPtr pReserved);
 
             /// <summary>
@@ -344,14 +344,14 @@ namespace zentaLio.JPKI
             /// should not exceed its length, and pulObjectCount reports how many entries were
             /// actually written.
             /// </summary>
-            [return: MarshalAs(UnmanagedType.U8)]
-            public delegate UInt32 C_FindObjects(UInt64 hSession, [MarshalAs(UnmanagedType.LPArray)] UInt64[] phObject, [MarshalAs(UnmanagedType.U8)] uint ulMaxObjectCount, [MarshalAs(UnmanagedType.U8)] out uint pulObjectCount);
+            [return: MarshalAs(UnmanagedType.U4)]
+            public delegate UInt32 C_FindObjects(UInt64 hSession, [MarshalAs(UnmanagedType.LPArray)] UInt64[] phObject, [MarshalAs(UnmanagedType.U8)] UInt64 ulMaxObjectCount, [MarshalAs(UnmanagedType.U8)] out UInt64 pulObjectCount);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_FindObjectsFinal(UInt64 hSession);
 
-            [return: MarshalAs(UnmanagedType.U8)]
-            public delegate UInt32 C_FindObjectsInit(UInt64 hSession, [MarshalAs(UnmanagedType.LPArray)] CK_ATTRIBUTE[] pTemplate, [MarshalAs(UnmanagedType.U8)] uint ulCount);
+            [return: MarshalAs(UnmanagedType.U4)]
+            public delegate UInt32 C_FindObjectsInit(UInt64 hSession, [MarshalAs(UnmanagedType.LPArray)] CK_ATTRIBUTE[] pTemplate, [MarshalAs(UnmanagedType.U8)] UInt64 ulCount);
 
             /// <summary>
             /// The template is marshalled In and Out so that lengths and values written by the
@@ -359,58 +359,58 @@ namespace zentaLio.JPKI
             /// allocated beforehand, for example with AllocAttributeArray, and released afterwards
             /// with FreeAttributeArray.
             /// </summary>
-            [return: MarshalAs(UnmanagedType.U8)]
-            public delegate UInt32 C_GetAttributeValue(UInt64 hSession, UInt64 hObject, [MarshalAs(UnmanagedType.LPArray), In, Out] CK_ATTRIBUTE[] pTemplate, [MarshalAs(UnmanagedType.U8)] uint ulCount);
+            [return: MarshalAs(UnmanagedType.U4)]
+            public delegate UInt32 C_GetAttributeValue(UInt64 hSession, UInt64 hObject, [MarshalAs(UnmanagedType.LPArray), In, Out] CK_ATTRIBUTE[] pTemplate, [MarshalAs(UnmanagedType.U8)] UInt64 ulCount);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_GetInfo(ref CK_INFO pInfo);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_GetSlotInfo(UInt64 slotID, ref CK_SLOT_INFO pInfo);
 
             /// <summary>
             /// The native side reads tokenPresent as a single byte; passing null for pSlotList and
             /// a count out is the usual way to learn the slot count before allocating the array.
             /// </summary>
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_GetSlotList([MarshalAs(UnmanagedType.U1)] bool tokenPresent, [MarshalAs(UnmanagedType.LPArray)] UInt64[] pSlotList, out UInt64 pulCount);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_GetTokenInfo(UInt64 slotID, ref CK_TOKEN_INFO pInfo);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_Initialize(IntPtr pReserved);
 
             /// <summary>
             /// The PIN is marshalled as a UTF-8 string and ulPinLen is passed separately; the
             /// caller must supply the byte length that matches that encoding.
             /// </summary>
-            [return: MarshalAs(UnmanagedType.U8)]
-            public delegate UInt32 C_Login(UInt64 hSession, [MarshalAs(UnmanagedType.U8)] uint userType, [MarshalAs(UnmanagedType.LPUTF8Str)] string pPin, [MarshalAs(UnmanagedType.U8)] int ulPinLen);
+            [return: MarshalAs(UnmanagedType.U4)]
+            public delegate UInt32 C_Login(UInt64 hSession, [MarshalAs(UnmanagedType.U8)] UInt64 userType, [MarshalAs(UnmanagedType.LPUTF8Str)] string pPin, [MarshalAs(UnmanagedType.U8)] Int64 ulPinLen);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_Logout(UInt64 hSession);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_OpenSession(UInt64 slotID, UInt64 flags, IntPtr pApplication, IntPtr Notify, out UInt64 phSession);
 
-            [return: MarshalAs(UnmanagedType.U8)]
-            public delegate UInt32 C_Sign(UInt64 hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] uint ulDataLen, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] out uint pulSignatureLen);
+            [return: MarshalAs(UnmanagedType.U4)]
+            public delegate UInt32 C_Sign(UInt64 hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] UInt64 ulDataLen, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] out UInt64 pulSignatureLen);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_SignInit(UInt64 hSession, ref CK_MECHANISM pMechanism, UInt64 hKey);
 
-            [return: MarshalAs(UnmanagedType.U8)]
-            public delegate UInt32 C_Verify(UInt64 hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] uint ulDataLen, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] uint ulSignatureLen);
+            [return: MarshalAs(UnmanagedType.U4)]
+            public delegate UInt32 C_Verify(UInt64 hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] UInt64 ulDataLen, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] UInt64 ulSignatureLen);
 
-            [return: MarshalAs(UnmanagedType.U8)]
-            public delegate UInt32 C_VerifyFinal(UInt64 hSession, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] out uint ulSignatureLen);
+            [return: MarshalAs(UnmanagedType.U4)]
+            public delegate UInt32 C_VerifyFinal(UInt64 hSession, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] out UInt64 ulSignatureLen);
 
-            [return: MarshalAs(UnmanagedType.U8)]
+            [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_VerifyInit(UInt64 hSession, ref CK_MECHANISM pMechanism, UInt64 hKey);
 
-            [return: MarshalAs(UnmanagedType.U8)]
-            public delegate UInt32 C_VerifyUpdate(UInt64 hSession, IntPtr pPart, [MarshalAs(UnmanagedType.U8)] uint ulPartLen);
+            [return: MarshalAs(UnmanagedType.U4)]
+            public delegate UInt32 C_VerifyUpdate(UInt64 hSession, IntPtr pPart, [MarshalAs(UnmanagedType.U8)] UInt64 ulPartLen);
 
         }
 
@@ -799,7 +799,7 @@ namespace zentaLio.JPKI
         /// Entry point located by name with dlsym rather than through the table, because the table
         /// itself is what it returns.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         private delegate UInt32 InternalGetFunctionList(ref IntPtr ppFunctionList);
 
         /// <summary>暗号化機構の定義を表す定数のクラス</summary>

@@ -618,118 +618,118 @@ internal static class JPKIMacNativeInteropAuth
     /// </summary>
     public class FunctionDelegates
     {
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_CloseAllSessions(ulong slotID);
 
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_CloseSession(ulong hSession);
 
-        [return: MarshalAs(UnmanagedType.U8)]
-        public delegate UInt32 C_Digest(ulong hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] UInt32 ulDataLen, IntPtr pDigest, [MarshalAs(UnmanagedType.U8)] out UInt32 pulDigestLen);
+        [return: MarshalAs(UnmanagedType.U4)]
+        public delegate UInt32 C_Digest(ulong hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] ulong ulDataLen, IntPtr pDigest, [MarshalAs(UnmanagedType.U8)] out ulong pulDigestLen);
 
-        [return: MarshalAs(UnmanagedType.U8)]
-        public delegate UInt32 C_DigestFinal(ulong hSession, IntPtr pDigest, [MarshalAs(UnmanagedType.U8)] out UInt32 pulDigestLen);
+        [return: MarshalAs(UnmanagedType.U4)]
+        public delegate UInt32 C_DigestFinal(ulong hSession, IntPtr pDigest, [MarshalAs(UnmanagedType.U8)] out ulong pulDigestLen);
 
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_DigestInit(ulong hSession, ref CK_MECHANISM pMechanism);
 
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_DigestKey(ulong hSession, ulong hKey);
 
-        [return: MarshalAs(UnmanagedType.U8)]
-        public delegate UInt32 C_DigestUpdate(ulong hSession, IntPtr pPart, [MarshalAs(UnmanagedType.U8)] UInt32 ulPartLen);
+        [return: MarshalAs(UnmanagedType.U4)]
+        public delegate UInt32 C_DigestUpdate(ulong hSession, IntPtr pPart, [MarshalAs(UnmanagedType.U8)] ulong ulPartLen);
 
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_Finalize(IntPtr pReserved);
 
         /// <summary>
         /// phObject must have room for at least ulMaxObjectCount handles. pulObjectCount says how
         /// many were filled, and 0 means the search is exhausted.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U8)]
-        public delegate UInt32 C_FindObjects(ulong hSession, [MarshalAs(UnmanagedType.LPArray)] ulong[] phObject, [MarshalAs(UnmanagedType.U8)] UInt32 ulMaxObjectCount, [MarshalAs(UnmanagedType.U8)] out UInt32 pulObjectCount);
+        [return: MarshalAs(UnmanagedType.U4)]
+        public delegate UInt32 C_FindObjects(ulong hSession, [MarshalAs(UnmanagedType.LPArray)] ulong[] phObject, [MarshalAs(UnmanagedType.U8)] ulong ulMaxObjectCount, [MarshalAs(UnmanagedType.U8)] out ulong pulObjectCount);
 
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_FindObjectsFinal(ulong hSession);
 
         /// <summary>
         /// The template array is copied to native memory for the call. Buffers behind pValue must
         /// stay allocated until C_FindObjectsInit returns.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U8)]
-        public delegate UInt32 C_FindObjectsInit(ulong hSession, [MarshalAs(UnmanagedType.LPArray)] CK_ATTRIBUTE[] pTemplate, [MarshalAs(UnmanagedType.U8)] UInt32 ulCount);
+        [return: MarshalAs(UnmanagedType.U4)]
+        public delegate UInt32 C_FindObjectsInit(ulong hSession, [MarshalAs(UnmanagedType.LPArray)] CK_ATTRIBUTE[] pTemplate, [MarshalAs(UnmanagedType.U8)] ulong ulCount);
 
         /// <summary>
         /// [In, Out] copies the array back, so each element's ulValueLen gets the length the
         /// library reports. Passing empty buffers first and reading those lengths gives the sizes
         /// for AllocAttributeArray.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U8)]
-        public delegate UInt32 C_GetAttributeValue(ulong hSession, ulong hObject, [In, Out, MarshalAs(UnmanagedType.LPArray)] CK_ATTRIBUTE[] pTemplate, [MarshalAs(UnmanagedType.U8)] UInt32 ulCount);
+        [return: MarshalAs(UnmanagedType.U4)]
+        public delegate UInt32 C_GetAttributeValue(ulong hSession, ulong hObject, [In, Out, MarshalAs(UnmanagedType.LPArray)] CK_ATTRIBUTE[] pTemplate, [MarshalAs(UnmanagedType.U8)] ulong ulCount);
 
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_GetInfo(ref CK_INFO pInfo);
 
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_GetSlotInfo(ulong slotID, ref CK_SLOT_INFO pInfo);
 
         /// <summary>
         /// Pass null for pSlotList to get only the count in pulCount, then call again with an array
         /// of that size.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_GetSlotList([MarshalAs(UnmanagedType.U1)] bool tokenPresent, [MarshalAs(UnmanagedType.LPArray)] ulong[] pSlotList, out ulong pulCount);
 
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_GetTokenInfo(ulong slotID, ref CK_TOKEN_INFO pInfo);
 
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_Initialize(IntPtr pReserved);
 
         /// <summary>
         /// ulPinLen is the length in bytes of the UTF-8 PIN, which equals the string length only
         /// for ASCII text such as digits.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U8)]
-        public delegate UInt32 C_Login(ulong hSession, [MarshalAs(UnmanagedType.U8)] UInt32 userType, [MarshalAs(UnmanagedType.LPUTF8Str)] string pPin, [MarshalAs(UnmanagedType.U8)] int ulPinLen);
+        [return: MarshalAs(UnmanagedType.U4)]
+        public delegate UInt32 C_Login(ulong hSession, [MarshalAs(UnmanagedType.U8)] ulong userType, [MarshalAs(UnmanagedType.LPUTF8Str)] string pPin, [MarshalAs(UnmanagedType.U8)] long ulPinLen);
 
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_Logout(ulong hSession);
 
         /// <summary>
         /// phSession receives the handle that the other session calls take. Close it with
         /// C_CloseSession, or C_CloseAllSessions for the slot.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_OpenSession(ulong slotID, ulong flags, IntPtr pApplication, IntPtr Notify, out ulong phSession);
 
         /// <summary>
         /// With pSignature as IntPtr.Zero the library reports only the needed size in
         /// pulSignatureLen. Allocate that many bytes and call again.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U8)]
-        public delegate UInt32 C_Sign(ulong hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] UInt32 ulDataLen, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] out UInt32 pulSignatureLen);
+        [return: MarshalAs(UnmanagedType.U4)]
+        public delegate UInt32 C_Sign(ulong hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] ulong ulDataLen, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] out ulong pulSignatureLen);
 
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_SignInit(ulong hSession, ref CK_MECHANISM pMechanism, ulong hKey);
 
-        [return: MarshalAs(UnmanagedType.U8)]
-        public delegate UInt32 C_Verify(ulong hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] UInt32 ulDataLen, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] UInt32 ulSignatureLen);
+        [return: MarshalAs(UnmanagedType.U4)]
+        public delegate UInt32 C_Verify(ulong hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] ulong ulDataLen, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] ulong ulSignatureLen);
 
-        [return: MarshalAs(UnmanagedType.U8)]
-        public delegate UInt32 C_VerifyFinal(ulong hSession, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] out UInt32 ulSignatureLen);
+        [return: MarshalAs(UnmanagedType.U4)]
+        public delegate UInt32 C_VerifyFinal(ulong hSession, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] out ulong ulSignatureLen);
 
-        [return: MarshalAs(UnmanagedType.U8)]
+        [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_VerifyInit(ulong hSession, ref CK_MECHANISM pMechanism, ulong hKey);
 
-        [return: MarshalAs(UnmanagedType.U8)]
-        public delegate UInt32 C_VerifyUpdate(ulong hSession, IntPtr pPart, [MarshalAs(UnmanagedType.U8)] UInt32 ulPartLen);
+        [return: MarshalAs(UnmanagedType.U4)]
+        public delegate UInt32 C_VerifyUpdate(ulong hSession, IntPtr pPart, [MarshalAs(UnmanagedType.U8)] ulong ulPartLen);
     }
 
     /// <summary>
     /// Prototype of C_GetFunctionList, looked up by name with dlsym in GetFunctionList. It writes
     /// the address of the table into ppFunctionList.
     /// </summary>
-    [return: MarshalAs(UnmanagedType.U8)]
+    [return: MarshalAs(UnmanagedType.U4)]
     delegate uint InternalGetFunctionList(ref IntPtr ppFunctionList);
 }

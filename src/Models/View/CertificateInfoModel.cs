@@ -141,8 +141,8 @@ namespace zentaLio.Models.View
 
             SignatureAlgorithm = x509Certificate2.SignatureAlgorithm.FriendlyName + " (" + x509Certificate2.SignatureAlgorithm.Value + ")";
 
-            NotBefore = x509Certificate2.NotBefore.ToString("yyyy/MM/dd HH:mm:ss");
-            NotAfter = x509Certificate2.NotAfter.ToString("yyyy/MM/dd HH:mm:ss");
+            NotBefore = x509Certificate2.NotBefore.ToUniversalTime().ToString("yyyy/MM/dd HH:mm:ss");
+            NotAfter = x509Certificate2.NotAfter.ToUniversalTime().ToString("yyyy/MM/dd HH:mm:ss");
             // Compares NotAfter with local time; NotBefore is not checked, so a certificate that
             // is not valid yet is not flagged.
             if (x509Certificate2.NotAfter < DateTime.Now) IsInvalid = true;

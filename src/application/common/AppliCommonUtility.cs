@@ -290,6 +290,14 @@ public static class AppliCommonUtility
     }
 
     /// <summary>
+    /// 呼出し元の行番号を取得する
+    /// </summary>
+    public static int GetCurrentLineNumber([System.Runtime.CompilerServices.CallerLineNumber] int lineNumber = 0)
+    {
+        return lineNumber;
+    }
+
+    /// <summary>
     /// The caller's member name and file name are filled in automatically, so callers pass only the
     /// request.
     /// </summary>

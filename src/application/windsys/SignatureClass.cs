@@ -11,6 +11,7 @@ using zentaLio.bean;
 using zentaLio.PlatformAbstractionLayer;
 using zentaLio.application.common;
 using zentaLio.application.windsys.common;
+using zentaLio.application.minezo;
 using System.Net;
 using zentaLio.shim;
 using System.Runtime.InteropServices;

@@ -99,6 +99,7 @@ namespace ObjCRuntime
         /// </summary>
         public static IntPtr dlopen(string path, int mode)
         {
+            if (path == string.Empty) return IntPtr.Zero; // the Mac finds no image there (libdl here gives the program)
             int linuxMode = mode & 3;
             if (linuxMode == 0) linuxMode = 1;          // RTLD_LAZY
             if ((mode & 8) != 0) linuxMode |= 0x100;    // RTLD_GLOBAL

@@ -122,6 +122,12 @@ namespace zentaLio.application.windsys.common
         #endregion
 
 
+        #region ログ情報
+        public const string LOG_LEVEL_FATAL = "FATAL";                   //ログレベル(FATAL)
+        public const string LOG_LEVEL_ERROR = "ERROR";                   //ログレベル(ERROR)
+        public const string CSV_SEPARATE = ",";                          //CSV区切り文字
+        #endregion
+
         #region CA情報
         /// <summary>
         /// A JSON array with one signing result whose errorMessage reads "the operation was

@@ -1,0 +1,83 @@
+using System.Reflection;
+using CommunityToolkit.Maui.Views;
+using Foundation;
+using UIKit;
+using zentaLio.shim;
+using Xunit;
+
+namespace zentaLio.Tests;
+
+public class CertSelectTests
+{
+    /// <summary>The program, started once as on a Mac (UIApplication.Main with its AppDelegate) and left running.</summary>
+    static readonly Lazy<NSObject> program = new(() =>
+    {
+        Assembly.SetEntryAssembly(typeof(App).Assembly);
+        using var launched = new ManualResetEventSlim();
+        EventHandler done = (_, _) => launched.Set();
+        UIApplication.Launched += done;
+        new Thread(() => UIApplication.Main(Array.Empty<string>(), null, typeof(AppDelegate))) { IsBackground = true }.Start();
+        Assert.True(launched.Wait(TimeSpan.FromSeconds(30)), "the program did not start");
+        UIApplication.Launched -= done;
+        return new NSObject();
+    });
+
+    static void OnMain(Action userAction) => program.Value.InvokeOnMainThread(userAction);
+
+    static T WaitFor<T>(Func<T> found)
+    {
+        for (var until = DateTime.Now.AddSeconds(30); DateTime.Now < until; Thread.Sleep(50))
+        {
+            T value = default;
+            OnMain(() => value = found());
+            if (value is not null && !value.Equals(false)) return value;
+        }
+        throw new TimeoutException();
+    }
+
+    static void Click(Button button) => ((IButtonController)button).SendClicked();
+
+    [Fact]
+    public void CardAndPinGiveTheCardsCertificateAndItsPkcs11()
+    {
+        var user = TestCard.UserCert;
+        _ = program.Value;
+        var chosen = Task.Run(ShimMethods.CertSelectUI); // as ClientApi asks for the certificate to sign with
+        var window = WaitFor(() => Popup.Current as PersonalCertSelectWindow);
+        T Find<T>(string name) where T : Element => window.FindByName<T>(name);
+
+        OnMain(() =>
+        {
+            Find<RadioButton>("_radioCardReader").IsChecked = true;
+            Click(Find<Button>("BtnSelect"));
+        });
+        WaitFor(() => Find<VisualElement>("CertSelectPassInputPanel").IsVisible);
+        OnMain(() =>
+        {
+            Find<Entry>("CertSelectPassInputEntry").Text = "0000";
+            Click(Find<Button>("CertSelectPassOKButton"));
+        });
+        WaitFor(() => Find<Label>("CertSelectPassInputErrorMsg").IsVisible);
+        OnMain(() =>
+        {
+            Assert.Equal("パスワードに誤りがあります。", Find<Label>("CertSelectPassInputErrorMsg").Text);
+            Find<Entry>("CertSelectPassInputEntry").Text = TestCard.Pin;
+            Click(Find<Button>("CertSelectPassOKButton"));
+        });
+        var info = WaitFor(() => Find<Layout>("CertificateInfoPanel") is { IsVisible: true } panel ? panel : null);
+        OnMain(() =>
+        {
+            Assert.Equal(TestCard.HolderName, Find<Label>("subjectCommonName").Text);
+            var buttons = info.GetVisualTreeDescendants().OfType<Button>().ToList();
+            Click(buttons.Count == 1 ? buttons[0] : buttons.Single(b => b.Text == "OK"));
+        });
+
+        Assert.True(chosen.Wait(TimeSpan.FromSeconds(30)));
+        var (cert, pkcs11) = chosen.Result;
+        Assert.Equal(user.Thumbprint, cert.Thumbprint);
+        Assert.IsType<Pkcs11Cert>(pkcs11);
+        Assert.NotNull(pkcs11.GetCert("CACERT")); // the card is still open and logged in for signing
+        pkcs11.Logout();
+        pkcs11.CloseSession();
+    }
+}
