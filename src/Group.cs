@@ -39,7 +39,16 @@ namespace zentaLio
 		
 		private void  extracts(XmlNode node)
 		{
-
+			foreach (XmlNode child in node.ChildNodes)
+			{
+				switch (child.Name)
+				{
+					case ELEMENT_NAME: name = child.InnerText; break;
+					case ELEMENT_XPATH: xpath = child.InnerText; break;
+					case ELEMENT_DEFINITION: definition = child; break;
+					case ELEMENT_ITEM: itemList.Add(new String[] { child[ELEMENT_NAME]?.InnerText, child[ELEMENT_XPATH]?.InnerText }); break;
+				}
+			}
 		}
 		
 		public virtual String getName()

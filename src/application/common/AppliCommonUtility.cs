@@ -229,7 +229,7 @@ public static class AppliCommonUtility
     {
         // The identifier fills the "{0}" placeholder directly, so braces in it are not escaped and
         // no character check is made here.
-        return String.Format(CLIENT_WORK_IDENTIFIER_FOLDER, identifier);
+        return CLIENT_WORK_IDENTIFIER_FOLDER.Replace("{0}", identifier);
     }
 
     /// <summary>
@@ -241,7 +241,7 @@ public static class AppliCommonUtility
     public static string getProcFolderPath(string identifier, string proc)
     {
         // Gives "work/<identifier>/<proc>" under the client folder.
-        return String.Format(CLIENT_WORK_PROC_FOLDER, identifier, proc);
+        return CLIENT_WORK_PROC_FOLDER.Replace("{0}", identifier).Replace("{1}", proc);
     }
 
     /// <summary>
@@ -252,7 +252,7 @@ public static class AppliCommonUtility
     public static string getBackupFolderPath(string identifier)
     {
         // The suffix is appended before formatting, for example "abc" becomes "work/abc_backup".
-        return String.Format(CLIENT_WORK_BACKUP_FOLDER, identifier + CLIENT_WORK_BACKUP_FOLDERSUFFIX);
+        return CLIENT_WORK_BACKUP_FOLDER.Replace("{0}", identifier + CLIENT_WORK_BACKUP_FOLDERSUFFIX);
     }
 
     /// <summary>

@@ -8,10 +8,8 @@ using System.Collections.Generic;
 
 using zentaLio;
 using zentaLio.Properties;
-using zentaLio.application.minezo.util;
+using zentaLio.application.windsys;
 using zentaLio.application.common;
-using zentaLio.implement.common;
-using zentaLio.implement.minezo;
 
 namespace zentaLio.application.minezo
 {
@@ -540,9 +538,8 @@ namespace zentaLio.application.minezo
 
                 // 指定された手続き名に該当する手続き名フォルダ存在チェックを行う
                 String[] procNames = new String[]{procName};
-                // Unlike storeWorkXMLFile, this does not store procNames, so getWorkFolderPath in
-                // checkAndEdit reads whatever an earlier call left there.
                 initialize(identifierName, procNames);
+                this.procNames = procNames;
 
                 // 取得した XML 文書から編集用 XML 文書を参照、編集するか、編集用 XML 文書を用いて一致した文書を取得する
                 String editxmlDoc = null;

@@ -100,7 +100,7 @@ namespace zentaLio.application.windsys
 			catch (System.IO.IOException exio)
 			{
 				string erno = "001";
-				throw new FormApplicationException(9999, null, CLASS_NO, erno, exio);
+				throw new FormApplicationException(9999, (string)null, CLASS_NO, erno, exio);
 			}
 			finally
 			{

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using zentaLio.main.config;
 
 namespace zentaLio.application.windsys {
     /* =========================================

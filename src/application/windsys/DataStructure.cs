@@ -3,6 +3,7 @@ using System.Collections;
 using System.Text.RegularExpressions;
 using System.Xml;
 using zentaLio.application.common;
+using zentaLio.application.minezo;
 
 namespace zentaLio.application.windsys {
     /* =========================================

@@ -12,7 +12,7 @@ namespace zentaLio.application.windsys {
         private const String CLASS_NO = "99"; //クラス番号
 
         // ファイル名
-        private const String CLIENT_MANAGE_FILE_NAME = "clientInfoManage.xml";
+        private static readonly String CLIENT_MANAGE_FILE_NAME = zentaLio.Properties.zentaLioCommonResources.clientManagementFile;
         // ファイル拡張子
         private const String ENC_EXTENSION = ".enc";
         private const String ZIP_EXTENSION = ".zip";

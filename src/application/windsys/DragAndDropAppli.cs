@@ -11,9 +11,7 @@ using log4net;
 
 using zentaLio;
 using zentaLio.application.common;
-using zentaLio.application.data;
 using zentaLio.bean;
-using zentaLio.exception;
 
 namespace  zentaLio.application.windsys {
 

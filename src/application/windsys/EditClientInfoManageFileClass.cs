@@ -9,7 +9,6 @@ using log4net;
 using zentaLio;
 using zentaLio.application.common;
 using zentaLio.bean;
-using zentaLio.exception;
 
 namespace zentaLio.application.windsys {
 

@@ -1,4 +1,5 @@
 using zentaLio.application.common;
+using zentaLio.application.minezo;
 using zentaLio.application.windsys.common;
 using zentaLio.Properties;
 using ICSharpCode.SharpZipLib.Checksum;
@@ -778,7 +779,7 @@ namespace zentaLio.application.windsys
         {
             return importFolder;
         }
-        private static bool isExists(FileInfo file)
+        internal static bool isExists(FileInfo file)
         {
             return file.Exists;
         }
@@ -796,7 +797,7 @@ namespace zentaLio.application.windsys
         {
             return Directory.Exists(file.FullName);
         }
-        private static XmlDocument parseFile(FileInfo xmlFile)
+        internal static XmlDocument parseFile(FileInfo xmlFile)
         {
             try
             {
@@ -820,7 +821,7 @@ namespace zentaLio.application.windsys
                 throw new FormApplicationException(3007, errorInfo, "12", messageId, e, "parseFile", 1252);
             }
         }
-        private static XmlDocument parseConfInfo(FileInfo xmlFile)
+        internal static XmlDocument parseConfInfo(FileInfo xmlFile)
         {
             try
             {
@@ -844,7 +845,7 @@ namespace zentaLio.application.windsys
                 throw new FormApplicationException(3001, errorInfo, "12", messageId, e, "parseConfInfo", 1287);
             }
         }
-        private static XmlDocument parseAppliFile(FileInfo xmlFile)
+        internal static XmlDocument parseAppliFile(FileInfo xmlFile)
         {
             try
             {
@@ -940,7 +941,7 @@ namespace zentaLio.application.windsys
                 throw new FormApplicationException(9999, errorInfo, "12", messageId, e, "parseWorkFolderInfoFile", 1427);
             }
         }
-        private static void createFolder(FileInfo folderPath)
+        internal static void createFolder(FileInfo folderPath)
         {
             bool result = true;
             if (!Directory.Exists(folderPath.FullName))
@@ -1066,7 +1067,7 @@ namespace zentaLio.application.windsys
                 }
             }
         }
-        private void copyFile(FileInfo srcFile, FileInfo destFile)
+        internal void copyFile(FileInfo srcFile, FileInfo destFile)
         {
             try
             {
@@ -1142,7 +1143,7 @@ namespace zentaLio.application.windsys
         {
             return Environment.UserName;
         }
-        private void initialize(string identifierId, string[] procFolderNames)
+        internal void initialize(string identifierId, string[] procFolderNames)
         {
             createWorkFolderFile();
             CheckIdentifierProcClass checkIdentifierProcClass = new CheckIdentifierProcClass();
@@ -1163,7 +1164,7 @@ namespace zentaLio.application.windsys
             }
             workFolderPath = newWorkFolderPath;
         }
-        private string getWorkFolderPath(string identifierName, string[] procIds, int index)
+        internal string getWorkFolderPath(string identifierName, string[] procIds, int index)
         {
             return AppliCommon.addFileSeparator(workFolderPath) + AppliCommon.addFileSeparator(identifierName) + AppliCommon.addFileSeparator(procIds[index]);
         }

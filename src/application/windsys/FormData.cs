@@ -1,3 +1,6 @@
+using System.Collections;
+using System.Reflection;
+using System.Xml;
 using System.Text;
 
 namespace zentaLio.application.windsys;
@@ -150,9 +153,15 @@ class FormData
         return null!;
     }
 
+    /// <summary>
+    /// Appends a copy of the element after the last sibling of the same name (at the end when there
+    /// is none); call extracts afterwards to index it.
+    /// </summary>
     public virtual void appendElement(XmlNode parent, FormDataElement formDataElement)
     {
-
+        var copy = this.document.ImportNode(formDataElement.getNode(), true);
+        var last = parent.ChildNodes.Cast<XmlNode>().LastOrDefault(child => child.Name == copy.Name);
+        parent.InsertAfter(copy, last ?? parent.LastChild);
     }
 
     /// <summary>
@@ -194,7 +203,7 @@ class FormData
 
     public virtual void removeElement(XmlNode node)
     {
-
+        node.ParentNode!.RemoveChild(node);
     }
 
     public virtual ArrayList getNodesByXPath(string xPath)

@@ -1,3 +1,5 @@
+using System.Xml;
+
 namespace zentaLio.application.windsys;
 
 /// <summary>

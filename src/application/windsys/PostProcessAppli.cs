@@ -5,14 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Security;
 using System.Text;
-using WebBrowserSelector;
 using zentaLio.application.common;
-using zentaLio.application.configuration;
-using zentaLio.application.inspection;
-using zentaLio.application.inspection.json;
-using zentaLio.application.postinstall;
-using zentaLio.application.verifySign;
-using zentaLio.Services;
 
 namespace zentaLio.application.windsys
 {

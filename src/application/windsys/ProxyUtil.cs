@@ -4,7 +4,7 @@
 using System;
 using System.Net;
 using System.Web;
-using zentaLio.common;
+using zentaLio.application.minezo;
 using zentaLio.shim;
 
 

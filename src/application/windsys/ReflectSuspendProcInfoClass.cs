@@ -7,7 +7,6 @@ using System.IO;
 using System.Reflection;
 using System.Xml;
 using zentaLio.application.common;
-using zentaLio.common;
 
 
 namespace zentaLio.application.windsys

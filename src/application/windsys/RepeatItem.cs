@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Reflection;
 using System.Xml;
-using zentaLio.common;
 
 
 namespace zentaLio.application.windsys

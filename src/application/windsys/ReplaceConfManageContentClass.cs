@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection;
 using System.Xml.Linq;
 using zentaLio.application.common;
-using zentaLio.common;
 using zentaLio.Properties;
 
 

@@ -7,7 +7,6 @@ using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using zentaLio.application.common;
-using zentaLio.common;
 using zentaLio.shim;
 
 

@@ -147,7 +147,7 @@ namespace zentaLio.application.windsys
             }
 
             FileZipClass zipClass = new FileZipClass();
-            ValueObject o = zipClass.fileZip(targetFolderPath, saveFolderPath, saveFileName, string.Empty);
+            ReturnValues o = zipClass.fileZip(targetFolderPath, saveFolderPath, saveFileName, string.Empty);
             // A non-zero procStatus from fileZip is turned into an IOException. chkSaveCloudData
             // reports it like any other upload failure.
             if (o.procStatus != 0)
@@ -603,7 +603,7 @@ namespace zentaLio.application.windsys
                         string[] errorInfo = new string[2];
                         errorInfo[0] = "servleturl:" + procurl.AbsoluteUri;
                         errorInfo[1] = "result:" + result;
-                        throw new FormApplicationException(4101, errorInfo);
+                        throw new FormApplicationException(4101, errorInfo, CLASS_NO, null);
                     }
                     else if (SEND_EXCEPTION_NG.Equals(result))
                     {
@@ -611,7 +611,7 @@ namespace zentaLio.application.windsys
                         string[] errorInfo = new string[2];
                         errorInfo[0] = "servleturl:" + procurl.AbsoluteUri;
                         errorInfo[1] = "result:" + result;
-                        throw new FormApplicationException(4102, errorInfo);
+                        throw new FormApplicationException(4102, errorInfo, CLASS_NO, null);
                     }
                     else if (SEND_AUTH_CANCEL.Equals(result))
                     {
@@ -619,7 +619,7 @@ namespace zentaLio.application.windsys
                         string[] errorInfo = new string[2];
                         errorInfo[0] = "servleturl:" + procurl.AbsoluteUri;
                         errorInfo[1] = "result:" + result;
-                        throw new FormApplicationException(6000, errorInfo);
+                        throw new FormApplicationException(6000, errorInfo, CLASS_NO, null);
                     }
                     else if (SEND_RESPONSE_NG.Equals(result))
                     {
@@ -627,7 +627,7 @@ namespace zentaLio.application.windsys
                         string[] errorInfo = new string[2];
                         errorInfo[0] = "servleturl:" + procurl.AbsoluteUri;
                         errorInfo[1] = "result:" + result;
-                        throw new FormApplicationException(5019, errorInfo);
+                        throw new FormApplicationException(5019, errorInfo, CLASS_NO, null);
                     }
                 }
                 catch (WebException sex)
@@ -1030,6 +1030,55 @@ namespace zentaLio.application.windsys
                     FormeGovLogger.writeExceptionMessage(this.GetType().Name, MethodBase.GetCurrentMethod().Name, ioe);
                 }
                 FormeGovLogger.writeEndMessage(this.GetType().Name, MethodBase.GetCurrentMethod().Name);
+            }
+        }
+
+        // 作業フォルダとファイルの操作は FileManageAppli の同じ処理を文字列のパスで呼び出す
+        private readonly FileManageAppli fileManageAppli = new FileManageAppli();
+
+        private void initialize(string identifier, string[] procIds)
+        {
+            fileManageAppli.initialize(identifier, procIds);
+            workFolderPath = AppliCommonUtility.CLIENT_WORK_FOLDER;
+        }
+
+        private string getWorkFolderPath(string identifier, string[] procIds, int index) => fileManageAppli.getWorkFolderPath(identifier, procIds, index);
+
+        private void copyFile(string srcPath, string destPath) => fileManageAppli.copyFile(FileInfoUtill.GetFileInfoInstance(srcPath), FileInfoUtill.GetFileInfoInstance(destPath));
+
+        private bool isExists(string path) => FileManageAppli.isExists(FileInfoUtill.GetFileInfoInstance(path));
+
+        private void createFolder(string folderPath) => FileManageAppli.createFolder(FileInfoUtill.GetFileInfoInstance(folderPath));
+
+        private XmlDocument parseFile(string path) => FileManageAppli.parseFile(FileInfoUtill.GetFileInfoInstance(path));
+
+        private XmlDocument parseConfInfo(string path) => FileManageAppli.parseConfInfo(FileInfoUtill.GetFileInfoInstance(path));
+
+        private XmlDocument parseAppliFile(string path) => FileManageAppli.parseAppliFile(FileInfoUtill.GetFileInfoInstance(path));
+
+        /// <summary>入力チェックファイルの読み込み（無い場合 2004、形式誤り 3006）</summary>
+        private XmlDocument parseInputCheckFile(string path)
+        {
+            try
+            {
+                return OperateDocument.parse(File.ReadAllText(path, Encoding.UTF8).Replace("\r\n", "\n"));
+            }
+            catch (Exception e) when (e is FileNotFoundException || e is DirectoryNotFoundException)
+            {
+                throw new FormApplicationException(2004, new string[] { "checkFilePath:" + path, "message:" + e.Message }, CLASS_NO, "045", e, nameof(this.parseInputCheckFile));
+            }
+            catch (XmlException e)
+            {
+                throw new FormApplicationException(3006, new string[] { "checkFilePath:" + path, "message:" + e.Message }, CLASS_NO, "046", e, nameof(this.parseInputCheckFile));
+            }
+        }
+
+        /// <summary>送信ファイルを「送信申請書プロパティセットＩＤ/ファイル名」で圧縮ファイルに追加する</summary>
+        private void pressFile(ZipArchive archive, string key, string[] names)
+        {
+            foreach (string name in names ?? new string[0])
+            {
+                archive.CreateEntryFromFile(name, key + "/" + Path.GetFileName(name));
             }
         }
     }

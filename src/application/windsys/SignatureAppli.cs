@@ -14,6 +14,7 @@ using System.Xml;
 using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
 using zentaLio.application.common;
+using zentaLio.application.minezo;
 using zentaLio.application.windsys.common;
 using System.Net.Http;
 

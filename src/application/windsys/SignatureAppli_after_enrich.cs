@@ -26,7 +26,7 @@ namespace zentaLio.application.windsys {
             string tmpDir = Path.Combine(AppliCommonUtility.CLIENT_WORK_FOLDER, "tmp");
             // Extraction goes into a shared "tmp" folder under the client work folder. Leftovers
             // from an earlier call would be scanned together with this archive.
-            ZipArchiveUtil.ExtractAll(filePath, tmpDir);
+            ZipArchiveUtil.ExtractAll(filePath, tmpDir, null);
 
             // zipファイルにディレクトリがあるかどうかを判定します。
             // windows，Linux両対応のため半角記号にこだわったコーディングになっています。
