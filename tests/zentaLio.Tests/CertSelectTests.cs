@@ -4,44 +4,17 @@ using Foundation;
 using UIKit;
 using zentaLio.shim;
 using Xunit;
+using static zentaLio.Tests.TestProgram;
 
 namespace zentaLio.Tests;
 
+[Collection(nameof(TestProgram))]
 public class CertSelectTests
 {
-    /// <summary>The program, started once as on a Mac (UIApplication.Main with its AppDelegate) and left running.</summary>
-    static readonly Lazy<NSObject> program = new(() =>
-    {
-        Assembly.SetEntryAssembly(typeof(App).Assembly);
-        using var launched = new ManualResetEventSlim();
-        EventHandler done = (_, _) => launched.Set();
-        UIApplication.Launched += done;
-        new Thread(() => UIApplication.Main(Array.Empty<string>(), null, typeof(AppDelegate))) { IsBackground = true }.Start();
-        Assert.True(launched.Wait(TimeSpan.FromSeconds(30)), "the program did not start");
-        UIApplication.Launched -= done;
-        return new NSObject();
-    });
-
-    static void OnMain(Action userAction) => program.Value.InvokeOnMainThread(userAction);
-
-    static T WaitFor<T>(Func<T> found)
-    {
-        for (var until = DateTime.Now.AddSeconds(30); DateTime.Now < until; Thread.Sleep(50))
-        {
-            T value = default;
-            OnMain(() => value = found());
-            if (value is not null && !value.Equals(false)) return value;
-        }
-        throw new TimeoutException();
-    }
-
-    static void Click(Button button) => ((IButtonController)button).SendClicked();
-
     [Fact]
     public void CardAndPinGiveTheCardsCertificateAndItsPkcs11()
     {
         var user = TestCard.UserCert;
-        _ = program.Value;
         var chosen = Task.Run(ShimMethods.CertSelectUI); // as ClientApi asks for the certificate to sign with
         var window = WaitFor(() => Popup.Current as PersonalCertSelectWindow);
         T Find<T>(string name) where T : Element => window.FindByName<T>(name);

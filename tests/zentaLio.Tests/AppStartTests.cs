@@ -1,0 +1,82 @@
+using System.Net;
+using CommunityToolkit.Maui.Views;
+using Foundation;
+using UIKit;
+using WebKit;
+using zentaLio.application.common;
+using zentaLio.shim;
+using Xunit;
+using static zentaLio.Tests.TestProgram;
+
+namespace zentaLio.Tests;
+
+[Collection(nameof(TestProgram))]
+public class AppStartTests
+{
+    static WKWebView WebView => WaitFor(() => Main.Instance?.GetWebBrowserEx()?.Handler?.PlatformView as WKWebView);
+
+    static string WaitForUrl(string part) => WaitFor(() => WebView.Url?.AbsoluteString is string u && u.Contains(part) ? u : null);
+
+    [Fact]
+    public void StartsOnThePortalAndSignsInThroughTheBrowserCallback()
+    {
+        Assert.All(new[] { AppliCommonUtility.CLIENT_MANAGE_SAVED_FOLDER, AppliCommonUtility.CLIENT_WORK_FOLDER, AppliCommonUtility.CLIENT_LOG_FOLDER },
+            d => Assert.True(Directory.Exists(d), d));
+        Assert.IsType<dalraRenWebView>(WebView);
+        Assert.StartsWith(PortalUrl + "/recept/client-startup2/initsession", WaitForUrl("initsession"));
+
+        // the sign-in start opens the browser on accept/{key}; the test plays the browser and the user
+        var accept = WaitFor(() => { lock (OpenedInBrowser) return OpenedInBrowser.FirstOrDefault(u => u.Contains("/client-startup2/accept/")); });
+        using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        var signedIn = browser.GetAsync(accept).Result;
+        Assert.Equal(HttpStatusCode.Redirect, signedIn.StatusCode);
+        Assert.StartsWith("zentalio://", signedIn.Headers.Location.OriginalString);
+
+        Assert.True(UIApplication.SharedApplication.OpenUrl(new NSUrl(signedIn.Headers.Location.OriginalString)));
+        Assert.StartsWith(PortalUrl + "/recept/startup/", WaitForUrl("/recept/startup/"));
+    }
+
+    [Theory]
+    [InlineData(HttpStatusCode.OK, null)]
+    [InlineData(HttpStatusCode.Unauthorized, typeof(LoginForm))]
+    [InlineData(HttpStatusCode.ProxyAuthenticationRequired, typeof(ProxyAuthForm))]
+    public void ApCheckGoesOnOrAsksForCredentials(HttpStatusCode answer, Type form)
+    {
+        using var ap = new HttpListener();
+        var url = $"http://127.0.0.1:{new Random().Next(20000, 60000)}/recept";
+        ap.Prefixes.Add(url + "/");
+        ap.Start();
+        var heads = 0;
+        _ = Task.Run(async () =>
+        {
+            while (ap.IsListening)
+            {
+                var ctx = await ap.GetContextAsync();
+                if (ctx.Request.HttpMethod == "HEAD") heads++;
+                ctx.Response.StatusCode = ctx.Request.HttpMethod == "HEAD" ? (int)answer : 200;
+                if (answer == HttpStatusCode.Unauthorized) ctx.Response.AddHeader("WWW-Authenticate", "Basic realm=\"ap\"");
+                if (answer == HttpStatusCode.ProxyAuthenticationRequired) ctx.Response.AddHeader("Proxy-Authenticate", "Basic realm=\"proxy\"");
+                ctx.Response.Close();
+            }
+        });
+        var target = Main.TargetUrl;
+        try
+        {
+            Main.TargetUrl = url;
+            OnMain(() => Main.Instance.NavigateToUrl(url + "/startup/"));
+            if (form == null)
+            {
+                WaitForUrl(url + "/startup/");
+                Assert.Equal(1, heads);
+                return;
+            }
+            var popup = WaitFor(() => Popup.Current);
+            Assert.IsType(form, popup);
+            OnMain(() => ((Popup<UIResult>)popup).CloseAsync(UIResult.Canceled));
+        }
+        finally
+        {
+            Main.TargetUrl = target;
+        }
+    }
+}
