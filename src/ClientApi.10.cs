@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 using zentaLio.bean;
 using System.Xml;
 using zentaLio.application.windsys.common;
+using zentaLio.application.minezo;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -36,8 +37,7 @@ namespace zentaLio
             string applyFormFileName,
             string deleteFormProcId,
             string deleteFormFileName,
-            string addCopiedFormFlag,
-            out string methodName)
+            string addCopiedFormFlag)
         {
             //署名グループ開封時、申請入力画面遷移前からCLIENT_WORK_IMPL_PATHにファイルを残しているのでそのファイルを削除
             var output = new ReturnValues();
@@ -125,29 +125,6 @@ namespace zentaLio
         }
 
 
-        /// <summary>
-        /// ApplyImplForm.jsの自動保存処理のインターバル処理で呼出される「部分署名グループ申請のフォーム削除(登録済フォーム)ブロック削除処理」のAPIです。
-        /// </summary>
-        /// <param name="identifier">セッションID</param>
-        /// <param name="deleteFormProcId">削除対象のformがグループの場合のグループのprocIdを設定します。</param>
-        /// <param name="applyFormProcId">「フォーム削除」処理を実施しフォーム選択角丸画面に遷移いただく際に、遷移ボタンにセットしたprocId属性値（手続き処理ID）を設定します。</param>
-        /// <param name="applyFormFileName">「フォーム削除」処理を実施しフォーム選択角丸画面に遷移いただく際に、遷移ボタンにセットしたform-param属性値（遷移するフォームのファイル名）を設定します。</param>
-        /// <remarks>戻り値は「0」:正常終了、「-1」:異常終了です。</remarks>
-        public ReturnValues F3egclXMLDataAppli_deleteFormPartSignForGroupApply(string identifier,
-            string deleteFormProcId,
-            string applyFormProcId,
-            string applyFormFileName,
-            out string methodName)
-        {
-
-            // 削除対象のフォームのメモリ情報を取得する(基となるフォームのプロセス情報取得)
-            methodName = "F3egclXMLDataAppli_deleteFormPartSignForGroupApply";
-            // methodName is set above and is then overwritten through the out parameter, so
-            // callers see the name reported by the inner call.
-            var output = this.deleteFormPartSignForGroupApply(identifier, deleteFormProcId, applyFormProcId, applyFormFileName, this.applyInfoBeanList, out methodName);
-            return output;
-        }
-
 
         /// <summary>
         /// 申請データを保存し、一時中断を行います。
@@ -162,7 +139,7 @@ namespace zentaLio
         /// <param name="groupProcName"> グループ手続名</param>
         /// <returns>戻り値は「0」:正常終了、「-1」:異常終了です。</returns>
         /// <remarks>戻り値は「0」:正常終了、「-1」:異常終了です。</remarks>
-        public ReturnValues F3egclFileManageAppli_SaveAndStopPartSignGroup(string identifier,
+        public ReturnValues saveandstop(string identifier,
             string appDataName,
             string applyFormProcId,
             string applyFormFileName,
@@ -370,7 +347,7 @@ namespace zentaLio
         /// 申請データ一時保存ファイルを読み込みます。
         /// </summary>
         /// <param name="identifier">セッションID</param>
-        public ReturnValues F3egclFileManageAppli_importAppliData(string identifier, string fileName, string noticeSubId, string procType, string keycloakId, string groupId, out string methodName)
+        public ReturnValues importAppliDataGroup(string fileName, string procType, string groupId, string noticeSubId, string keycloakId, out string methodName)
         {
             methodName = "F3egclFileManageAppli_importAppliData";
 
@@ -689,7 +666,7 @@ namespace zentaLio
         /// <param name="signProcIdListStr">「:::」区切りの文字列で処理ID文字列を格納</param>
         /// <param name="signFlag">「1」:署名+送信、「0」:送信</param>
         /// <remarks>戻り値は「0」:正常終了、「-1」:異常終了です。</remarks>
-        public ReturnValues F3egclFileManageAppli_SignAndSendPartSignGroup(string identifier,
+        public ReturnValues signAndSend(string identifier,
             string procIdListStr,
             string signProcIdListStr,
             string signFlag,

@@ -1,8 +1,7 @@
 using zentaLio.application.common;
-using zentaLio.application.signature;
 using zentaLio.application.windsys;
+using zentaLio.application.minezo;
 using zentaLio.bean;
-using zentaLio.exceptions;
 using zentaLio.Properties;
 using System;
 using System.Collections;
@@ -396,9 +395,9 @@ namespace zentaLio
         /// <summary>
         /// F3egclTagConfCheck_tagConfCheckメソッド
         /// </summary>
-        public ReturnValues F3egclTagConfCheck_tagConfCheck(string identifier)
+        public ReturnValues F3egclTagConfCheck_tagConfCheckPartSignGroup(string identifier)
         {
-            string methodName = "F3egclTagConfCheck_tagConfCheck";
+            string methodName = "F3egclTagConfCheck_tagConfCheckPartSignGroup";
             IDictionary errors = new Dictionary<string, string[][]>();
             List<ApplyInfoBean> ApplyInfoBeanList = applyInfoBeanList.Where(x => x.actionType.Equals("1") || x.actionType.Equals("2")).ToList();
 
@@ -474,7 +473,7 @@ namespace zentaLio
             // The current form data is saved first so that the loaded file reflects the latest
             // entries before the destination fields are set. A negative result aborts without
             // editing.
-            if (F3egclXMLDataAppli_saveAppliData(identifier, fabFormProcId, applyFormFileName, false) < 0)
+            if (F3egclXMLDataAppli_saveAppliData(identifier, fabFormProcId, applyFormFileName, false).procStatus < 0)
             {
                 return new ReturnValues(-1, (int)ErrorNo._4001, ReturnValues.LOG_LEVEL_FATAL, "saveAppliData", null, null);
             }

@@ -1,7 +1,7 @@
 using zentaLio.application.common;
 using zentaLio.application.windsys;
-using zentaLio.application.windsys.attachedfile;
 using zentaLio.application.windsys.common;
+using zentaLio.application.minezo;
 using zentaLio.bean;
 using System;
 using System.Collections.Generic;
@@ -309,7 +309,7 @@ namespace zentaLio
                         // Earlier deletions are not rolled back.
                         foreach (var item in this.splitStringToList(deleteFormProcIdListStr, separator, StringSplitOptions.None))
                         {
-                            if (this.F3egclXMLDataAppli_deleteFormPartSign(identifier, item, null, null) != ReturnValues.RET_SUCCESS)
+                            if (this.F3egclXMLDataAppli_deleteFormPartSign(identifier, item, null, null).procStatus != ReturnValues.RET_SUCCESS)
                             {
                                 methodName = "F3egclXMLDataAppli_deleteFormPartSign";
                                 return;
@@ -699,7 +699,7 @@ namespace zentaLio
         /// <param name="mappingXMLDoc">マッピング済みXMLドキュメント</param>
         /// <param name="structureXMLDoc">データ構造ファイル</param>
         /// <param name="repeatXMLDoc">繰返し構造ファイル</param>
-        public void F3egclXMLDataAppli_XMLDataSetUI(string xmlDoc, string mappingXMLDoc, string structureXMLDoc, string repeatXMLDoc)
+        public void F3egclXMLDataAppli_setXMLFormInfo(string xmlDoc, string mappingXMLDoc, string structureXMLDoc, string repeatXMLDoc)
         {
             XMLDataAppli xmlClass_ = new XMLDataAppli();
             string methodName = "setXMLFormInfo";

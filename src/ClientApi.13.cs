@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using zentaLio.application.windsys;
+using zentaLio.application.minezo;
 
 namespace zentaLio
 {
@@ -73,7 +74,7 @@ namespace zentaLio
                 methodName = "F3egclInitAppli_tagMapping";
                 // The mapping is built against applyFormProcId and applyFormFileName, the copy
                 // source, and not nextApplyFormFileName.
-                returnValues = F3egclInitAppli_tagMapping(identifier, applyFormProcId, applyFormFileName, tagMappingFileName);
+                returnValues = new ReturnValues(F3egclInitAppli_tagMapping(identifier, applyFormProcId, applyFormFileName, tagMappingFileName));
 
                 if (returnValues.procStatus != OK)
                 {
@@ -88,13 +89,12 @@ namespace zentaLio
             catch (Exception e)
             {
                 //予期せぬエラー処理
-                var fae = new FormApplicationException(null, 9020, string.Empty, CLASS_NO, @callMethod, e, false);
+                var fae = new FormApplicationException(9020, string.Empty, CLASS_NO, string.Empty, e, method: @callMethod);
                 // This ReturnValues is built but never returned, because the exception below ends
                 // the method. The caller receives the thrown FormApplicationException and not a
                 // result object.
                 returnValues = new ReturnValues(ERROR, ErrorCode.ERROR_E9020_LEVEL, LOG_LEVEL_FATAL, MESSAGE_EXCEPTION + e.Message, fae, null);
-                var logger = new FormeGovLogger();
-                logger.writeLog("systemErrorLog", fae, ""); // 共通ログ出力
+                FormeGovLogger.writeExceptionMessage(GetType().Name, @callMethod, fae); // 共通ログ出力
                 throw fae;
             }
         }
@@ -142,10 +142,9 @@ namespace zentaLio
             catch (Exception e)
             {
                 //予期せぬエラー処理
-                var fae = new FormApplicationException(null, 9020, string.Empty, CLASS_NO, @callMethod, e, false);
+                var fae = new FormApplicationException(9020, string.Empty, CLASS_NO, string.Empty, e, method: @callMethod);
                 returnValues = new ReturnValues(ERROR, ErrorCode.ERROR_E9020_LEVEL, LOG_LEVEL_FATAL, MESSAGE_EXCEPTION + e.Message, fae, null);
-                var logger = new FormeGovLogger();
-                logger.writeLog("systemErrorLog", fae, ""); // 共通ログ出力
+                FormeGovLogger.writeExceptionMessage(GetType().Name, @callMethod, fae); // 共通ログ出力
                 throw fae;
             }
         }
@@ -192,10 +191,9 @@ namespace zentaLio
             catch (Exception e)
             {
                 //予期せぬエラー処理
-                var fae = new FormApplicationException(null, 9020, string.Empty, CLASS_NO, @callMethod, e, false);
+                var fae = new FormApplicationException(9020, string.Empty, CLASS_NO, string.Empty, e, method: @callMethod);
                 returnValues = new ReturnValues(ERROR, ErrorCode.ERROR_E9020_LEVEL, LOG_LEVEL_FATAL, MESSAGE_EXCEPTION + e.Message, fae, null);
-                var logger = new FormeGovLogger();
-                logger.writeLog("systemErrorLog", fae, ""); // 共通ログ出力
+                FormeGovLogger.writeExceptionMessage(GetType().Name, @callMethod, fae); // 共通ログ出力
                 throw fae;
             }
         }
@@ -308,10 +306,9 @@ namespace zentaLio
             catch (Exception e)
             {
                 //予期せぬエラー処理
-                var fae = new FormApplicationException(null, 9020, string.Empty, CLASS_NO, @callMethod, e, false);
+                var fae = new FormApplicationException(9020, string.Empty, CLASS_NO, string.Empty, e, method: @callMethod);
                 returnValues = new ReturnValues(ERROR, ErrorCode.ERROR_E9020_LEVEL, LOG_LEVEL_FATAL, MESSAGE_EXCEPTION + e.Message, fae, null);
-                var logger = new FormeGovLogger();
-                logger.writeLog("systemErrorLog", fae, ""); // 共通ログ出力
+                FormeGovLogger.writeExceptionMessage(GetType().Name, @callMethod, fae); // 共通ログ出力
                 throw fae;
             }
         }
@@ -359,10 +356,9 @@ namespace zentaLio
             catch (Exception e)
             {
                 //予期せぬエラー処理
-                var fae = new FormApplicationException(null, 9020, string.Empty, CLASS_NO, MethodBase.GetCurrentMethod().Name, e, false);
+                var fae = new FormApplicationException(9020, string.Empty, CLASS_NO, string.Empty, e, method: MethodBase.GetCurrentMethod().Name);
                 returnValues = new ReturnValues(ERROR, ErrorCode.ERROR_E9020_LEVEL, LOG_LEVEL_FATAL, MESSAGE_EXCEPTION + e.Message, fae, null);
-                var logger = new FormeGovLogger();
-                logger.writeLog("systemErrorLog", fae, ""); // 共通ログ出力
+                FormeGovLogger.writeExceptionMessage(GetType().Name, MethodBase.GetCurrentMethod().Name, fae); // 共通ログ出力
                 throw fae;
             }
         }
@@ -458,10 +454,9 @@ namespace zentaLio
             catch (Exception e)
             {
                 //予期せぬエラー処理
-                var fae = new FormApplicationException(null, 9020, string.Empty, CLASS_NO, @callMethod, e, false);
+                var fae = new FormApplicationException(9020, string.Empty, CLASS_NO, string.Empty, e, method: @callMethod);
                 returnValues = new ReturnValues(ERROR, ErrorCode.ERROR_E9020_LEVEL, LOG_LEVEL_FATAL, MESSAGE_EXCEPTION + e.Message, fae, null);
-                var logger = new FormeGovLogger();
-                logger.writeLog("systemErrorLog", fae, ""); // 共通ログ出力
+                FormeGovLogger.writeExceptionMessage(GetType().Name, @callMethod, fae); // 共通ログ出力
                 throw fae;
             }
         }
@@ -474,12 +469,12 @@ namespace zentaLio
         /// <param name="applyFormProcId">手続ＩＤ</param>
         /// <param name="applyFormFileName">申請フォーマットファイル名</param>
         /// <returns>処理結果情報</returns>
-        public ReturnValues F3egclXMLDataAppli_deleteForm(string identifier, string deleteFormProcId, string applyFormProcId, string applyFormFileName = null)
+        public ReturnValues F3egclXMLDataAppli_deleteFormPartSign(string identifier, string deleteFormProcId, string applyFormProcId, string applyFormFileName = null)
         {
             // Overload that removes a whole application row by deleting the procedure's folder. An
             // empty applyFormProcId skips saving the screen values.
             ReturnValues returnValues = null;
-            string methodName = "F3egclXMLDataAppli_deleteForm";
+            string methodName = "F3egclXMLDataAppli_deleteFormPartSign";
             string callMethod = MethodBase.GetCurrentMethod().Name;
 
             try
@@ -520,10 +515,9 @@ namespace zentaLio
             catch (Exception e)
             {
                 //予期せぬエラー処理
-                var fae = new FormApplicationException(null, 9020, string.Empty, CLASS_NO, @callMethod, e, false);
+                var fae = new FormApplicationException(9020, string.Empty, CLASS_NO, string.Empty, e, method: @callMethod);
                 returnValues = new ReturnValues(ERROR, ErrorCode.ERROR_E9020_LEVEL, LOG_LEVEL_FATAL, MESSAGE_EXCEPTION + e.Message, fae, null);
-                var logger = new FormeGovLogger();
-                logger.writeLog("systemErrorLog", fae, ""); // 共通ログ出力
+                FormeGovLogger.writeExceptionMessage(GetType().Name, @callMethod, fae); // 共通ログ出力
                 throw fae;
             }
         }
@@ -567,10 +561,9 @@ namespace zentaLio
             catch (Exception e)
             {
                 //予期せぬエラー処理
-                var fae = new FormApplicationException(null, 9020, string.Empty, CLASS_NO, @callMethod, e, false);
+                var fae = new FormApplicationException(9020, string.Empty, CLASS_NO, string.Empty, e, method: @callMethod);
                 returnValues = new ReturnValues(ERROR, ErrorCode.ERROR_E9020_LEVEL, LOG_LEVEL_FATAL, MESSAGE_EXCEPTION + e.Message, fae, null);
-                var logger = new FormeGovLogger();
-                logger.writeLog("systemErrorLog", fae, ""); // 共通ログ出力
+                FormeGovLogger.writeExceptionMessage(GetType().Name, @callMethod, fae); // 共通ログ出力
                 throw fae;
             }
         }
@@ -666,10 +659,9 @@ namespace zentaLio
             catch (Exception e)
             {
                 //予期せぬエラー処理
-                var fae = new FormApplicationException(null, 9020, string.Empty, CLASS_NO, @callMethod, e, false);
+                var fae = new FormApplicationException(9020, string.Empty, CLASS_NO, string.Empty, e, method: @callMethod);
                 returnValues = new ReturnValues(ERROR, ErrorCode.ERROR_E9020_LEVEL, LOG_LEVEL_FATAL, MESSAGE_EXCEPTION + e.Message, fae, null);
-                var logger = new FormeGovLogger();
-                logger.writeLog("systemErrorLog", fae, ""); // 共通ログ出力
+                FormeGovLogger.writeExceptionMessage(GetType().Name, @callMethod, fae); // 共通ログ出力
                 throw fae;
             }
         }

@@ -8,79 +8,19 @@ using System.Text;
 using System.Xml.Linq;
 using zentaLio.application.common;
 using zentaLio.application.windsys;
+using zentaLio.application.minezo;
 using zentaLio.bean;
 using zentaLio.shim;
 
 namespace zentaLio {
     public partial class ClientApi {
 
-        public int F3egclPostProcessAppli_restoreAppliData(string identifier) {
-            FormeGovLogger.writeStartInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
-            try {
-                return ActionAppli(() => {
-                    methodName = "restoreAppliData";
-                    return postProcessAppli.restoreAppliData(identifier);
-                });
-            } finally {
-                FormeGovLogger.writeEndInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
-            }
-        }
-
-        /// <summary>
-        /// The removeFormswork result replaces the result of deleteApplication, so a
-        /// deleteApplication failure goes unnoticed when the flag is true. Convert.ToBoolean throws
-        /// on a value that is not "True" or "False".
-        /// </summary>
-        public int F3egclPostProcessAppli_deleteAppliData(string identifierId, string workDeleteFlag) {
-            FormeGovLogger.writeStartInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
-            try {
-                return ActionAppli(() => {
-                    methodName = "deleteApplication";
-
-                    IWebBrowserEx webBrowser = this.webBrowser;
-
-                    ShowProcessingWaitDialog(webBrowser);
-
-                    try {
-                        methodName = "deleteApplication";
-                        var processAppli = new PostProcessAppli();
-                        ReturnValues returnValues = processAppli.deleteApplication(identifierId);
-
-                        //#10860対応 #10900対　添付書類一時保存フォルダ削除追加
-                        if (Convert.ToBoolean(workDeleteFlag)) {
-                            methodName = "deleteApplication";
-                            returnValues = processAppli.removeFormswork(identifierId);
-                        }
-
-                        if (returnValues.procStatus != 0) {
-                            return returnValues;
-                        }
-
-                        //署名付添付ファイル削除処理
-                        methodName = "savedAttachedFileDelete";
-                        returnValues = savedAttachedFileDelete(ref webBrowser);
-
-                        if (returnValues.procStatus != 0) {
-                            return returnValues;
-                        }
-
-                        return returnValues;
-                    } finally {
-                        // The wait dialog is hidden on every exit path, including early returns.
-                        HideProcessingWaitDialog(webBrowser);
-                    }
-                });
-            } finally {
-                FormeGovLogger.writeEndInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
-            }
-        }
-
         public int AddAttachedFile_selectFile(int index) {
             FormeGovLogger.writeStartInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
             try {
                 return ActionAppli(() => {
                     methodName = "AddAttachedFile_selectFile";
-                    return CallWindows(() => { return attachedDocAppli.selectFile(index); }, webBrowser);
+                    return CallWindows(() => { return AddAttachedFile_Click(index); }, webBrowser);
                 });
             } finally {
                 FormeGovLogger.writeEndInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
@@ -91,70 +31,12 @@ namespace zentaLio {
             dragAndDropAppli.dragEnter(index);
         }
 
-        public int AddAttachedFile_Drop(int index) {
-            FormeGovLogger.writeStartInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
-            try {
-                return ActionAppli(() => {
-                    methodName = "AddAttachedFile_drop";
-                    return CallWindows(() => { return dragAndDropAppli.drop(index); }, webBrowser);
-                });
-            } finally {
-                FormeGovLogger.writeEndInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
-            }
-        }
-
         public int AddAttachedFile_Dorp(string filePath) {
             FormeGovLogger.writeStartInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
             try {
                 return ActionAppli(() => {
                     methodName = "AddAttachedFile_drop";
-                    return CallWindows(() => { return dragAndDropAppli.drop(filePath); }, webBrowser);
-                });
-            } finally {
-                FormeGovLogger.writeEndInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
-            }
-        }
-
-        public int OfficialDocumentDownload_FileDownloadAll(string arriveId) {
-            FormeGovLogger.writeStartInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
-            try {
-                return ActionAppli(() => {
-                    methodName = "OfficialDocumentDownload_FileDownloadAll";
-
-                    #region 公文書DL処理
-                    methodName = "downloadOfficialDocFile";
-                    {
-                        ReturnValues returnValues = officialDocumentMng.downloadOfficialDocFile(arriveId);
-                        if (returnValues.procStatus != 0) {
-                            return returnValues;
-                        }
-                    }
-                    #endregion
-
-                    return new ReturnValues();
-                });
-            } finally {
-                FormeGovLogger.writeEndInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
-            }
-        }
-
-        public int OfficialDocumentDownload_FileDownload(string arriveId, int noticeSubId) {
-            FormeGovLogger.writeStartInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);
-            try {
-                return ActionAppli(() => {
-                    methodName = "OfficialDocumentDownload_FileDownload";
-
-                    #region 公文書DL処理
-                    methodName = "downloadOfficialDocFile";
-                    {
-                        ReturnValues returnValues = officialDocumentMng.downloadOfficialDocFile(arriveId, noticeSubId);
-                        if (returnValues.procStatus != 0) {
-                            return returnValues;
-                        }
-                    }
-                    #endregion
-
-                    return new ReturnValues();
+                    return CallWindows(() => { return OnDrop(filePath); }, webBrowser);
                 });
             } finally {
                 FormeGovLogger.writeEndInfo(GetType().Name, MethodBase.GetCurrentMethod().Name);

@@ -13,68 +13,19 @@ using zentaLio.application.windsys;
 using System.Globalization;
 using zentaLio.application.windsys.common;
 using log4net;
-using zentaLio.application.module;
 using System.Security.Cryptography.Xml;
 using System.Web;
 using zentaLio.bean;
-using zentaLio.bean.kengen;
 using zentaLio.shim;
-using static zentaLio.application.W3cPass.W3cPassUtility;
 using System.Text.Json;
 using System.IO.Compression;
 using System.Linq;
 using System.Collections;
-using zentaLio.bean.signingsystem;
 
 namespace zentaLio
 {
     public partial class ClientApi
     {
-        public int PostOfficialDocumentDownload_FileDownloadAll(string ministryMessageId, string postGroupId, string ministryId)
-        {
-            FormeGovLogger.writeStartInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod().Name);
-
-            try
-            {
-                return ActionAppli(() =>
-                {
-                    var result = PostSendHttpRequestAll(Resources.pastServiceForConnect, ministryMessageId, postGroupId, ministryId,AppliCommonUtility.GetOfficialDocumentPath());
-                    if(result.procStatus != 0)
-                    {
-                        return result;
-                    }
-
-                    return new ReturnValues(Constant.NUMBER_ZERO, Constant.NUMBER_ZERO, string.Empty, string.Empty, null, null);
-                });
-            }
-            finally
-            {
-                FormeGovLogger.writeEndInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-            }
-        }
-        public int PostOfficialDocumentDownload_FileDownload(string ministryMessageId, string postId)
-        {
-            FormeGovLogger.writeStartInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-
-            try
-            {
-                return ActionAppli(() =>
-                {
-                    var result = PostSendHttpDownload(Resources.pastServiceForConnect, ministryMessageId, postId, AppliCommonUtility.GetOfficialDocumentPath());
-                    if (result.procStatus != 0)
-                    {
-                        return result;
-                    }
-
-                    return new ReturnValues(Constant.NUMBER_ZERO, Constant.NUMBER_ZERO, string.Empty, string.Empty, null, null);
-                });
-            }
-            finally
-            {
-                FormeGovLogger.writeEndInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-            }
-        }
-
         private ReturnValues PostSendHttpRequestAll(string url, string ministryMessageId, string postGroupId, string ministryId, string savePath)
         {
             var postData = $"ministryMessageId={ministryMessageId}&postGroupId={postGroupId}&ministryId={ministryId}";
@@ -323,192 +274,6 @@ namespace zentaLio
             }
             return Path.GetFullPath(targetPath).StartsWith(basePath, StringComparison.Ordinal);
         }
-        /// <summary>
-        /// Level3-egcl-ReflectSuspendProcInfoClass
-        ///（Level3-egcl-休止手続情報更新クラス）
-        /// 休止手続情報を取得して更新API、中断通数-メール配信間隔更新API、新着メッセージ通知API、受付処理フラグ更新API。
-        /// 
-        /// </summary>
-        /// <returns></returns>
-        ///
-        /// F3egclReflectSuspendProcInfoClass_reflectSuspendProcInfo
-        ///
-        /// $bindable
-        ///
-        public int F3egclReflectSuspendProcInfoClass_reflectSuspendProcInfo(string pageNumber, string displayedResults, string keycloakId)
-        {
-            FormeGovLogger.writeStartInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-
-            try
-            {
-                return ActionAppli(() =>
-                {
-                    Debug.WriteLine("ClientApi#F3egclReflectSuspendProcInfoClass_reflectSuspendProcInfo called.");
-                    var result = new ReflectSuspendProcInfoClass().reflectSuspendProcInfo(pageNumber, displayedResults, keycloakId);
-                    return result;
-                });
-            }
-            finally
-            {
-                FormeGovLogger.writeEndInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-            }
-        }
-        /// <summary>
-        /// Level3-egcl-ProcessAppli
-        ///（Level3-egcl-手続き申請API）
-        /// 申請手続き申請APIの内、メッセージデータ削除APIより呼出し、届出手続き及び記入例フォルダ削除。
-        /// 
-        /// </summary>
-        /// <param name="identifier">識別子</param>
-        /// <returns></returns>
-
-        public int F3egclPostProcessAppli_deleteWorkData(string identifier)
-        {
-            FormeGovLogger.writeStartInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-
-            try
-            {
-                return ActionAppli(() =>
-                {
-                    Debug.WriteLine("ClientApi#F3egclPostProcessAppli_deleteWorkData called.");
-                    return new PostProcessAppli().deleteWorkData(identifier);
-                });
-            }
-            finally
-            {
-                FormeGovLogger.writeEndInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-
-            }
-        }
-
-        /// <summary>
-        ////Level3-egcl-SignatureAppli
-        ///（Level3-egcl-署名処理APItype2）
-        /// 入力必須エラーチェック
-        /// 
-        /// </summary>
-        /// <returns></returns>
-
-        public string? F3egclSignatureAppli_checkInputItem(string? identifier)
-        {
-
-            FormeGovLogger.writeStartInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-            try
-            {
-                return (string?)ActionAppli2(() =>
-                {
-                    Debug.WriteLine("ClientApi#F3egclSignatureAppli_checkInputItem called.");
-                    return new SignatureAppli().CheckInputItemAppliSign(identifier);
-                });
-            }
-            finally
-            {
-                FormeGovLogger.writeEndInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-
-            }
-
-        }
-
-        /// <summary>
-        ////Level3-egcl-TagConfCheck
-        ///（Level3-egcl-タグ構成チェック）
-        /// タグ構成チェック
-        /// </summary>
-        /// <returns></returns>
-        public string? F3egclTagConfCheck_tagConfCheck(string? identifier)
-        {
-
-            FormeGovLogger.writeStartInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-            try
-            {
-                return (string?)ActionAppli2(() =>
-                {
-                    Debug.WriteLine("ClientApi#TagConfCheck called.");
-                    return new TagConfCheck().checkTagStructure(identifier);
-                });
-            }
-            finally
-            {
-                FormeGovLogger.writeEndInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-
-            }
-
-        }
-
-        /// <summary>
-        ///Level3-egcl-FileManageAppli
-        ///（Level3-egcl-ファイル取扱い）
-        ///　申請データファイルインポートAPI。
-        /// 
-        /// </summary>
-        ///
-        ///変数宣言
-        ///処理フロー開始
-        ///イベントハンドラにて、パラメータファイル名から、ファイル情報を取得
-        ///識別子を設定手続き申請画面.xmlデータ初期化
-        ///申請データファイルインポートAPI共通
-        ///正常終了
-        ///戻り値＝ 1
-        ///以上
-        ///処理フロー終了
-        public int F3egclFileManageAppli_importAppliData(string fileName, string procType, string groupId, string noticeSubId, string keycloakId)
-        {
-            FormeGovLogger.writeStartInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-
-            try
-            {
-                return ActionAppli(() =>
-                {
-                    Debug.WriteLine("ClientApi#F3egclFileManageAppli_importAppliData called.");
-                    return new FileManageAppli().importAppliData(fileName, procType, groupId, noticeSubId, keycloakId);
-                });
-            }
-            finally
-            {
-                FormeGovLogger.writeEndInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-            }
-        }
-
-
-        /// <summary>
-        ///Level3-egcl-XMLDataAppli
-        ///（Level3-egcl-XMLデータ取扱い処理）
-        ///　申請／届出一覧取得API。
-        /// 
-        /// </summary>
-        ///
-        ///引数：identifier String
-        ///引数：procId String
-        ///(戻り値)一覧取得結果
-        ///コンテキストからJSが正常に取得できなかった場合
-        ///処理フロー開始
-        ///(変) conFormProcIdList Arraylist　＜procDocumentDataBean＞     引数の構成情報リスト
-        ///(変) conFormProcId		   String	                                 引数の手続書類実施手続識別名称
-        ///(変) formProcIdList		   Arraylist＜procDocumentDataBean＞          該当手続データ情報
-        ///構成情報XMLデータからフォーム手続き識別名称と必須を取得して、
-        ///手続情報配列　リストに返す。
-        ///申請者の識別情報と、申請者情報関連添付情報を取得しTrue場合、
-        ///メッセージデータ保存名を取得して、データ配列　リストに返す。
-        ///戻り値＝formProcIdList
-        ///以上
-        ///処理フロー終了
-        public int F3egclXMLDataAppli_getApplyList(string identifier, string? procId)
-        {
-            FormeGovLogger.writeStartInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-
-            try
-            {
-                return ActionAppli(() =>
-                {
-                    Debug.WriteLine("ClientApi#F3egclXMLDataAppli_getApplyList called.");
-                    return new XMLDataAppli().getApplyList(identifier, procId);
-                });
-            }
-            finally
-            {
-                FormeGovLogger.writeEndInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod()!.Name);
-            }
-        }
         private List<string> splitStringToList(string target, string[] separator, StringSplitOptions option)
         {
             return [.. target.Split(separator, option)];
@@ -686,7 +451,7 @@ namespace zentaLio
                 return ActionAppli(() =>
                 {
                     Debug.WriteLine("ClientApi#F3egclXMLDataAppli_userVerificationSignAndSave called.");
-                    return new XMLDataAppli().userVerificationSignAndSave(F3egclXMLDataAppli_SelectCertificateUI, lastName, firstName, birthdate, yearNo);
+                    return userVerificationSignAndSave(lastName, firstName, yearNo, birthdate);
                 });
             }
             finally
@@ -707,11 +472,7 @@ namespace zentaLio
 
             try
             {
-                return ActionAppli(() =>
-                {
-                    Debug.WriteLine("ClientApi#F3egclXMLDataAppli_SelectCertificateUI called.");
-                    return selectCertificateUI();
-                });
+                return ActionAppli(selectCertificateUIAction);
             }
             finally
             {
@@ -734,7 +495,7 @@ namespace zentaLio
                 return ActionAppli(() =>
                 {
                     Debug.WriteLine("ClientApi#F3egclSignatureAppli_UrlExistsCheck called.");
-                    return new SignatureAppli().UrlExistsCheck(Url);
+                    return UrlExistsCheck(Url);
                 });
             }
             finally
@@ -826,7 +587,7 @@ namespace zentaLio
             );
             try
             {
-                return ActionAppli(() => new InitAppli().initAppliPartSignGroup(controlType, procType, identifier, procId, procFabFormFileName, applyFormProcId, applyFormFileName, applyFormFileNameListStr, appliListStr, addSignFlag, addFormProcIdListStr, deleteFormProcIdListStr));
+                return ActionAppli(() => initAppliPartSignGroup(addSignFlag, appliListStr, procType, controlType, identifier, procId, procFabFormFileName, applyFormFileNameListStr, applyFormProcId, applyFormFileName, addFormProcIdListStr, deleteFormProcIdListStr));
             }
             finally
             {
@@ -862,7 +623,7 @@ namespace zentaLio
                 return ActionAppli(() =>
                 {
                     Debug.WriteLine("ClientApi#F3egclInitAppli_restartLogin called.");
-                    return new InitAppli().restartLogin(url);
+                    return restartLogin(url);
                 });
             }
             finally
@@ -902,7 +663,7 @@ namespace zentaLio
                 return ActionAppli(() =>
                 {
                     Debug.WriteLine("ClientApi#F3egclFileManageAppli_AppendAttachedAttributePartSignGroup called.");
-                    return new FileManageAppli().appendAttachedAttributePartSignGroup(identifier, fabFormProcId, fabFormFileName, attachedLastIndex);
+                    return appendAttachedAttributePartSignGroup(identifier, fabFormProcId, fabFormFileName, attachedLastIndex);
                 });
             }
             finally
@@ -944,7 +705,7 @@ namespace zentaLio
                 return ActionAppli(() =>
                 {
                     Debug.WriteLine("ClientApi#F3egclFileManageAppli_AppendAttachedAttributePartSignForGroupApply called.");
-                    return new FileManageAppli().appendAttachedAttributePartSignForGroupApply(identifier, procId, attachedLastIndex);
+                    return appendAttachedAttributePartSignForGroupApply(identifier, attachedLastIndex, procId);
                 });
             }
             finally

@@ -11,201 +11,6 @@ namespace zentaLio
     public partial class ClientApi
     {
         /// <summary>
-        /// 一部署名グループの申請からフォームを削除する。
-        /// </summary>
-        /// <param name="identifier">identifier</param>
-        public int F3egclXMLDataAppli_deleteFormPartSignGroup(string identifier, string applyFormProcId, string applyFormFileName
-            , string deleteFormProcId, string deleteFormFileName, string addCopiedFormFlag)
-        {
-            string cname1 = this.GetType().Name;
-            string methodName1 = System.Reflection.MethodBase.GetCurrentMethod().Name;
-            // The end log is written in the finally block, so it appears even when the logic
-            // throws.
-            zentaLio.application.windsys.FormeGovLogger.writeStartInfo(cname1, methodName1);
-            try
-            {
-                // Before each step methodName2 is set to that step's name, so the name passed back
-                // identifies the step that was running when an error status is returned.
-                ActionAppliDelegateWithReturnValues logic1 = (string procId, List<zentaLio.bean.ApplyInfoBean> targetApplyInfo, out string methodName2) =>
-                {
-                    methodName2 = "deleteFormPartSignGroup";
-
-                    if (string.IsNullOrEmpty(deleteFormProcId))
-                    {
-                        return new ReturnValues((int)ReturnValues.S.FATAL, (int)ReturnValues.S1.E4001, ReturnValues.F.FATAL, "deleteFormProcId:" + deleteFormProcId, null, null);
-                    }
-
-                    // Single throws if no entry in targetApplyInfo, or more than one, has
-                    // deleteFormProcId, so each procId must appear exactly once there.
-                    zentaLio.bean.ApplyInfoBean deleteApplyInfoBean = targetApplyInfo.Where(x => x.procId.Equals(deleteFormProcId)).Single();
-                    bool result = false;
-                    methodName2 = "deleteFormPartSignGroup.copyApplyDataToTmp";
-                    result = copyApplyDataToTmp(identifier, deleteApplyInfoBean);
-                    if (!result)
-                    {
-                        return new ReturnValues((int)ReturnValues.S.ERROR, (int)ReturnValues.S1.E9999, ReturnValues.F.ERROR, deleteApplyInfoBean.applyFile + "->tmp", null, null);
-                    }
-
-                    string deleteApplyProcId = deleteApplyInfoBean.procId;
-
-                    methodName2 = "deleteFormPartSignGroup.applyInfoBeanList";
-                    int deleteApplyInfoBeanIndex = -1; // 削除する申請の要素番号
-                    for (int i = 0; i < applyInfoBeanList.Count; i++)
-                    {
-                        if (applyInfoBeanList[i].procId.Equals(deleteApplyProcId))
-                        {
-                            deleteApplyInfoBeanIndex = i;
-                            break;
-                        }
-                    }
-
-                    if (deleteApplyInfoBeanIndex < 0)
-                    {
-                        return new ReturnValues((int)ReturnValues.S.ERROR, (int)ReturnValues.S1.E9999, ReturnValues.F.ERROR, "logic", null, null);
-                    }
-                    // The form ID is read here, before the form definition and work files are
-                    // replaced, because the later sub-delete call needs the ID of the form being
-                    // removed.
-                    string actDeleteFormId = deleteApplyInfoBean.formInfoList[0].formId;
-
-                    // 版の変更があった場合、申請に紐づくフォーム定義も削除する
-                    methodName2 = "deleteFormPartSignGroup.deleteFormDefinitionFabricationRv";
-                    result = deleteFormDefinitionFabricationRv(identifier, deleteApplyInfoBean);
-                    if (!result)
-                    {
-                        return new ReturnValues((int)ReturnValues.S.ERROR, (int)ReturnValues.S1.E9999, ReturnValues.F.ERROR, "logic", null, null);
-                    }
-
-                    // 元の申請情報
-                    zentaLio.bean.ApplyInfoBean orgApplyInfoBean = applyInfoBeanList[deleteApplyInfoBeanIndex];
-                    // 復元した申請情報
-                    zentaLio.bean.ApplyInfoBean newApplyInfoBean = deleteApplyInfoBean;
-
-                    methodName2 = "deleteFormPartSignGroup.deleteOriginalInfoWorkFile";
-                    // Order matters: the original work files are removed first, then the restored
-                    // data is moved into place. Only when both succeed does line 93 swap the list
-                    // entry, so an earlier failure leaves applyInfoBeanList unchanged.
-                    result = deleteOriginalInfoWorkFile(identifier, new List<zentaLio.bean.ApplyInfoBean> { orgApplyInfoBean });
-                    if (!result)
-                    {
-                        return new ReturnValues((int)ReturnValues.S.ERROR, (int)ReturnValues.S1.E9999, ReturnValues.F.ERROR, "logic", null, null);
-                    }
-
-                    methodName2 = "deleteFormPartSignGroupleteOrgInfoBean.moveWorkToFormDefinitionFabrication";
-                    result = moveWorkToFormDefinitionFabrication(identifier, new List<zentaLio.bean.ApplyInfoBean> { newApplyInfoBean});
-                    if (!result)
-                    {
-                        return new ReturnValues((int)ReturnValues.S.ERROR, (int)ReturnValues.S1.E9999, ReturnValues.F.ERROR, "logic", null, null);
-                    }
-
-                    // The entry keeps its index so that other entries in applyInfoBeanList keep
-                    // their positions. The file list below is built from orgApplyInfoBean, not
-                    // from this new entry.
-                    applyInfoBeanList[deleteApplyInfoBeanIndex] = newApplyInfoBean;
-
-                    List<String> fileList = new List<String>();
-                    {
-                        zentaLio.bean.ApplyInfoBean applyInfoBean = orgApplyInfoBean;
-                        // フォーム関連
-                        List<zentaLio.bean.FormInfoBean> formGroupList = getDummyFormInfoBeanList(applyInfoBean); //元申請のフォーム一式
-                        for (int j = 0; j < formGroupList.Count; j++)
-                        {
-
-                            // These fields are cleared on each form entry, and orgFormFileNameList
-                            // is filled in, so that the original sheet files are left out when
-                            // this group is deleted.
-                            zentaLio.bean.FormInfoBean formInfoBean = formGroupList[j];
-                            formInfoBean.formId = null;
-                            formInfoBean.formCycle = null;
-                            formInfoBean.formCycleUnit = null;
-                            formInfoBean.formCycleTerm = null;
-                            formInfoBean.customFlag = null;
-                            formInfoBean.formName = null;
-                            formInfoBean.formFormat = null;
-                            formInfoBean.formUpdateDate = null;
-                            formInfoBean.schemaVersion = null;
-                            formInfoBean.maxRepeat = null;
-                            formInfoBean.orgFormFileNameList = getOrgFormFileNameList(applyInfoBean); // ありシートorAccessファイルどちらでも良い。削除時に除外するため必要
-                        }
-                        fileList.Add(applyInfoBean.fabFileName);
-                        // The info archive is named after the procId of the removed application.
-                        // For example, procId "P1" gives "P1.infozip".
-                        fileList.Add(deleteApplyProcId + ".infozip");
-                        for (int j = 0; j < formGroupList.Count; j++)
-                        {
-                            fileList.Add(formGroupList[j].formFileName);
-                            fileList.Add(formGroupList[j].formSuccessHistoryFileName);
-                            fileList.Add(formGroupList[j].formJudgeResultFileName);
-                            fileList.Add(formGroupList[j].tagInfoFileName);
-                            // The stamp and check files take the full form file name plus a
-                            // suffix. For example, "F.xml" gives "F.xml_stamp.jpg" and
-                            // "F.xml_check.xml".
-                            fileList.Add(formGroupList[j].formFileName + "_stamp.jpg");
-                            fileList.Add(formGroupList[j].formFileName + "_check.xml");
-                        }
-                    }
-
-                    methodName2 = "deleteFormPartSignGroup.F3egclXMLDataAppli_deleteFormPartSignSub";
-                    // Files are deleted only after this call returns status 0. On any other status
-                    // it is returned unchanged and nothing in fileList is deleted.
-                    ReturnValues retValuesDeleteForm = F3egclXMLDataAppli_deleteFormPartSignSub(identifier
-                                                                                              , applyFormProcId
-                                                                                              , applyFormFileName
-                                                                                              , actDeleteFormId
-                                                                                              , addCopiedFormFlag);
-
-                    if (retValuesDeleteForm.procStatus != 0)
-                    {
-                        return retValuesDeleteForm;
-                    }
-
-                    string infoWorkFolder = clsFolder.getWorkTempFolder(identifier) + @"\infoWork";
-
-                    foreach (var fileName in fileList)
-                    {
-                        string filePath;
-                        // A name with no backslash is treated as relative to the infoWork folder.
-                        // For example, "a.xml" becomes "<work temp>\infoWork\a.xml". A name that
-                        // contains a backslash is used as a path as it stands.
-                        if (fileName.IndexOf('\\') < 0)
-                        {
-                            filePath = Path.Combine(infoWorkFolder, fileName);
-                        }
-                        else
-                        {
-                            filePath = fileName;
-                        }
-
-                        // An entry may be a file or a directory. A directory is removed with all
-                        // its contents, and names that no longer exist are skipped.
-                        if (File.Exists(filePath))
-                        {
-                            Try_File.Delete(filePath);
-                        }
-                        else if (Directory.Exists(filePath))
-                        {
-                            Try_Directory.Delete(filePath, true);
-                        }
-                    }
-
-                    zentaLio.application.windsys.WindSysDataBaseClass windSysDataBase = new zentaLio.application.windsys.WindSysDataBaseClass();
-                    // Message "73002" is recorded against normalOrSendProcId only after all the
-                    // steps above have succeeded.
-                    windSysDataBase.ExecAddAppliInfoMessage(identifier, newApplyInfoBean.normalOrSendProcId, "73002");
-
-                    return new ReturnValues((int)ReturnValues.S.NORMAL, 0, string.Empty, string.Empty, null, null);
-                };
-
-                // ActionAppli runs the logic and turns its ReturnValues into the int result.
-                return ActionAppli(logic1);
-            }
-            finally
-            {
-                zentaLio.application.windsys.FormeGovLogger.writeEndInfo(cname1, methodName1);
-            }
-        }
-
-        /// <summary>
         /// グループ申請の削除
         /// </summary>
         public int F3egclXMLDataAppli_deleteFormPartSignForGroupApply(string identifier, string deleteFormProcId, string applyFormProcId, string applyFormFileName)
@@ -215,9 +20,9 @@ namespace zentaLio
             zentaLio.application.windsys.FormeGovLogger.writeStartInfo(cname1, methodName1);
             try
             {
-                ActionAppliDelegateWithReturnValues logic1 = (string procId, List<zentaLio.bean.ApplyInfoBean> targetApplyInfo, out string methodName2) =>
+                Func<ReturnValues> logic1 = () =>
                 {
-                    ReturnValues ret = deleteFormPartSignForGroupApply(identifier, deleteFormProcId, applyFormProcId, applyFormFileName, targetApplyInfo, out methodName2);
+                    ReturnValues ret = deleteFormPartSignForGroupApply(identifier, deleteFormProcId, applyFormProcId, applyFormFileName, applyInfoBeanList, out methodName);
 
                     return ret;
                 };
@@ -318,11 +123,9 @@ namespace zentaLio
             zentaLio.application.windsys.FormeGovLogger.writeStartInfo(cname1, methodName1);
             try
             {
-                // The procIdFolderPath and targetApplyInfo supplied by ActionAppli are not passed
-                // on; saveandstop works only from the COM arguments.
-                ActionAppliDelegateWithReturnValues logic1 = (string procIdFolderPath, List<zentaLio.bean.ApplyInfoBean> targetApplyInfo, out string methodName2) =>
+                Func<ReturnValues> logic1 = () =>
                 {
-                    return saveandstop(identifier, groupId, groupProcName, applyFormProcId, applyFormFileName, suspendInfo, appDataName, keycloakId, out methodName2);
+                    return saveandstop(identifier, groupId: groupId, groupProcName: groupProcName, applyFormProcId: applyFormProcId, applyFormFileName: applyFormFileName, suspendInfo: suspendInfo, appDataName: appDataName, keycloakId: keycloakId, methodName: out methodName);
                 };
 
                 return ActionAppli(logic1);
@@ -341,11 +144,11 @@ namespace zentaLio
             zentaLio.application.windsys.FormeGovLogger.writeStartInfo(cname1, methodName1);
             try
             {
-                ActionAppliDelegateWithReturnValues logic1 = (string procIdFolderPath, List<zentaLio.bean.ApplyInfoBean> targetApplyInfo, out string methodName2) =>
+                Func<ReturnValues> logic1 = () =>
                 {
                     // The import runs through ActionAppli like the other entry points, so it
                     // returns and logs its status in the same way.
-                    return  importAppliDataGroup(fileName, procType, groupId, noticeSubId, keycloakId,out methodName2);
+                    return  importAppliDataGroup(fileName, procType, groupId, noticeSubId, keycloakId,out methodName);
                 };
 
                 return ActionAppli(logic1);
@@ -377,12 +180,12 @@ namespace zentaLio
             zentaLio.application.windsys.FormeGovLogger.writeStartInfo(cname1, methodName1);
             try
             {
-                ActionAppliDelegateWithReturnValues logic1 = (string procIdFolderPath, List<zentaLio.bean.ApplyInfoBean> targetApplyInfo, out string methodName2) =>
+                Func<ReturnValues> logic1 = () =>
                 {
                     // The list arguments are pipe-separated strings and are passed unsplit.
                     // signInfoJson may be null because it is optional.
                     return signAndSend(identifier, procIdListStr, signProcIdListStr, signFlag, copySrcProcIdListStr
-                        , signAttachedFileListStr, kouseiAttachedFileNameListStr, addSignFlag, signedAttachedFileFabFileNameList, signInfoJson, signatureId, out methodName2);
+                        , signAttachedFileListStr: signAttachedFileListStr, kouseiAttachedFileNameListStr: kouseiAttachedFileNameListStr, addSignFlag: addSignFlag, signedAttachedFileFabFileNameList: signedAttachedFileFabFileNameList, signInfoJson: signInfoJson, signatureId: signatureId, methodName: out methodName);
                 };
 
                 return ActionAppli(logic1);

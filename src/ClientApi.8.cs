@@ -12,7 +12,7 @@ using zentaLio;
 using zentaLio.application.common;
 using zentaLio.application.windsys;
 using zentaLio.application.windsys.common;
-using zentaLio.application.windsys.connect;
+using zentaLio.application.minezo;
 using zentaLio.bean;
 using zentaLio.shim;
 

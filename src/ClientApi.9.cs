@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using zentaLio.application.common;
 using zentaLio.application.windsys;
 using zentaLio.application.windsys.common;
+using zentaLio.application.minezo;
 using zentaLio.bean;
 using zentaLio.shim;
 

@@ -1,5 +1,6 @@
 using zentaLio;
 using zentaLio.application.windsys;
+using zentaLio.application.minezo;
 using zentaLio.bean;
 using System;
 using System.Collections.Generic;
@@ -158,10 +159,9 @@ namespace zentaLio
             catch (Exception e)
             {
                 //予期せぬエラー処理
-                var fae = new FormApplicationException(null, 9020, string.Empty, CLASS_NO, @callMethod, e, false);
+                var fae = new FormApplicationException(9020, string.Empty, CLASS_NO, string.Empty, e, method: @callMethod);
                 returnValues = new ReturnValues(ERROR, ErrorCode.ERROR_E9020_LEVEL, LOG_LEVEL_FATAL, MESSAGE_EXCEPTION + e.Message, fae, null);
-                var logger = new FormeGovLogger();
-                logger.writeLog("systemErrorLog", fae, ""); // 共通ログ出力
+                FormeGovLogger.writeExceptionMessage(GetType().Name, @callMethod, fae); // 共通ログ出力
                 throw fae;
             }
 
@@ -348,10 +348,9 @@ namespace zentaLio
             catch (Exception e)
             {
                 //予期せぬエラー処理
-                var fae = new FormApplicationException(null, 9020, string.Empty, CLASS_NO, @callMethod, e, false);
+                var fae = new FormApplicationException(9020, string.Empty, CLASS_NO, string.Empty, e, method: @callMethod);
                 returnValues = new ReturnValues(ERROR, ErrorCode.ERROR_E9020_LEVEL, LOG_LEVEL_FATAL, MESSAGE_EXCEPTION + e.Message, fae, null);
-                var logger = new FormeGovLogger();
-                logger.writeLog("systemErrorLog", fae, ""); // 共通ログ出力
+                FormeGovLogger.writeExceptionMessage(GetType().Name, @callMethod, fae); // 共通ログ出力
                 throw fae;
             }
 
@@ -419,10 +418,9 @@ namespace zentaLio
             catch (Exception ex)
             {
                 //予期せぬエラー処理
-                var fae = new FormApplicationException(null, 9020, string.Empty, CLASS_NO, nameof(F3egclFileManageAppli_EvidenceVerify), ex, false);
+                var fae = new FormApplicationException(9020, string.Empty, CLASS_NO, string.Empty, ex, method: nameof(F3egclFileManageAppli_EvidenceVerify));
                 returnValues = new ReturnValues(ERROR, ErrorCode.ERROR_E9020_LEVEL, LOG_LEVEL_FATAL, MESSAGE_EXCEPTION + ex.Message, fae, null);
-                var logger = new FormeGovLogger();
-                logger.writeLog("systemErrorLog", fae, ""); // 共通ログ出力
+                FormeGovLogger.writeExceptionMessage(GetType().Name, nameof(F3egclFileManageAppli_EvidenceVerify), fae); // 共通ログ出力
                 throw fae;
             }
 

@@ -56,7 +56,7 @@ public interface IWebBrowserEx {
     /// These return null when there is no result, so callers must check before using it.
     /// </summary>
     object? InvokeScript(string scriptName);
-    object? InvokeScript(string scriptName, object[] args);
+    object? InvokeScript(string scriptName, params object[] args);
     object? InvokeScriptV2(string scriptName, object[] args);
     object? InvokeScriptEval(string javaScriptCode);
     /// <summary>

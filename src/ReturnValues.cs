@@ -25,4 +25,31 @@ public class ReturnValues(int procStatus = 0, int msgId = 0, string logLevel = "
     public Exception cause { get; set; } = cause;
     public ArrayList others { get; set; } = others;
     public object returnValue { get; set; }
+
+    /// <summary>
+    /// 状態
+    /// </summary>
+    public enum S
+    {
+        NORMAL = RET_SUCCESS,
+        FATAL = RET_FATAL,
+    }
+
+    /// <summary>
+    /// メッセージID（名称の番号）
+    /// </summary>
+    public enum S1
+    {
+        E0 = 0,
+        E1007 = 1007,
+        E4001 = 4001,
+    }
+
+    /// <summary>
+    /// ログレベル
+    /// </summary>
+    public static class F
+    {
+        public const string FATAL = LOG_LEVEL_FATAL;
+    }
 }

@@ -205,4 +205,27 @@ public class UICaller : IUICaller
 
         return result;
     }
+
+    /// <summary>
+    /// 表示中の進捗ダイアログ
+    /// </summary>
+    private ProgressDialog progressDialog;
+
+    /// <summary>
+    /// 処理中の進捗ダイアログ（キャンセルなし）をメインウィンドウにシートとして表示する。
+    /// </summary>
+    public void ShowProgressForm()
+    {
+        progressDialog = ProgressDialog.CreateProgressDialog(ProgressDialog.ProgressMode.Confirm, false);
+        progressDialog.RunSheet(Application.Current?.Windows.FirstOrDefault()?.Handler?.PlatformView as UIKit.UIWindow);
+    }
+
+    /// <summary>
+    /// 進捗ダイアログを閉じる。
+    /// </summary>
+    public void CloseProgressForm()
+    {
+        progressDialog?.ExitSheet();
+        progressDialog = null;
+    }
 }

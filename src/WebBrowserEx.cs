@@ -175,7 +175,7 @@ public class WebBrowserEx : WebView, IWebBrowserEx
 
     public object InvokeScript(string scriptName) => RunScript(wv => WebViewHelper.InvokeScript(wv, scriptName));
 
-    public object InvokeScript(string scriptName, object[] args) => RunScript(wv => WebViewHelper.InvokeScript(wv, scriptName, args));
+    public object InvokeScript(string scriptName, params object[] args) => RunScript(wv => WebViewHelper.InvokeScript(wv, scriptName, args));
 
     public object InvokeScriptV2(string scriptName, object[] args) => RunScript(wv => WebViewHelper.InvokeScriptWrapper(wv, scriptName, args));
 

@@ -65,6 +65,41 @@ namespace zentaLio.bean
         public string gbizIdSignOmitApplyFlag { get; set; }
 
         /// <summary>
+        /// 申請ID
+        /// </summary>
+        public string applyId { get; set; }
+
+        /// <summary>
+        /// 送信先の手続ID（部分署名グループ）
+        /// </summary>
+        public string sendProcId { get; set; }
+
+        /// <summary>
+        /// 送信区分（部分署名グループ："3" は複写・送信・署名の対象）
+        /// </summary>
+        public string sendFlg { get; set; }
+
+        /// <summary>
+        /// 署名区分（部分署名グループ："1" は署名しない）
+        /// </summary>
+        public string signFlg { get; set; }
+
+        /// <summary>
+        /// 部分署名グループ区分（"0"：単独、"1"：グループ）
+        /// </summary>
+        public string partSignGroupFlg { get; set; }
+
+        /// <summary>
+        /// 添付書類の個別構成区分（"0"：添付書類ごとの構成情報ファイルを作らない）
+        /// </summary>
+        public string minMaxFlg { get; set; }
+
+        /// <summary>
+        /// 送信時の署名要否（"0"：署名する）
+        /// </summary>
+        public string aapsSeikakuSeikyuFlg { get; set; }
+
+        /// <summary>
         /// Only formInfoList is created here; every string property starts out null.
         /// </summary>
         public ApplyInfoBean()

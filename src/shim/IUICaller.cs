@@ -82,6 +82,16 @@ public interface IUICaller {
     /// <param name="window">メッセージ</param>
     /// <returns>処理結果</returns>
     UIResult ShowDialog(object window);
+
+    /// <summary>
+    /// 処理中の進捗ダイアログを表示する
+    /// </summary>
+    void ShowProgressForm();
+
+    /// <summary>
+    /// 処理中の進捗ダイアログを閉じる
+    /// </summary>
+    void CloseProgressForm();
 }
 
 /// <summary>

@@ -221,6 +221,11 @@ public static class AppliCommonUtility
     public static readonly string INDIVIDUAL_AUTHORIZATION_FOLDER = Path.Combine(APPLY_FOLDER, "identification_work");
 
     /// <summary>
+    /// 手続フォルダの構成情報ファイル名
+    /// </summary>
+    public const string FileNameKousei = "kousei.xml";
+
+    /// <summary>
     /// identifierフォルダパスを取得
     /// </summary>
     /// <param name="identfier">バックアップ対象のidentifier</param>

@@ -11,6 +11,13 @@ namespace zentaLio.application.windsys.common
         public const string FORMALURL = "/recept";
         #endregion
 
+        #region 共通値
+        public const int NUMBER_ZERO = 0;                                  //数値0（正常）
+        public const int ERROR = -1;                                       //処理結果：異常
+        public const string STRING_EMPTY = "";                             //空文字
+        public const string STRING_POST = "POST";                          //HTTPメソッド
+        #endregion
+
         #region XML情報
         /// <summary>
         /// Kept as a string because it is written as text into the XML.
