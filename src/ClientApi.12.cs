@@ -710,6 +710,8 @@ namespace zentaLio
             {
                 return;
             }
+            // 表示中の様式の定義（画面の入力値を作業ファイルに書き戻すときに使う）
+            dispFormDefinition = (mappingXMLDoc, structureXMLDoc, repeatXMLDoc);
             string itemName = "";
             string repeatItemName = "";
             string itemValue = "";

@@ -232,7 +232,7 @@ namespace zentaLio
                 Func<ReturnValues> act = delegate
                 {
                     ReturnValues returnValues;
-                    string methodName = "createApplyTypeInfoFile";
+                    string methodName = "F3egclSetPresentationOrgInfoPartSignGroup";
 
                     returnValues = F3egclSetPresentationOrgInfoPartSignGroup(identifier, fabFormProcId, fabFormFileName,
                                  applyFormFileName, presentationOrgId, presentationOrgName);

@@ -163,11 +163,16 @@ public partial class ClientApi
     public ReturnValues F3egclXMLDataAppli_storeWorkXMLFile(string identifier, string procId, string workXmlFile, string xmlDoc) => new XMLDataAppli().storeWorkXMLFile(identifier, procId, workXmlFile, xmlDoc);
 
     /// <summary>
-    /// 画面に表示中の様式の入力値を作業フォルダの様式ファイルに書き込む。
+    /// 画面に表示中の様式の入力値を作業フォルダの様式ファイルに書き込む（ページの F3egclGetValue で読む）。
     /// </summary>
     private ReturnValues F3egclXMLDataAppli_Disp2WorkFile(string identifier, string procId, string fileName, bool addStylesheetFlag, out string methodName)
     {
         methodName = "F3egclXMLDataAppli_getXMLFormInfo";
+        if (dispFormDefinition.mapping == null)
+        {
+            // 画面に様式が表示されていない（書き込む入力値がない）
+            return new ReturnValues();
+        }
         ReturnValues returnValues = F3egclXMLDataAppli_getXMLFormInfo(dispFormDefinition.structure, dispFormDefinition.mapping, dispFormDefinition.repeat);
         if (returnValues.procStatus != OK)
         {

@@ -1,7 +1,5 @@
-using System.Reflection;
 using CommunityToolkit.Maui.Views;
 using Foundation;
-using UIKit;
 using zentaLio.shim;
 using Xunit;
 
@@ -9,18 +7,7 @@ namespace zentaLio.Tests;
 
 public class CertSelectTests
 {
-    /// <summary>The program, started once as on a Mac (UIApplication.Main with its AppDelegate) and left running.</summary>
-    static readonly Lazy<NSObject> program = new(() =>
-    {
-        Assembly.SetEntryAssembly(typeof(App).Assembly);
-        using var launched = new ManualResetEventSlim();
-        EventHandler done = (_, _) => launched.Set();
-        UIApplication.Launched += done;
-        new Thread(() => UIApplication.Main(Array.Empty<string>(), null, typeof(AppDelegate))) { IsBackground = true }.Start();
-        Assert.True(launched.Wait(TimeSpan.FromSeconds(30)), "the program did not start");
-        UIApplication.Launched -= done;
-        return new NSObject();
-    });
+    static readonly Lazy<NSObject> program = TestProgram.Running;
 
     static void OnMain(Action userAction) => program.Value.InvokeOnMainThread(userAction);
 
