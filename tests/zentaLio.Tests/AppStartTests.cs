@@ -13,8 +13,6 @@ namespace zentaLio.Tests;
 [Collection(nameof(TestProgram))]
 public class AppStartTests
 {
-    static WKWebView WebView => WaitFor(() => Main.Instance?.GetWebBrowserEx()?.Handler?.PlatformView as WKWebView);
-
     static string WaitForUrl(string part) => WaitFor(() => WebView.Url?.AbsoluteString is string u && u.Contains(part) ? u : null);
 
     [Fact]
