@@ -135,7 +135,7 @@ public class UICaller : IUICaller
             }
         }
 
-        return UIResult.OK;
+        return result;
     }
 
     /// <summary>
@@ -204,5 +204,22 @@ public class UICaller : IUICaller
         }
 
         return result;
+    }
+
+    /// <summary>
+    /// 処理中ダイアログ（ShowProgressFormで表示し、CloseProgressFormで閉じる）
+    /// </summary>
+    private ProgressDialog? progressDialog;
+
+    public void ShowProgressForm()
+    {
+        progressDialog = ProgressDialog.CreateProgressDialog(ProgressDialog.ProgressMode.Confirm, false);
+        progressDialog.RunSheet(MauiUIApplicationDelegate.Current?.Window);
+    }
+
+    public void CloseProgressForm()
+    {
+        progressDialog?.ExitSheet();
+        progressDialog = null;
     }
 }

@@ -82,6 +82,16 @@ public interface IUICaller {
     /// <param name="window">メッセージ</param>
     /// <returns>処理結果</returns>
     UIResult ShowDialog(object window);
+
+    /// <summary>
+    /// 処理中ダイアログを表示
+    /// </summary>
+    void ShowProgressForm();
+
+    /// <summary>
+    /// 処理中ダイアログを閉じる
+    /// </summary>
+    void CloseProgressForm();
 }
 
 /// <summary>

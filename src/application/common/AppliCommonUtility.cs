@@ -194,19 +194,20 @@ public static class AppliCommonUtility
     /// identifier作業用フォルダパス
     /// File.WRITE用
     /// </summary>
-    private static readonly string CLIENT_WORK_IDENTIFIER_FOLDER = Path.Combine(CLIENT_WORK_FOLDER, "{0}");
+    // The folder part is escaped so that braces in it (the {CLIENT_ID} placeholder) stay literal in String.Format.
+    private static readonly string CLIENT_WORK_IDENTIFIER_FOLDER = Path.Combine(CLIENT_WORK_FOLDER.Replace("{", "{{").Replace("}", "}}"), "{0}");
 
     /// <summary>
     /// identifier_proc作業用フォルダパス
     /// File.WRITE用
     /// </summary>
-    private static readonly string CLIENT_WORK_PROC_FOLDER = Path.Combine(CLIENT_WORK_FOLDER, "{0}", "{1}");
+    private static readonly string CLIENT_WORK_PROC_FOLDER = Path.Combine(CLIENT_WORK_FOLDER.Replace("{", "{{").Replace("}", "}}"), "{0}", "{1}");
 
     /// <summary>
     /// identifier+"_backup"作業用フォルダパス
     /// File.WRITE用
     /// </summary>
-    private static readonly string CLIENT_WORK_BACKUP_FOLDER = Path.Combine(CLIENT_WORK_FOLDER, "{0}");
+    private static readonly string CLIENT_WORK_BACKUP_FOLDER = Path.Combine(CLIENT_WORK_FOLDER.Replace("{", "{{").Replace("}", "}}"), "{0}");
 
     /// <summary>
     /// identifier+"_backup"作業用フォルダパスの接尾辞

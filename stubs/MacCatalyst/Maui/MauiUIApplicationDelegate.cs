@@ -32,6 +32,7 @@ namespace Microsoft.Maui
         public override bool FinishedLaunching(UIApplication application, NSDictionary launchOptions)
         {
             DispatcherProvider.SetCurrent(new MainThreadDispatcherProvider());
+            Storage.MacCatalystFilePicker.Install();
 
             var mauiApp = CreateMauiApp();
             Services = mauiApp.Services;

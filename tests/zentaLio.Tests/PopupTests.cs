@@ -1,0 +1,186 @@
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using CommunityToolkit.Maui.Storage;
+using CommunityToolkit.Maui.Views;
+using Microsoft.Maui;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Hosting;
+using Microsoft.Maui.Storage;
+using Xunit;
+using zentaLio.application.common;
+using zentaLio.bean;
+using zentaLio.shim;
+
+namespace zentaLio.Tests;
+
+/// <summary>
+/// The Mac stand-in runs the main loop (UIApplication.Main) on a thread of its own; the window holds a bare page,
+/// which is MauiCompat.MainPage, the page the program shows its popups on.
+/// </summary>
+public sealed class MacApp : IDisposable
+{
+    class Host : MauiUIApplicationDelegate
+    {
+        protected override MauiApp CreateMauiApp() =>
+            MauiApp.CreateBuilder().UseMauiApp(_ => new Application { MainPage = new ContentPage() }).Build();
+    }
+
+    readonly Thread loop;
+    Exception crash;
+
+    public MacApp()
+    {
+        Assembly.SetEntryAssembly(typeof(App).Assembly);
+        using var up = new ManualResetEventSlim();
+        EventHandler launched = (_, _) => up.Set();
+        UIKit.UIApplication.Launched += launched;
+        loop = new Thread(() =>
+        {
+            try { UIKit.UIApplication.Main([], null, typeof(Host)); }
+            catch (Exception e) { crash = e; }
+        }) { IsBackground = true };
+        loop.Start();
+        up.Wait(TimeSpan.FromSeconds(30));
+        UIKit.UIApplication.Launched -= launched;
+    }
+
+    public void Dispose()
+    {
+        (MauiUIApplicationDelegate.Current?.Application as Application)?.Quit();
+        loop.Join();
+        Assert.Null(crash);
+    }
+}
+
+/// <summary>Plays the user at the screens the program opens: fills their fields and clicks their buttons.</summary>
+public class PopupTests : IClassFixture<MacApp>
+{
+    static Task On(Action a) => MainThread.InvokeOnMainThreadAsync(a);
+
+    static void Type(Element e, string name, string text) => e.FindByName<Entry>(name).Text = text;
+
+    static void Click(Element e, string name) => e.FindByName<Button>(name).SendClicked();
+
+    static async Task Until(Func<bool> done, string what)
+    {
+        for (var i = 0; !await MainThread.InvokeOnMainThreadAsync(done); i++, await Task.Delay(10))
+            if (i == 1000) throw new TimeoutException(what);
+    }
+
+    static async Task<Popup> Shown<T>()
+    {
+        await Until(() => Popup.Current is T, typeof(T).Name + " is shown");
+        return Popup.Current;
+    }
+
+    [Theory]
+    [InlineData(false, "ok")]
+    [InlineData(true, "OkBtn")]
+    [InlineData(true, "CancleBtn")]
+    public async Task AuthBoxGivesWhatWasTyped(bool proxy, string button)
+    {
+        var box = Task.Run(() => (ShimMethods.GetUICaller().InputAuthBox("認証", proxy, out var u, out var p, out var s), u, p, s));
+        var form = proxy ? await Shown<ProxyAuthForm>() : await Shown<LoginForm>();
+        await On(() =>
+        {
+            Type(form, proxy ? "UsernameEntry" : "username", "user");
+            Type(form, proxy ? "PasswordEntry" : "password", "pass");
+            if (proxy) form.FindByName<CheckBox>("CheckBox").IsChecked = true;
+            Click(form, button);
+        });
+        var ok = button != "CancleBtn";
+        Assert.Equal((ok ? UIResult.OK : UIResult.Canceled, ok ? "user" : "", ok ? "pass" : "", ok && proxy), await box);
+    }
+
+    [Fact]
+    public async Task PasswordFormGivesThePin()
+    {
+        var form = new PasswordForm("PIN");
+        var shown = MainThread.InvokeOnMainThreadAsync(() => MauiCompat.MainPage.ShowPopupResultAsync(form));
+        await Shown<PasswordForm>();
+        await On(() => { Type(form, "pinBox", "1234"); Click(form, "ok"); });
+        Assert.Equal(UIResult.OK, await shown);
+        Assert.Equal("1234", form.PinCode);
+    }
+
+    [Fact]
+    public async Task CertSelectWindowOpensPfxWithItsPassword()
+    {
+        var pfx = Path.Combine(Directory.CreateTempSubdirectory("cert").FullName, "me.p12");
+        using (var rsa = RSA.Create(2048))
+        using (var c = new CertificateRequest("CN=zentaLio test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                   .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)))
+            File.WriteAllBytes(pfx, c.Export(X509ContentType.Pfx, "secret"));
+        MacCatalystFilePicker.Chooser = (_, _) => Task.FromResult(new[] { pfx });
+        try
+        {
+            var caller = ShimMethods.GetUICaller();
+            var window = (CertSelectWindow)caller.CertSelectWindow();
+            var dialog = Task.Run(() => caller.ShowDialog(window));
+            await Shown<CertSelectWindow>();
+            await On(() => Click(window, "BtnSelect"));
+            await Until(() => window.FindByName<Frame>("CertSelectPassInputPanel").IsVisible, "password panel is shown");
+            await On(() => { Type(window, "CertSelectPassInputEntry", "secret"); Click(window, "CertSelectPassOKButton"); });
+            var info = await Shown<CertificateInfoWindow>();
+            await On(() =>
+            {
+                Assert.Equal("zentaLio test", info.FindByName<Label>("subjectCommonName").Text);
+                info.GetVisualTreeDescendants().OfType<Button>().Single().SendClicked();
+            });
+            Assert.Equal(UIResult.OK, await dialog);
+            Assert.Equal("CN=zentaLio test", window.cert.Subject);
+        }
+        finally
+        {
+            MacCatalystFilePicker.Chooser = null;
+            Directory.Delete(Path.GetDirectoryName(pfx), true);
+        }
+    }
+
+    [Fact]
+    public async Task SaveDataSavesToTheChosenFolder()
+    {
+        var appFolder = Path.GetDirectoryName(AppliCommonUtility.CLIENT_WORK_FOLDER);
+        var appFolderExisted = Directory.Exists(appFolder);
+        var settings = Path.Combine(AppliCommonUtility.CLIENT_MANAGE_FOLDER, "clientSettings.xml");
+        var oldSettings = File.Exists(settings) ? File.ReadAllBytes(settings) : null;
+        var id = "save" + Guid.NewGuid().ToString("N");
+        var work = Directory.CreateDirectory(Path.Combine(AppliCommonUtility.CLIENT_WORK_FOLDER, id)).FullName;
+        File.WriteAllText(Path.Combine(work, "kousei.xml"), "<DataRoot/>");
+        Directory.CreateDirectory(AppliCommonUtility.CLIENT_MANAGE_FOLDER);
+        var folder = Directory.CreateTempSubdirectory("save").FullName;
+        FolderPicker.Chooser = (_, _) => Task.FromResult(folder);
+        try
+        {
+            var caller = ShimMethods.GetUICaller();
+            var beans = new List<ApplicationFileBean> { new() { applicationNameList = ["申請書"], attachedDocNameList = [] } };
+            var window = (SaveData)caller.SaveDataWindow(id, beans, false, null);
+            var dialog = Task.Run(() => caller.ShowDialog(window));
+            await Shown<SaveData>();
+            await On(() =>
+            {
+                window.FindByName<RadioButton>("chk_RadioButton2_Pc").IsChecked = true;
+                Click(window, "btnChangeSavePath");
+            });
+            await Until(() => window.FindByName<Entry>("tbSavePath_Pc").Text == folder, "folder is chosen");
+            await On(() => { Type(window, "tbFileName_Pc", "data"); Click(window, "btnSave_Pc"); });
+            Assert.Equal(UIResult.OK, await dialog);
+            using (var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(folder, "data.zip")))
+                Assert.Contains(zip.Entries, e => e.Name == "kousei.xml");
+            Assert.Contains(folder, File.ReadAllText(settings));
+            var done = await Shown<SaveDataDone>();
+            await On(() => Click(done, "btnMyPage"));
+        }
+        finally
+        {
+            FolderPicker.Chooser = null;
+            Directory.Delete(folder, true);
+            Directory.Delete(work, true);
+            if (oldSettings != null) File.WriteAllBytes(settings, oldSettings);
+            else if (File.Exists(settings)) File.Delete(settings);
+            if (!appFolderExisted && Directory.Exists(appFolder)) Directory.Delete(appFolder, true);
+        }
+    }
+}
