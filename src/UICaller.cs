@@ -135,7 +135,7 @@ public class UICaller : IUICaller
             }
         }
 
-        return UIResult.OK;
+        return result;
     }
 
     /// <summary>
@@ -217,7 +217,7 @@ public class UICaller : IUICaller
     public void ShowProgressForm()
     {
         progressDialog = ProgressDialog.CreateProgressDialog(ProgressDialog.ProgressMode.Confirm, false);
-        progressDialog.RunSheet(Application.Current?.Windows.FirstOrDefault()?.Handler?.PlatformView as UIKit.UIWindow);
+        progressDialog.RunSheet(MauiUIApplicationDelegate.Current?.Window);
     }
 
     /// <summary>

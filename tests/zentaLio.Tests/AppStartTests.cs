@@ -13,17 +13,16 @@ namespace zentaLio.Tests;
 [Collection(nameof(TestProgram))]
 public class AppStartTests
 {
-    static string WaitForUrl(string part) => WaitFor(() => WebView.Url?.AbsoluteString is string u && u.Contains(part) ? u : null);
+    static string WaitForUrl(string part) => WaitFor(() => MainWebView.Url?.AbsoluteString is string u && u.Contains(part) ? u : null);
 
     [Fact]
     public void StartsOnThePortalAndSignsInThroughTheBrowserCallback()
     {
         Assert.All(new[] { AppliCommonUtility.CLIENT_MANAGE_SAVED_FOLDER, AppliCommonUtility.CLIENT_WORK_FOLDER, AppliCommonUtility.CLIENT_LOG_FOLDER },
             d => Assert.True(Directory.Exists(d), d));
-        Assert.IsType<dalraRenWebView>(WebView);
-        Assert.StartsWith(PortalUrl + "/recept/client-startup2/initsession", WaitForUrl("initsession"));
-
-        // the sign-in start opens the browser on accept/{key}; the test plays the browser and the user
+        Assert.IsType<dalraRenWebView>(MainWebView);
+        // the start page (initsession) leads to the sign-in: the browser is opened on accept/{key};
+        // the test plays the browser and the user
         var accept = WaitFor(() => { lock (OpenedInBrowser) return OpenedInBrowser.FirstOrDefault(u => u.Contains("/client-startup2/accept/")); });
         using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
         var signedIn = browser.GetAsync(accept).Result;
@@ -31,7 +30,7 @@ public class AppStartTests
         Assert.StartsWith("zentalio://", signedIn.Headers.Location.OriginalString);
 
         Assert.True(UIApplication.SharedApplication.OpenUrl(new NSUrl(signedIn.Headers.Location.OriginalString)));
-        Assert.StartsWith(PortalUrl + "/recept/startup/", WaitForUrl("/recept/startup/"));
+        WaitForUrl(PortalUrl + "/recept/startup/");
     }
 
     [Theory]

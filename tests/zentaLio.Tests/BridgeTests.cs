@@ -35,7 +35,7 @@ public class BridgeTests
         try
         {
             string message = JsonSerializer.Serialize(new[] { "F3egclXMLDataAppli_getApplyList", work.Id, "900A000000000100" });
-            Assert.True(TestProgram.WebView.PostMessage("F3egclPostMessage", message).Wait(TimeSpan.FromSeconds(30)));
+            Assert.True(TestProgram.MainWebView.PostMessage("F3egclPostMessage", message).Wait(TimeSpan.FromSeconds(30)));
 
             string Next(string name)
             {

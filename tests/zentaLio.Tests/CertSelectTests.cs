@@ -37,7 +37,7 @@ public class CertSelectTests
             Find<Entry>("CertSelectPassInputEntry").Text = TestCard.Pin;
             Click(Find<Button>("CertSelectPassOKButton"));
         });
-        var info = WaitFor(() => Find<Layout>("CertificateInfoPanel") is { IsVisible: true } panel ? panel : null);
+        var info = WaitFor(() => Find<VisualElement>("CertificateInfoPanel") is { IsVisible: true } panel ? panel : null);
         OnMain(() =>
         {
             Assert.Equal(TestCard.HolderName, Find<Label>("subjectCommonName").Text);

@@ -15,47 +15,9 @@ using zentaLio.shim;
 
 namespace zentaLio.Tests;
 
-/// <summary>
-/// The Mac stand-in runs the main loop (UIApplication.Main) on a thread of its own; the window holds a bare page,
-/// which is MauiCompat.MainPage, the page the program shows its popups on.
-/// </summary>
-public sealed class MacApp : IDisposable
-{
-    class Host : MauiUIApplicationDelegate
-    {
-        protected override MauiApp CreateMauiApp() =>
-            MauiApp.CreateBuilder().UseMauiApp(_ => new Application { MainPage = new ContentPage() }).Build();
-    }
-
-    readonly Thread loop;
-    Exception crash;
-
-    public MacApp()
-    {
-        Assembly.SetEntryAssembly(typeof(App).Assembly);
-        using var up = new ManualResetEventSlim();
-        EventHandler launched = (_, _) => up.Set();
-        UIKit.UIApplication.Launched += launched;
-        loop = new Thread(() =>
-        {
-            try { UIKit.UIApplication.Main([], null, typeof(Host)); }
-            catch (Exception e) { crash = e; }
-        }) { IsBackground = true };
-        loop.Start();
-        up.Wait(TimeSpan.FromSeconds(30));
-        UIKit.UIApplication.Launched -= launched;
-    }
-
-    public void Dispose()
-    {
-        (MauiUIApplicationDelegate.Current?.Application as Application)?.Quit();
-        loop.Join();
-        Assert.Null(crash);
-    }
-}
-
 /// <summary>Plays the user at the screens the program opens: fills their fields and clicks their buttons.</summary>
-public class PopupTests : IClassFixture<MacApp>
+[Collection(nameof(TestProgram))]
+public class PopupTests
 {
     static Task On(Action a) => MainThread.InvokeOnMainThreadAsync(a);
 
