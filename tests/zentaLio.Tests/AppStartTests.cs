@@ -40,7 +40,7 @@ public class AppStartTests
     public void ApCheckGoesOnOrAsksForCredentials(HttpStatusCode answer, Type form)
     {
         using var ap = new HttpListener();
-        var url = $"http://127.0.0.1:{new Random().Next(20000, 60000)}/recept";
+        var url = $"http://127.0.0.1:{FreePort()}/recept";
         ap.Prefixes.Add(url + "/");
         ap.Start();
         var heads = 0;
