@@ -804,10 +804,10 @@ namespace zentaLio
                     object repeatIdxList = webBrowser.InvokeScript("F3egclGrpGetRepeatIdxList", new object[] { itemName });
 
                     // 一次元配列に置き換える
-                    object[] row = new object[(int)repeatIdxList.GetType().InvokeMember("length", System.Reflection.BindingFlags.GetProperty, null, repeatIdxList, null)];
+                    object[] row = new object[((object[])repeatIdxList).Length];
                     for (int k = 0; k < row.Length; k++)
                     {
-                        row[k] = repeatIdxList.GetType().InvokeMember(k.ToString(), System.Reflection.BindingFlags.GetProperty, null, repeatIdxList, null);
+                        row[k] = ((object[])repeatIdxList)[k];
                     }
 
                     // 繰り返し要素の項目数を取得する

@@ -359,6 +359,10 @@ namespace zentaLio
                     ret = Convert.ToInt32(dummy);
                 }
             }
+            else if (nType == NSObjectType.Array)
+            {
+                ret = ((NSArray)nso).Select(ScriptReturnObject2LocalObject).ToArray();
+            }
             return ret;
         }
         #endregion

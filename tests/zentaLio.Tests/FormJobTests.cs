@@ -1,0 +1,92 @@
+using System.Collections.Concurrent;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using WebKit;
+using Xunit;
+
+namespace zentaLio.Tests;
+
+/// <summary>The form jobs, played from the page on the portal stand-in's sample procedure 900A000000000100.</summary>
+[Collection(nameof(TestProgram))]
+public class FormJobTests
+{
+    const string Proc = "900A000000000100", Form = "900A000000000100001_01.xml", TagMap = "900A000000000100_tagmapping.xml";
+    static readonly string Data = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/portal/data", Proc));
+    static string AppliList => JsonSerializer.Serialize(new[] { new { procId = Proc, actionType = "1", fabFileName = "kousei.xml", tagMappingFileName = TagMap,
+        formInfoList = new[] { new { procId = Proc, formId = "900A000000000100001", formVersion = "0001", formFileName = Form } } } });
+
+    /// <summary>The page: records the scripts the program evaluates and answers them (answer: script → result, null for the default).</summary>
+    sealed class Page : IDisposable
+    {
+        public readonly ConcurrentQueue<string> Scripts = new();
+        readonly BlockingCollection<string> replies = new();
+        public Page(Func<string, object> answer = null)
+        {
+            WKWebView.ScriptHandler = (webView, script) =>
+            {
+                Scripts.Enqueue(script);
+                if (script.StartsWith("F3egclMessageEventListenerMac(")) { replies.Add(script); return true; }
+                return answer?.Invoke(script) ?? WKWebView.DefaultScriptResult(webView, script);
+            };
+        }
+        /// <summary>Posts the page call and returns the program's reply to it.</summary>
+        public JsonElement Call(string name, params object[] args)
+        {
+            Assert.True(TestProgram.MainWebView.PostMessage("F3egclPostMessage", JsonSerializer.Serialize(new object[] { name }.Concat(args))).Wait(TimeSpan.FromSeconds(30)));
+            while (replies.TryTake(out var script, TimeSpan.FromSeconds(60)))
+            {
+                using var reply = JsonDocument.Parse(JsonSerializer.Deserialize<string>("\"" + Regex.Match(script, "^F3egclMessageEventListenerMac\\(\"(.*)\"\\);$").Groups[1].Value + "\""));
+                if (reply.RootElement[0].GetString() == name) return reply.RootElement[1].Clone();
+            }
+            throw new TimeoutException(name);
+        }
+        public string[] Called(string function) => Scripts.Where(s => s.StartsWith(function + "(")).ToArray();
+        public void Dispose() => WKWebView.ScriptHandler = null;
+    }
+
+    readonly Dictionary<string, string> Shown = new() { ["氏名"] = "山田太郎", ["住所"] = "東京都", ["件名"] = "見本" };
+    static string Def(string suffix) => File.ReadAllText(Path.Combine(Data, "900A000000000100001_" + suffix));
+
+    /// <summary>A page showing the sample form: it sets and reads its items (Shown), one 明細 row.</summary>
+    Page FormPage() => new(s => Regex.Match(s, @"^(\w+)\(").Groups[1].Value switch
+    {
+        "eval" => "false",
+        "F3egclCallSetXMLDoc" or "F3egclSetValueForXml" or "F3egclSetValueForXml2" or "F3egclSetDataStructure" or "F3egclGrpAddRow" => 0,
+        "F3egclGrpLength" => 1,
+        "F3egclGrpGetRepeatIdxList" => new object[] { 0 },
+        "F3egclGetValue" => Shown.GetValueOrDefault(Regex.Match(s, @"\(""([^""]*)""").Groups[1].Value, ""),
+        _ => null,
+    });
+
+    [Fact]
+    public void ApplicationStartsFromThePortalAndTheFormDataRoundTrips()
+    {
+        using var work = new WorkData();
+        using var page = FormPage();
+        page.Call("F3egclInitAppli_initAppli", work.Id, AppliList, "001", "False", "0", Proc, "kousei.xml", Form, "", "", Proc, Form);
+        // the package came from the portal, unpacked into the work folder, and the form went to the page
+        Assert.True(File.Exists(work.Proc(Proc, "900A000000000100001_check.xml")));
+        // (InvokeScript quotes its arguments as they are)
+        string form = Regex.Match(Assert.Single(page.Called("F3egclCallSetXMLDoc")), @"^\w+\(""(.*)""\);$", RegexOptions.Singleline).Groups[1].Value;
+        Assert.Contains("<件名", form);
+
+        // the page hands the form back with its definitions: its items are set in the page
+        page.Call("F3egclXMLDataAppli_setXMLFormInfo", form, Def("mapping.xml"), Def("structure.txt"), Def("repeat.txt"));
+        File.WriteAllLines("/tmp/s8/scripts.txt", page.Scripts.Select(x => x.Length > 300 ? x[..300] : x));
+        Assert.Contains("F3egclSetValueForXml(\"件名\", \"\");", page.Scripts);
+        Assert.Single(page.Called("F3egclSetDataStructure"));
+        // the page's values written into the form XML
+        var read = page.Call("F3egclXMLDataAppli_getXMLFormInfo", Def("structure.txt"), Def("mapping.xml"), Def("repeat.txt"));
+        Assert.Contains("<氏名>山田太郎</氏名>", read.GetProperty("others")[0].GetString());
+        // stored as the work file (which must exist), and on a change of procedure the page's values are written into the form
+        string xml = read.GetProperty("others")[0].GetString();
+        Assert.Equal(-1, page.Call("F3egclXMLDataAppli_storeWorkXMLFile", work.Id, Proc, "missing.xml", xml).GetProperty("procStatus").GetInt32());
+        Assert.Equal(0, page.Call("F3egclXMLDataAppli_storeWorkXMLFile", work.Id, Proc, Form, xml).GetProperty("procStatus").GetInt32());
+        Assert.Contains("<件名>見本</件名>", work.Read(Proc, Form));
+        Shown["件名"] = "変更";
+        page.Call("F3egclXMLDataAppli_changeProc", work.Id, Proc, Form, TagMap);
+        Assert.Contains("<件名>変更</件名>", work.Read(Proc, Form));
+        Assert.Equal(0, page.Call("F3egclInitAppli_tagMapping", work.Id, Proc, Form, TagMap).GetInt32());
+        Assert.Equal(-1, page.Call("F3egclInitAppli_tagMapping", work.Id, Proc, "../../" + Form, TagMap).GetInt32());
+    }
+}
