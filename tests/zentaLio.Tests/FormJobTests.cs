@@ -12,11 +12,11 @@ public class FormJobTests
 {
     const string Proc = "900A000000000100", Form = "900A000000000100001_01.xml", TagMap = "900A000000000100_tagmapping.xml";
     static readonly string Data = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/portal/data", Proc));
-    static string AppliList => JsonSerializer.Serialize(new[] { new { procId = Proc, actionType = "1", fabFileName = "kousei.xml", tagMappingFileName = TagMap,
-        formInfoList = new[] { new { procId = Proc, formId = "900A000000000100001", formVersion = "0001", formFileName = Form } } } });
+    static string AppliList => JsonSerializer.Serialize(new[] { new { procId = Proc, normalOrSendProcId = Proc, actionType = "1", fabFileName = "kousei.xml", tagMappingFileName = TagMap,
+        formInfoList = new[] { new { procId = Proc, formId = "900A000000000100001", formVersion = "0001", formFileName = Form, serverCheckFileName = "900A000000000100001_check.xml" } } } });
 
     /// <summary>The page: records the scripts the program evaluates and answers them (answer: script → result, null for the default).</summary>
-    sealed class Page : IDisposable
+    internal sealed class Page : IDisposable
     {
         public readonly ConcurrentQueue<string> Scripts = new();
         readonly BlockingCollection<string> replies = new();
@@ -58,12 +58,37 @@ public class FormJobTests
         _ => null,
     });
 
+    /// <summary>Starts an application of the sample procedure as the portal's page does (control type 0: initial display).</summary>
+    Page Start(WorkData work)
+    {
+        var page = FormPage();
+        page.Call("F3egclInitAppli_initAppli", work.Id, AppliList, "001", "False", "0", Proc, "kousei.xml", Form, "", "", Proc, Form);
+        return page;
+    }
+
+    static string Set(string xml, string tag, string value) => Regex.Replace(xml, $"<{tag}\\s*/>|<{tag}></{tag}>", $"<{tag}>{value}</{tag}>");
+    static string Others0(JsonElement reply) => reply.GetProperty("others")[0].GetString();
+
+    [Theory]
+    [InlineData("F3egclSignatureAppli_checkInputItem")]
+    [InlineData("F3egclSignatureAppli_checkInputItemPartSignGroup")]
+    public void InputCheckReturnsTheItemsThatFailToThePage(string check)
+    {
+        using var work = new WorkData();
+        using var page = Start(work);
+        // the empty form lacks its required 件名; once filled, only the 数量 that is not a number fails
+        Assert.Contains("件名", Others0(page.Call(check, work.Id)));
+        work.Write(Proc, Form, Set(Set(Set(work.Read(Proc, Form), "件名", "見本"), "氏名", "山田"), "数量", "abc"));
+        string errors = Others0(page.Call(check, work.Id));
+        Assert.DoesNotContain("件名", errors);
+        Assert.Contains("数量", errors);
+    }
+
     [Fact]
     public void ApplicationStartsFromThePortalAndTheFormDataRoundTrips()
     {
         using var work = new WorkData();
-        using var page = FormPage();
-        page.Call("F3egclInitAppli_initAppli", work.Id, AppliList, "001", "False", "0", Proc, "kousei.xml", Form, "", "", Proc, Form);
+        using var page = Start(work);
         // the package came from the portal, unpacked into the work folder, and the form went to the page
         Assert.True(File.Exists(work.Proc(Proc, "900A000000000100001_check.xml")));
         // (InvokeScript quotes its arguments as they are)
