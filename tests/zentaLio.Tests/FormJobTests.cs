@@ -84,6 +84,28 @@ public class FormJobTests
         Assert.Contains("数量", errors);
     }
 
+    [Theory]
+    [InlineData("F3egclTagConfCheck_tagConfCheck")]
+    [InlineData("F3egclTagConfCheck_tagConfCheckPartSignGroup")]
+    public void TagCheckReturnsTheFormsSchemaErrorsToThePage(string check)
+    {
+        using var work = new WorkData();
+        using var page = Start(work);
+        Assert.Equal("[]", Others0(page.Call(check, work.Id)));
+        work.Write(Proc, Form, Set(work.Read(Proc, Form), "数量", "abcd"));
+        Assert.Contains("'数量' element is invalid", Others0(page.Call(check, work.Id)));
+    }
+
+    [Theory]
+    [InlineData("/recept/client-startup2/initsession", 0)]
+    [InlineData("/recept/nothing", 1)]
+    [InlineData("", -1)]
+    public void UrlExistsCheckAsksThePortal(string path, int status)
+    {
+        using var page = new Page();
+        Assert.Equal(status, page.Call("F3egclSignatureAppli_UrlExistsCheck", path == "" ? "" : TestProgram.PortalUrl + path).GetInt32());
+    }
+
     [Fact]
     public void ApplicationStartsFromThePortalAndTheFormDataRoundTrips()
     {

@@ -355,7 +355,7 @@ namespace zentaLio.application.windsys
             try
             {
                 using var client = new HttpClient();
-                using var response = client.Send(new HttpRequestMessage(HttpMethod.Head, url));
+                using var response = client.Send(new HttpRequestMessage(HttpMethod.Get, url), HttpCompletionOption.ResponseHeadersRead);
                 return response.IsSuccessStatusCode
                     ? new ReturnValues()
                     : new ReturnValues(1, 0, string.Empty, "url:" + url + " status:" + (int)response.StatusCode, null, null);
