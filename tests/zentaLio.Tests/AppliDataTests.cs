@@ -19,6 +19,7 @@ public class AppliDataTests : IDisposable
     const string Proc = "900A000000000100";
     readonly WorkData work = new();
     readonly BlockingCollection<string> replies = new();
+    readonly ConcurrentQueue<string> scripts = new();
     readonly ITestOutputHelper output;
 
     public AppliDataTests(ITestOutputHelper output)
@@ -26,7 +27,7 @@ public class AppliDataTests : IDisposable
         this.output = output;
         WKWebView.ScriptHandler = (webView, script) =>
         {
-            lock (replies) output.WriteLine("SCRIPT " + (script.Length > 300 ? script[..300] : script));
+            scripts.Enqueue(script);
             if (script.StartsWith("F3egclMessageEventListenerMac(")) { replies.Add(script); return true; }
             if (script.Contains("partAmendSoapFlag")) return "false";
             if (script.Contains("_csrf")) return "csrf";
@@ -60,13 +61,14 @@ public class AppliDataTests : IDisposable
         var page = PortalUrl + "/recept/startup/?proc_id=" + Proc;
         OnMain(() => Main.Instance.NavigateToUrl(page));
         WaitFor(() => MainWebView.Url?.AbsoluteString == page);
-        var list = JsonSerializer.Serialize(new[] { new { normalOrSendProcId = Proc, procId = Proc, actionType = "1", fabFileName = "kousei.xml",
-            tagMappingFileName = Proc + "_tagmapping.xml", dispProcName = "試験手続", signType = "1",
-            formInfoList = new[] { new { procId = Proc, formId = Proc + "001", formVersion = "0002", formName = "申請書", formFileName = Proc + "001_01.xml" } } } });
-        var r = Call("F3egclInitAppli_initAppli", work.Id, list, "001", "false", "0", Proc, "kousei.xml", Proc + "001_01.xml", "", "", Proc, Proc + "001_01.xml");
-        Assert.Equal(JsonValueKind.Null, r.ValueKind);
+        Call("F3egclInitAppli_initAppli", work.Id, List, "001", "false", "0", Proc, "kousei.xml", Proc + "001_01.xml", "", "", Proc, Proc + "001_01.xml");
         Assert.True(File.Exists(work.Proc(Proc, Proc + "001_01.xml")));
     }
+
+    /// <summary>The page's list of the application's procedures: the sample procedure with its one form.</summary>
+    static readonly string List = JsonSerializer.Serialize(new[] { new { normalOrSendProcId = Proc, procId = Proc, actionType = "1", fabFileName = "kousei.xml",
+            tagMappingFileName = Proc + "_tagmapping.xml", dispProcName = "試験手続", signType = "1",
+            formInfoList = new[] { new { procId = Proc, formId = Proc + "001", formVersion = "0001", formName = "見本申請書", formFileName = Proc + "001_01.xml" } } } });
 
     /// <summary>Runs a page call whose popups the test plays meanwhile.</summary>
     Task<JsonElement> Start(string name, params object[] args) => Task.Run(() => Call(name, args));
@@ -133,15 +135,23 @@ public class AppliDataTests : IDisposable
     }
 
     [Fact]
-    public void LoadApplicationImportsTheSavedData()
+    public void LoadApplicationImportsTheSavedDataAndThePageRestartsOnIt()
     {
         InitAppli();
         var file = SaveAs("data", "pass1234");
+        Directory.Delete(AppliCommonUtility.getIdentifierFolderPath(work.Id), true);
         var loaded = Start("F3egclFileManageAppli_LoadApplication");
         var page = LoadAs(file, "wrongpass");
-        output.WriteLine(WaitFor(() => page.FindByName<Label>("tbErrorMessageArea").Text is { Length: > 0 } t ? t : null));
+        Assert.Equal("読込処理に失敗しました。", WaitFor(() => page.FindByName<Label>("tbErrorMessageArea").Text is { Length: > 0 } t ? t : null));
         LoadAs(file, "pass1234");
-        output.WriteLine(loaded.Result.ToString());
+        Assert.Equal(0, loaded.Result.GetInt32());
+        // the page is told the imported identifier and its configuration information, and restarts on it
+        var load = WaitFor(() => scripts.FirstOrDefault(s => s.StartsWith("loadInputApplication(")));
+        Assert.Contains(work.Id + ";;;kousei.xml___" + Proc + "___", load);
+        Assert.True(File.Exists(work.Proc(Proc, Proc + "001_01.xml")));
+        scripts.Clear();
+        Call("F3egclInitAppli_initAppli", work.Id, List, "001", "false", "2", Proc, "kousei.xml", Proc + "001_01.xml", "", "", Proc, Proc + "001_01.xml");
+        Assert.Contains(scripts, s => s.StartsWith("F3egclCallSetXMLDoc(") && s.Contains(Proc + "001"));
     }
 
     [Fact]
