@@ -1,0 +1,143 @@
+using System.Collections.Concurrent;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using WebKit;
+using Xunit;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using CommunityToolkit.Maui.Views;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+using zentaLio.application.common;
+using Xunit.Abstractions;
+
+namespace zentaLio.Tests;
+
+/// <summary>Plays the page for the step-9 jobs: posts its calls and gathers the scripts the program evaluates.</summary>
+sealed class Page : IDisposable
+{
+    public readonly BlockingCollection<string> Scripts = new();
+
+    public Page() => WKWebView.ScriptHandler = (webView, script) =>
+    {
+        Scripts.Add(script);
+        if (script.Contains("partAmendSoapFlag")) return "false";
+        return script.StartsWith("F3egcl") ? true : WKWebView.DefaultScriptResult(webView, script);
+    };
+
+    public void Dispose() => WKWebView.ScriptHandler = null;
+
+    public void Post(string name, params object[] args) =>
+        Assert.True(TestProgram.MainWebView.PostMessage("F3egclPostMessage", JsonSerializer.Serialize(new object[] { name }.Concat(args))).Wait(TimeSpan.FromSeconds(30)));
+
+    /// <summary>The page's call and the program's answer (the result in the reply).</summary>
+    public JsonElement Call(string name, params object[] args)
+    {
+        Post(name, args);
+        while (Scripts.TryTake(out var script, TimeSpan.FromSeconds(60)))
+        {
+            var m = Regex.Match(script, "^F3egclMessageEventListenerMac\\(\"(.*)\"\\);$");
+            if (!m.Success) continue;
+            var reply = JsonDocument.Parse(JsonSerializer.Deserialize<string>("\"" + m.Groups[1].Value + "\"")).RootElement;
+            if (reply[0].GetString() == name) return reply[1].Clone();
+        }
+        throw new TimeoutException(name);
+    }
+}
+
+[Collection(nameof(TestProgram))]
+public class SendTests(ITestOutputHelper output)
+{
+    const string Proc = "900A000000000100", Form = Proc + "001_01.xml";
+
+    static Task On(Action a) => MainThread.InvokeOnMainThreadAsync(a);
+
+    static async Task<Popup> Shown<T>()
+    {
+        for (var i = 0; !await MainThread.InvokeOnMainThreadAsync(() => Popup.Current is T); i++, await Task.Delay(10))
+            if (i == 3000) throw new TimeoutException(typeof(T).Name);
+        return Popup.Current;
+    }
+
+    /// <summary>The application screen opened on the portal's sample procedure (initAppli, as the page calls it).</summary>
+    static void Init(Page page, WorkData work)
+    {
+        var list = JsonSerializer.Serialize(new[] { new { procId = Proc, actionType = "1", signType = "1", fabFileName = "kousei.xml", dispProcName = "見本手続", gbizIdSignOmitApplyFlag = "0", applyDataMax = "0",
+            formInfoList = new[] { new { procId = Proc, formId = Proc + "001", formVersion = "0001", formName = "見本申請書", formFileName = Form } } } });
+        Assert.Equal(JsonValueKind.Null, page.Call("F3egclInitAppli_initAppli", work.Id, list, "1", "false", "0", Proc, "kousei.xml", Form, "", "", Proc, Form).ValueKind);
+        Assert.True(File.Exists(work.Proc(Proc, Form)));
+    }
+
+    /// <summary>Plays the user at the certificate window: a PFX file (the file picker's choice) with its password.</summary>
+    static void ChoosePfx()
+    {
+        var window = TestProgram.WaitFor(() => Popup.Current as PersonalCertSelectWindow);
+        T Find<T>(string name) where T : Element => window.FindByName<T>(name);
+        TestProgram.OnMain(() => { Find<RadioButton>("_radioCardReader").IsChecked = false; Find<RadioButton>("_radioPfxFile").IsChecked = true; TestProgram.Click(Find<Button>("BtnSelect")); });
+        TestProgram.WaitFor(() => Find<VisualElement>("CertSelectPassInputPanel").IsVisible);
+        TestProgram.OnMain(() => { Find<Entry>("CertSelectPassInputEntry").Text = "secret"; TestProgram.Click(Find<Button>("CertSelectPassOKButton")); });
+        var info = TestProgram.WaitFor(() => Find<VisualElement>("CertificateInfoPanel") is { IsVisible: true } panel ? panel : null);
+        TestProgram.OnMain(() =>
+        {
+            var buttons = info.GetVisualTreeDescendants().OfType<Button>().ToList();
+            TestProgram.Click(buttons.Count == 1 ? buttons[0] : buttons.Single(b => b.Text == "OK"));
+        });
+    }
+
+    static string Pfx(string dir)
+    {
+        var pfx = Path.Combine(dir, "me.p12");
+        using var rsa = RSA.Create(2048);
+        using var c = new CertificateRequest("CN=zentaLio sender", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        File.WriteAllBytes(pfx, c.Export(X509ContentType.Pfx, "secret"));
+        return pfx;
+    }
+
+    static string[] Arrived() => Directory.Exists(Path.Combine(TestProgram.PortalStore, "documents"))
+        ? Directory.GetDirectories(Path.Combine(TestProgram.PortalStore, "documents")).Select(Path.GetFileName).ToArray() : [];
+
+    /// <summary>Signs the sample application with a PFX file and sends it; returns the arrive id the portal gave it.</summary>
+    internal static string SignAndSend(Page page, WorkData work)
+    {
+        Init(page, work);
+        var before = Arrived();
+        var pfx = Pfx(work.Temp);
+        MacCatalystFilePicker.Chooser = (_, _) => Task.FromResult(new[] { pfx });
+        try
+        {
+            var reply = Task.Run(() => page.Call("F3egclFileManageAppli_SignAndSend", work.Id, Proc, "kousei.xml", "1", "false", "false", "{\"issuer\":\"zentaLio sender\",\"signatureIF\":\"0\"}", "1"));
+            ChoosePfx();
+            Assert.Equal(0, reply.Result.GetProperty("procStatus").GetInt32());
+        }
+        finally
+        {
+            MacCatalystFilePicker.Chooser = null;
+        }
+        Assert.Contains("<Signature", work.Read(Proc, "kousei.xml"));
+        return Assert.Single(Arrived().Except(before));
+    }
+
+    [Fact]
+    public void SignAndSendSignsWithAPfxAndThePortalReceivesIt()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        SignAndSend(page, work);
+    }
+
+    [Fact]
+    public void SendThePortalRefusesIsAnsweredWithItsErrorAndTheFormIsKept()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        Init(page, work);
+        var before = Arrived();
+        var form = work.Read(Proc, Form).Replace("</DataRoot>", "<不明な項目/></DataRoot>");
+        work.Write(Proc, Form, form);
+        var r = page.Call("F3egclFileManageAppli_SignAndSend", work.Id, Proc, "kousei.xml", "1", "false", "false", "", "1");
+        Assert.NotEqual(0, r.GetProperty("procStatus").GetInt32());
+        Assert.Equal(form, work.Read(Proc, Form));
+        Assert.Empty(Arrived().Except(before));
+    }
+}
