@@ -5,6 +5,7 @@ using WebKit;
 using Xunit;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using CommunityToolkit.Maui.Storage;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -139,5 +140,37 @@ public class SendTests(ITestOutputHelper output)
         Assert.NotEqual(0, r.GetProperty("procStatus").GetInt32());
         Assert.Equal(form, work.Read(Proc, Form));
         Assert.Empty(Arrived().Except(before));
+    }
+
+    [Fact]
+    public void OfficialDocumentsOfTheSentApplicationAreFetchedIntoTheChosenFolder()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        var arriveId = SignAndSend(page, work);
+        FolderPicker.Chooser = (_, _) => Task.FromResult(work.Temp);
+        try
+        {
+            string[] Got(string pattern) => Directory.GetFiles(work.Temp, "*", SearchOption.AllDirectories)
+                .Select(f => Path.GetRelativePath(work.Temp, f)).Where(f => Regex.IsMatch(f, "^" + pattern + "$")).ToArray();
+            Assert.Equal(0, page.Call("OfficialDocumentDownload_FileDownload", arriveId, 1).GetProperty("procStatus").GetInt32());
+            Assert.NotEmpty(Got(arriveId + "_[0-9]+/.+"));
+            Assert.Equal(0, page.Call("OfficialDocumentDownload_FileDownloadAll", arriveId).GetProperty("procStatus").GetInt32());
+            Assert.Single(Got(arriveId + "_[0-9]+\\.zip"));
+            Thread.Sleep(1000); // the folder of one download is named by the second
+            Assert.Equal(0, page.Call("PostOfficialDocumentDownload_FileDownload", arriveId, "1").GetProperty("procStatus").GetInt32());
+            Assert.Equal(0, page.Call("PostOfficialDocumentDownload_FileDownloadAll", arriveId, "1", "900000").GetProperty("procStatus").GetInt32());
+            Assert.Equal(2, Got(arriveId + "_[0-9]+\\.zip").Length);
+
+            // a document the portal does not have: the call fails (no answer) and nothing is left in the folder
+            var kept = Directory.GetFileSystemEntries(work.Temp, "*", SearchOption.AllDirectories).Length;
+            Assert.Equal(JsonValueKind.Null, page.Call("OfficialDocumentDownload_FileDownload", "000000000000000000", 1).ValueKind);
+            Assert.Equal(JsonValueKind.Null, page.Call("PostOfficialDocumentDownload_FileDownloadAll", "000000000000000000", "1", "900000").ValueKind);
+            Assert.Equal(kept, Directory.GetFileSystemEntries(work.Temp, "*", SearchOption.AllDirectories).Length);
+        }
+        finally
+        {
+            FolderPicker.Chooser = null;
+        }
     }
 }
