@@ -18,6 +18,8 @@ namespace zentaLio.Tests;
 sealed class Page : IDisposable
 {
     public readonly BlockingCollection<string> Scripts = new();
+    /// <summary>The scripts that Call passed over on its way to the answer.</summary>
+    public readonly List<string> Seen = new();
 
     public Page() => WKWebView.ScriptHandler = (webView, script) =>
     {
@@ -37,6 +39,7 @@ sealed class Page : IDisposable
         Post(name, args);
         while (Scripts.TryTake(out var script, TimeSpan.FromSeconds(60)))
         {
+            Seen.Add(script);
             var m = Regex.Match(script, "^F3egclMessageEventListenerMac\\(\"(.*)\"\\);$");
             if (!m.Success) continue;
             var reply = JsonDocument.Parse(JsonSerializer.Deserialize<string>("\"" + m.Groups[1].Value + "\"")).RootElement;
@@ -171,6 +174,43 @@ public class SendTests(ITestOutputHelper output)
         finally
         {
             FolderPicker.Chooser = null;
+        }
+    }
+
+    [Fact]
+    public void SuspendedApplicationIsListedThenDeletedWithItsWorkData()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        string Listed()
+        {
+            page.Seen.Clear();
+            Assert.Equal(0, page.Call("F3egclReflectSuspendProcInfoClass_reflectSuspendProcInfo", "1", "10", "kc-" + work.Id).GetProperty("procStatus").GetInt32());
+            return page.Seen.Single(s => s.StartsWith("dispMakingApply("));
+        }
+        var cloud = Path.Combine(TestProgram.PortalStore, "cloud", "tempdata", work.Id + ".zip");
+        string plain = AppliCommonUtility.CLIENT_MANAGE_FILE_PATH, enc = AppliCommonUtility.CLIENT_MANAGE_ENC_FILE_PATH;
+        Assert.False(File.Exists(plain) || File.Exists(enc));
+        try
+        {
+            Init(page, work);
+            page.Call("F3egclFileManageAppli_SaveAndStop", "整理1", work.Id, Proc, Form, Proc + ":::::::::株式会社:::山田:::見本手続:::1:::0", "kc-" + work.Id, "", "");
+            Assert.True(File.Exists(cloud));
+            Assert.Contains($"<ファイル名>{work.Id}.zip.enc</ファイル名><申請ファイル名>整理1</申請ファイル名>", Listed());
+
+            Init(page, work); // opened again: the work folder is there
+            Assert.Equal(0, page.Call("F3egclPostProcessAppli_deleteAppliData", work.Id, "false").GetProperty("procStatus").GetInt32());
+            Assert.DoesNotContain(work.Id, Listed());
+            Assert.False(File.Exists(cloud));
+            Assert.Equal(0, page.Call("F3egclPostProcessAppli_deleteWorkData", work.Id).GetProperty("procStatus").GetInt32());
+            Assert.False(Directory.Exists(AppliCommonUtility.getIdentifierFolderPath(work.Id)));
+            // nothing of the identifier is left to delete
+            Assert.NotEqual(0, page.Call("F3egclPostProcessAppli_deleteWorkData", work.Id).GetProperty("procStatus").GetInt32());
+        }
+        finally
+        {
+            File.Delete(plain);
+            File.Delete(enc);
         }
     }
 }

@@ -1164,9 +1164,10 @@ namespace zentaLio.application.windsys
 
             string method = "POST";
             string contentType = "application/octet-stream";
-            // The manage file is read whole before the request is built. A missing file throws
+            // The manage file is read whole, encrypted, before the request is built. A missing file throws
             // before any connection is made.
-            byte[] postdata = File.ReadAllBytes(AppliCommonUtility.CLIENT_MANAGE_FILE_PATH);
+            new DataEncryptoClass().dataEncrypto(AppliCommonUtility.CLIENT_MANAGE_FILE_PATH);
+            byte[] postdata = File.ReadAllBytes(AppliCommonUtility.CLIENT_MANAGE_ENC_FILE_PATH);
 
             //HttpWebRequestの作成
             ProxyUtil proxyUtil = new ProxyUtil(webBrowser);
