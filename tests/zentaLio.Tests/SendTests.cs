@@ -243,4 +243,50 @@ public class SendTests(ITestOutputHelper output)
             File.Delete(file);
         }
     }
+
+    /// <summary>Signs by smartphone: the send starts the signature and the browser is opened on the authorization page.</summary>
+    static string StartSmartphoneSign(Page page, WorkData work)
+    {
+        Init(page, work);
+        int opened;
+        lock (TestProgram.OpenedInBrowser) opened = TestProgram.OpenedInBrowser.Count;
+        var r = page.Call("F3egclFileManageAppli_SignAndSend", work.Id, Proc, "kousei.xml", "1", "false", "false", "{\"signatureIF\":\"1\"}", "1");
+        Assert.Equal(3, r.GetProperty("procStatus").GetInt32()); // waiting for the phone
+        lock (TestProgram.OpenedInBrowser)
+            return Assert.Single(TestProgram.OpenedInBrowser.Skip(opened), u => u.StartsWith(TestProgram.PortalUrl + "/recept/digital-auth/authorize/"));
+    }
+
+    static string DigitalAuthComplete(Page page)
+    {
+        while (page.Scripts.TryTake(out var script, TimeSpan.FromSeconds(30)))
+            if (script.StartsWith("onDigitalAuthComplete(")) return script;
+        throw new TimeoutException("onDigitalAuthComplete");
+    }
+
+    [Fact]
+    public async Task SmartphoneSignatureIsPutIntoTheFormAndTheApplicationSent()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        var before = Arrived();
+        var authorize = StartSmartphoneSign(page, work);
+        using (var phone = new HttpClient())
+            (await phone.PostAsync(authorize, new FormUrlEncodedContent(new Dictionary<string, string> { ["decision"] = "approve" }))).EnsureSuccessStatusCode();
+        Assert.Equal("onDigitalAuthComplete(\"0\", \"\");", DigitalAuthComplete(page));
+        Assert.Contains("<Signature", work.Read(Proc, "kousei.xml"));
+        Assert.Single(Arrived().Except(before));
+    }
+
+    [Fact]
+    public void SmartphoneSignatureCancelledOnThePageSendsNothing()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        var before = Arrived();
+        StartSmartphoneSign(page, work);
+        page.Post("F3egcl_CancelDigitalAuth");
+        Assert.Equal("onDigitalAuthComplete(\"-1\", \"\");", DigitalAuthComplete(page));
+        Assert.DoesNotContain("<Signature", work.Read(Proc, "kousei.xml"));
+        Assert.Empty(Arrived().Except(before));
+    }
 }

@@ -548,10 +548,7 @@ namespace zentaLio.application.windsys {
                             new[] { "取得した認証URLをブラウザで開きます: " + authResponse.authorization_url });
 
                         // 取得した認証画面URLを基に選択アプリのアプリ連携起動
-                        Process.Start(new ProcessStartInfo {
-                            FileName = authorizationUri.AbsoluteUri,
-                            UseShellExecute = true
-                        });
+                        zentaLio.shim.ShimMethods.OSX_OpenBrowser(authorizationUri);
 
                         return authResponse;
                     }
