@@ -128,6 +128,9 @@ public class SendTests(ITestOutputHelper output)
         using var work = new WorkData();
         using var page = new Page();
         SignAndSend(page, work);
+        // the data as it was before signing, from the backup the send made
+        Assert.Equal(0, page.Call("F3egclPostProcessAppli_restoreAppliData", work.Id).GetProperty("procStatus").GetInt32());
+        Assert.DoesNotContain("<Signature", work.Read(Proc, "kousei.xml"));
     }
 
     [Fact]
