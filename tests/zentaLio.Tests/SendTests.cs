@@ -7,10 +7,8 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using CommunityToolkit.Maui.Storage;
 using CommunityToolkit.Maui.Views;
-using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using zentaLio.application.common;
-using Xunit.Abstractions;
 
 namespace zentaLio.Tests;
 
@@ -50,18 +48,9 @@ sealed class Page : IDisposable
 }
 
 [Collection(nameof(TestProgram))]
-public class SendTests(ITestOutputHelper output)
+public class SendTests
 {
     const string Proc = "900A000000000100", Form = Proc + "001_01.xml";
-
-    static Task On(Action a) => MainThread.InvokeOnMainThreadAsync(a);
-
-    static async Task<Popup> Shown<T>()
-    {
-        for (var i = 0; !await MainThread.InvokeOnMainThreadAsync(() => Popup.Current is T); i++, await Task.Delay(10))
-            if (i == 3000) throw new TimeoutException(typeof(T).Name);
-        return Popup.Current;
-    }
 
     /// <summary>The application screen opened on the portal's sample procedure (initAppli, as the page calls it).</summary>
     static void Init(Page page, WorkData work)
