@@ -7,10 +7,8 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using CommunityToolkit.Maui.Storage;
 using CommunityToolkit.Maui.Views;
-using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using zentaLio.application.common;
-using Xunit.Abstractions;
 
 namespace zentaLio.Tests;
 
@@ -18,6 +16,8 @@ namespace zentaLio.Tests;
 sealed class Page : IDisposable
 {
     public readonly BlockingCollection<string> Scripts = new();
+    /// <summary>The scripts that Call passed over on its way to the answer.</summary>
+    public readonly List<string> Seen = new();
 
     public Page() => WKWebView.ScriptHandler = (webView, script) =>
     {
@@ -37,6 +37,7 @@ sealed class Page : IDisposable
         Post(name, args);
         while (Scripts.TryTake(out var script, TimeSpan.FromSeconds(60)))
         {
+            Seen.Add(script);
             var m = Regex.Match(script, "^F3egclMessageEventListenerMac\\(\"(.*)\"\\);$");
             if (!m.Success) continue;
             var reply = JsonDocument.Parse(JsonSerializer.Deserialize<string>("\"" + m.Groups[1].Value + "\"")).RootElement;
@@ -47,18 +48,9 @@ sealed class Page : IDisposable
 }
 
 [Collection(nameof(TestProgram))]
-public class SendTests(ITestOutputHelper output)
+public class SendTests
 {
     const string Proc = "900A000000000100", Form = Proc + "001_01.xml";
-
-    static Task On(Action a) => MainThread.InvokeOnMainThreadAsync(a);
-
-    static async Task<Popup> Shown<T>()
-    {
-        for (var i = 0; !await MainThread.InvokeOnMainThreadAsync(() => Popup.Current is T); i++, await Task.Delay(10))
-            if (i == 3000) throw new TimeoutException(typeof(T).Name);
-        return Popup.Current;
-    }
 
     /// <summary>The application screen opened on the portal's sample procedure (initAppli, as the page calls it).</summary>
     static void Init(Page page, WorkData work)
@@ -125,6 +117,9 @@ public class SendTests(ITestOutputHelper output)
         using var work = new WorkData();
         using var page = new Page();
         SignAndSend(page, work);
+        // the data as it was before signing, from the backup the send made
+        Assert.Equal(0, page.Call("F3egclPostProcessAppli_restoreAppliData", work.Id).GetProperty("procStatus").GetInt32());
+        Assert.DoesNotContain("<Signature", work.Read(Proc, "kousei.xml"));
     }
 
     [Fact]
@@ -172,5 +167,118 @@ public class SendTests(ITestOutputHelper output)
         {
             FolderPicker.Chooser = null;
         }
+    }
+
+    [Fact]
+    public void SuspendedApplicationIsListedThenDeletedWithItsWorkData()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        string Listed()
+        {
+            page.Seen.Clear();
+            Assert.Equal(0, page.Call("F3egclReflectSuspendProcInfoClass_reflectSuspendProcInfo", "1", "10", "kc-" + work.Id).GetProperty("procStatus").GetInt32());
+            return page.Seen.Single(s => s.StartsWith("dispMakingApply("));
+        }
+        var cloud = Path.Combine(TestProgram.PortalStore, "cloud", "tempdata", work.Id + ".zip");
+        string plain = AppliCommonUtility.CLIENT_MANAGE_FILE_PATH, enc = AppliCommonUtility.CLIENT_MANAGE_ENC_FILE_PATH;
+        Assert.False(File.Exists(plain) || File.Exists(enc));
+        try
+        {
+            Init(page, work);
+            page.Call("F3egclFileManageAppli_SaveAndStop", "整理1", work.Id, Proc, Form, Proc + ":::::::::株式会社:::山田:::見本手続:::1:::0", "kc-" + work.Id, "", "");
+            Assert.True(File.Exists(cloud));
+            Assert.Contains($"<ファイル名>{work.Id}.zip.enc</ファイル名><申請ファイル名>整理1</申請ファイル名>", Listed());
+
+            Init(page, work); // opened again: the work folder is there
+            Assert.Equal(0, page.Call("F3egclPostProcessAppli_deleteAppliData", work.Id, "false").GetProperty("procStatus").GetInt32());
+            Assert.DoesNotContain(work.Id, Listed());
+            Assert.False(File.Exists(cloud));
+            Assert.Equal(0, page.Call("F3egclPostProcessAppli_deleteWorkData", work.Id).GetProperty("procStatus").GetInt32());
+            Assert.False(Directory.Exists(AppliCommonUtility.getIdentifierFolderPath(work.Id)));
+            // nothing of the identifier is left to delete
+            Assert.NotEqual(0, page.Call("F3egclPostProcessAppli_deleteWorkData", work.Id).GetProperty("procStatus").GetInt32());
+        }
+        finally
+        {
+            File.Delete(plain);
+            File.Delete(enc);
+        }
+    }
+
+    [Fact]
+    public void PageOpensPagesAndTheConfirmationInTheBrowser()
+    {
+        using var page = new Page();
+        void Opened(string url)
+        {
+            for (var i = 0; i < 600; i++, Thread.Sleep(50))
+                lock (TestProgram.OpenedInBrowser) if (TestProgram.OpenedInBrowser.Contains(url)) return;
+            throw new TimeoutException(url);
+        }
+        var pay = TestProgram.PortalUrl + "/recept/pay?" + Guid.NewGuid().ToString("N");
+        page.Post("F3egclFileManageAppli_openElectronicPayment", pay);
+        Opened(pay);
+        var help = TestProgram.PortalUrl + "/recept/help?" + Guid.NewGuid().ToString("N");
+        page.Post("F3egclFileManageAppli_openInBrowser", help);
+        Opened(help);
+        var html = "<html><body>申請内容 " + Guid.NewGuid() + "</body></html>";
+        var file = Path.Combine(AppliCommonUtility.CLIENT_MANAGE_FOLDER, "ApplyInfoDetails.html");
+        page.Post("F3egclFileManageAppli_openApplicationConfirmInfo", html);
+        try
+        {
+            Opened(new Uri(file).AbsoluteUri);
+            Assert.Equal(html, File.ReadAllText(file));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
+    /// <summary>Signs by smartphone: the send starts the signature and the browser is opened on the authorization page.</summary>
+    static string StartSmartphoneSign(Page page, WorkData work)
+    {
+        Init(page, work);
+        int opened;
+        lock (TestProgram.OpenedInBrowser) opened = TestProgram.OpenedInBrowser.Count;
+        var r = page.Call("F3egclFileManageAppli_SignAndSend", work.Id, Proc, "kousei.xml", "1", "false", "false", "{\"signatureIF\":\"1\"}", "1");
+        Assert.Equal(3, r.GetProperty("procStatus").GetInt32()); // waiting for the phone
+        lock (TestProgram.OpenedInBrowser)
+            return Assert.Single(TestProgram.OpenedInBrowser.Skip(opened), u => u.StartsWith(TestProgram.PortalUrl + "/recept/digital-auth/authorize/"));
+    }
+
+    static string DigitalAuthComplete(Page page)
+    {
+        while (page.Scripts.TryTake(out var script, TimeSpan.FromSeconds(30)))
+            if (script.StartsWith("onDigitalAuthComplete(")) return script;
+        throw new TimeoutException("onDigitalAuthComplete");
+    }
+
+    [Fact]
+    public async Task SmartphoneSignatureIsPutIntoTheFormAndTheApplicationSent()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        var before = Arrived();
+        var authorize = StartSmartphoneSign(page, work);
+        using (var phone = new HttpClient())
+            (await phone.PostAsync(authorize, new FormUrlEncodedContent(new Dictionary<string, string> { ["decision"] = "approve" }))).EnsureSuccessStatusCode();
+        Assert.Equal("onDigitalAuthComplete(\"0\", \"\");", DigitalAuthComplete(page));
+        Assert.Contains("<Signature", work.Read(Proc, "kousei.xml"));
+        Assert.Single(Arrived().Except(before));
+    }
+
+    [Fact]
+    public void SmartphoneSignatureCancelledOnThePageSendsNothing()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        var before = Arrived();
+        StartSmartphoneSign(page, work);
+        page.Post("F3egcl_CancelDigitalAuth");
+        Assert.Equal("onDigitalAuthComplete(\"-1\", \"\");", DigitalAuthComplete(page));
+        Assert.DoesNotContain("<Signature", work.Read(Proc, "kousei.xml"));
+        Assert.Empty(Arrived().Except(before));
     }
 }
