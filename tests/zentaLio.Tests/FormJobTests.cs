@@ -12,7 +12,7 @@ public class FormJobTests
 {
     const string Proc = "900A000000000100", Form = "900A000000000100001_01.xml", TagMap = "900A000000000100_tagmapping.xml";
     static readonly string Data = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/portal/data", Proc));
-    static string AppliList => JsonSerializer.Serialize(new[] { new { procId = Proc, normalOrSendProcId = Proc, actionType = "1", fabFileName = "kousei.xml", tagMappingFileName = TagMap,
+    static string AppliList => JsonSerializer.Serialize(new[] { new { procId = Proc, normalOrSendProcId = Proc, applyId = "1", actionType = "1", fabFileName = "kousei.xml", tagMappingFileName = TagMap,
         formInfoList = new[] { new { procId = Proc, formId = "900A000000000100001", formVersion = "0001", formFileName = Form, serverCheckFileName = "900A000000000100001_check.xml" } } } });
 
     /// <summary>The page: records the scripts the program evaluates and answers them (answer: script → result, null for the default).</summary>
@@ -104,6 +104,43 @@ public class FormJobTests
     {
         using var page = new Page();
         Assert.Equal(status, page.Call("F3egclSignatureAppli_UrlExistsCheck", path == "" ? "" : TestProgram.PortalUrl + path).GetInt32());
+    }
+
+    static int Status(JsonElement reply) => reply.GetProperty("procStatus").GetInt32();
+
+    [Fact]
+    public void FormsAreAddedCopiedAndDeletedInTheWorkFolder()
+    {
+        const string Copy = "900A000000000100001_02.xml";
+        using var work = new WorkData();
+        using var page = Start(work);
+        page.Call("F3egclXMLDataAppli_setXMLFormInfo", Regex.Match(page.Called("F3egclCallSetXMLDoc")[0], @"^\w+\(""(.*)""\);$", RegexOptions.Singleline).Groups[1].Value,
+            Def("mapping.xml"), Def("structure.txt"), Def("repeat.txt"));
+        // the shown form's values are written into its file
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_addForm", work.Id, Proc, Form)));
+        Assert.Contains("<氏名>山田太郎</氏名>", work.Read(Proc, Form));
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_copyForm", work.Id, Proc, Form, Copy, TagMap)));
+        Assert.Contains("<氏名>山田太郎</氏名>", work.Read(Proc, Copy));
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_deleteForm", work.Id, Proc, Form, Proc, Copy, "False")));
+        Assert.False(File.Exists(work.Proc(Proc, Copy)));
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_deleteFormPartSign", work.Id, Proc, Proc, Form)));
+        Assert.False(Directory.Exists(work.Proc(Proc)));
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_backProcess", work.Id)));
+    }
+
+    [Theory]
+    [InlineData("F3egclXMLDataAppli_addForm", Proc, Form)]
+    [InlineData("F3egclXMLDataAppli_copyForm", Proc, Form, Form, TagMap)]
+    [InlineData("F3egclXMLDataAppli_deleteForm", Proc, Form, Proc, Form, "False")]
+    [InlineData("F3egclXMLDataAppli_deleteFormPartSign", Proc, Proc, Form)]
+    [InlineData("F3egclXMLDataAppli_deleteFormPartSignGroup", Proc, Form, Proc, Form, "False")]
+    [InlineData("F3egclXMLDataAppli_backProcess")]
+    [InlineData("F3egclUserVerificationXMLDataAppli_backProcess")]
+    public void AFormJobWithoutIdentifierFails(string job, params string[] args)
+    {
+        using var page = new Page();
+        var reply = page.Call(job, args.Prepend("").ToArray<object>());
+        Assert.Equal((-1, 1007), (Status(reply), reply.GetProperty("msgId").GetInt32()));
     }
 
     [Fact]
