@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using WebKit;
+using zentaLio.application.common;
 using Xunit;
 
 namespace zentaLio.Tests;
@@ -143,6 +144,33 @@ public class FormJobTests
         Assert.Equal((-1, 1007), (Status(reply), reply.GetProperty("msgId").GetInt32()));
     }
 
+    /// <summary>The addresses the program opened in the browser while the action ran.</summary>
+    static string[] Opened(Action action)
+    {
+        int before;
+        lock (TestProgram.OpenedInBrowser) before = TestProgram.OpenedInBrowser.Count;
+        action();
+        lock (TestProgram.OpenedInBrowser) return TestProgram.OpenedInBrowser.Skip(before).ToArray();
+    }
+
+    [Fact]
+    public void PreviewsAreWrittenAndOpenedInTheBrowser()
+    {
+        using var work = new WorkData();
+        using var page = Start(work);
+        // the form made into HTML beside it (the form's stylesheet), the page's confirmation HTML, the official documents
+        Assert.Contains(new Uri(work.Proc(Proc, "900A000000000100001_01.html")).AbsoluteUri,
+            Opened(() => Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_previewForm", work.Id, Proc, Form, Form, "False")))));
+        Assert.Contains("<h1>見本申請書</h1>", work.Read(Proc, "900A000000000100001_01.html"));
+        Assert.Contains(new Uri(work.Proc(Proc, "preview.html")).AbsoluteUri,
+            Opened(() => Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_previewFormConfirm", work.Id, Proc, "<html>確認</html>")))));
+        Assert.Equal("<html>確認</html>", work.Read(Proc, "preview.html"));
+        Assert.Equal(-1, Status(page.Call("F3egclXMLDataAppli_previewFormConfirm", work.Id, "nothing", "<html/>")));
+        string koubunsho = Path.Combine(AppliCommonUtility.CLIENT_WORK_FOLDER, "koubunsho");
+        Assert.Contains(new Uri(Path.Combine(koubunsho, "kanbunsho.html")).AbsoluteUri, Opened(() => page.Call("F3egclXMLDataAppli_previewOfficialDoc")));
+        Assert.Contains(new Uri(Path.Combine(koubunsho, "tenpu.html")).AbsoluteUri, Opened(() => page.Call("F3egclXMLDataAppli_previewAttachedFile", "tenpu")));
+    }
+
     [Fact]
     public void ApplicationStartsFromThePortalAndTheFormDataRoundTrips()
     {
@@ -156,7 +184,6 @@ public class FormJobTests
 
         // the page hands the form back with its definitions: its items are set in the page
         page.Call("F3egclXMLDataAppli_setXMLFormInfo", form, Def("mapping.xml"), Def("structure.txt"), Def("repeat.txt"));
-        File.WriteAllLines("/tmp/s8/scripts.txt", page.Scripts.Select(x => x.Length > 300 ? x[..300] : x));
         Assert.Contains("F3egclSetValueForXml(\"件名\", \"\");", page.Scripts);
         Assert.Single(page.Called("F3egclSetDataStructure"));
         // the page's values written into the form XML
