@@ -60,13 +60,16 @@ public class FormJobTests
     });
 
     /// <summary>Starts an application of the sample procedure as the portal's page does (control type 0: initial display).</summary>
-    Page Start(WorkData work)
+    /// (InvokeScript quotes its arguments as they are.) With show, the page then shows the form it was handed.
+    Page Start(WorkData work, bool show = true)
     {
         var page = FormPage();
         page.Call("F3egclInitAppli_initAppli", work.Id, AppliList, "001", "False", "0", Proc, "kousei.xml", Form, "", "", Proc, Form);
+        if (show) page.Call("F3egclXMLDataAppli_setXMLFormInfo", Shows(page), Def("mapping.xml"), Def("structure.txt"), Def("repeat.txt"));
         return page;
     }
 
+    static string Shows(Page page) => Regex.Match(Assert.Single(page.Called("F3egclCallSetXMLDoc")), @"^\w+\(""(.*)""\);$", RegexOptions.Singleline).Groups[1].Value;
     static string Set(string xml, string tag, string value) => Regex.Replace(xml, $"<{tag}\\s*/>|<{tag}></{tag}>", $"<{tag}>{value}</{tag}>");
     static string Others0(JsonElement reply) => reply.GetProperty("others")[0].GetString();
 
@@ -115,8 +118,6 @@ public class FormJobTests
         const string Copy = "900A000000000100001_02.xml";
         using var work = new WorkData();
         using var page = Start(work);
-        page.Call("F3egclXMLDataAppli_setXMLFormInfo", Regex.Match(page.Called("F3egclCallSetXMLDoc")[0], @"^\w+\(""(.*)""\);$", RegexOptions.Singleline).Groups[1].Value,
-            Def("mapping.xml"), Def("structure.txt"), Def("repeat.txt"));
         // the shown form's values are written into its file
         Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_addForm", work.Id, Proc, Form)));
         Assert.Contains("<氏名>山田太郎</氏名>", work.Read(Proc, Form));
@@ -144,13 +145,11 @@ public class FormJobTests
         Assert.Equal((-1, 1007), (Status(reply), reply.GetProperty("msgId").GetInt32()));
     }
 
-    /// <summary>The addresses the program opened in the browser while the action ran.</summary>
-    static string[] Opened(Action action)
+    /// <summary>Whether the program opened the file in the browser.</summary>
+    static bool Opened(string path)
     {
-        int before;
-        lock (TestProgram.OpenedInBrowser) before = TestProgram.OpenedInBrowser.Count;
-        action();
-        lock (TestProgram.OpenedInBrowser) return TestProgram.OpenedInBrowser.Skip(before).ToArray();
+        string url = new Uri(Path.GetFullPath(path)).AbsoluteUri;
+        return TestProgram.WaitFor(() => { lock (TestProgram.OpenedInBrowser) return TestProgram.OpenedInBrowser.Remove(url); });
     }
 
     [Fact]
@@ -159,27 +158,28 @@ public class FormJobTests
         using var work = new WorkData();
         using var page = Start(work);
         // the form made into HTML beside it (the form's stylesheet), the page's confirmation HTML, the official documents
-        Assert.Contains(new Uri(work.Proc(Proc, "900A000000000100001_01.html")).AbsoluteUri,
-            Opened(() => Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_previewForm", work.Id, Proc, Form, Form, "False")))));
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_previewForm", work.Id, Proc, Form, Form, "False")));
+        Assert.True(Opened(work.Proc(Proc, "900A000000000100001_01.html")));
         Assert.Contains("<h1>見本申請書</h1>", work.Read(Proc, "900A000000000100001_01.html"));
-        Assert.Contains(new Uri(work.Proc(Proc, "preview.html")).AbsoluteUri,
-            Opened(() => Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_previewFormConfirm", work.Id, Proc, "<html>確認</html>")))));
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_previewFormConfirm", work.Id, Proc, "<html>確認</html>")));
+        Assert.True(Opened(work.Proc(Proc, "preview.html")));
         Assert.Equal("<html>確認</html>", work.Read(Proc, "preview.html"));
         Assert.Equal(-1, Status(page.Call("F3egclXMLDataAppli_previewFormConfirm", work.Id, "nothing", "<html/>")));
         string koubunsho = Path.Combine(AppliCommonUtility.CLIENT_WORK_FOLDER, "koubunsho");
-        Assert.Contains(new Uri(Path.Combine(koubunsho, "kanbunsho.html")).AbsoluteUri, Opened(() => page.Call("F3egclXMLDataAppli_previewOfficialDoc")));
-        Assert.Contains(new Uri(Path.Combine(koubunsho, "tenpu.html")).AbsoluteUri, Opened(() => page.Call("F3egclXMLDataAppli_previewAttachedFile", "tenpu")));
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_previewOfficialDoc")));
+        Assert.True(Opened(Path.Combine(koubunsho, "kanbunsho.html")));
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_previewAttachedFile", "tenpu")));
+        Assert.True(Opened(Path.Combine(koubunsho, "tenpu.html")));
     }
 
     [Fact]
     public void ApplicationStartsFromThePortalAndTheFormDataRoundTrips()
     {
         using var work = new WorkData();
-        using var page = Start(work);
+        using var page = Start(work, false);
         // the package came from the portal, unpacked into the work folder, and the form went to the page
         Assert.True(File.Exists(work.Proc(Proc, "900A000000000100001_check.xml")));
-        // (InvokeScript quotes its arguments as they are)
-        string form = Regex.Match(Assert.Single(page.Called("F3egclCallSetXMLDoc")), @"^\w+\(""(.*)""\);$", RegexOptions.Singleline).Groups[1].Value;
+        string form = Shows(page);
         Assert.Contains("<件名", form);
 
         // the page hands the form back with its definitions: its items are set in the page
