@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using WebKit;
+using Microsoft.Maui.Storage;
 using zentaLio.application.common;
 using Xunit;
 
@@ -170,6 +171,59 @@ public class FormJobTests
         Assert.True(Opened(Path.Combine(koubunsho, "kanbunsho.html")));
         Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_previewAttachedFile", "tenpu")));
         Assert.True(Opened(Path.Combine(koubunsho, "tenpu.html")));
+    }
+
+    /// <summary>A page with one attachment row (0) of the given send type, taking txt files up to 10 KB.</summary>
+    static Page AttachPage(string sendType = "ファイル添付", string dropped = null) => new(s => s switch
+    {
+        _ when s.Contains("file-size-limit-") => "10",
+        _ when s.Contains("attachableExtension") => "[txt]",
+        _ when s.Contains("zipFileUploadApplyFlag") => "0",
+        _ when s.Contains("checbox-") => false,
+        _ when s.Contains("input[name=file-type-0]').next()") => sendType,
+        _ when s.Contains("getDragDropFile(0)") => dropped,
+        _ when s.Contains("$('#file-upload-0').val();") => "dropped.txt",
+        _ => 0,
+    });
+
+    [Theory]
+    [InlineData("AddAttachedFile_selectFile", "tenpu.txt", 0)]
+    [InlineData("AddAttachedFile_selectFile", "tenpu.exe", -1)]
+    [InlineData("F3egclFileManageAppli_SetAttachedFileSize", "tenpu.txt", 0)]
+    public void AttachedFileIsCheckedAndSetInThePage(string job, string name, int status)
+    {
+        using var work = new WorkData();
+        string file = Path.Combine(work.Temp, name);
+        File.WriteAllText(file, "添付");
+        using var page = AttachPage();
+        // the user chooses the file in the picker (selectFile), or the page names it (SetAttachedFileSize)
+        MacCatalystFilePicker.Chooser = (_, _) => Task.FromResult(new[] { file });
+        try
+        {
+            Assert.Equal(status, (job == "AddAttachedFile_selectFile" ? page.Call(job, 0) : page.Call(job, 0, file)).GetInt32());
+        }
+        finally
+        {
+            MacCatalystFilePicker.Chooser = null;
+        }
+        if (status == 0)
+            Assert.Contains($"$('#file-upload-path-0').val('{file}');", page.Scripts);
+        else
+            Assert.Contains("showNotificationDialog(\"添付可能な拡張子ではありません。\");", page.Scripts);
+    }
+
+    [Theory]
+    [InlineData("ファイル添付", 0)]
+    [InlineData("郵送", -1)]
+    public void DroppedFileIsSetInThePage(string sendType, int status)
+    {
+        using var work = new WorkData();
+        using var page = AttachPage(sendType, Convert.ToBase64String("添付"u8.ToArray()));
+        Assert.Equal(1, page.Call("F3egclFileManageAppli_initAttachList").GetInt32());
+        page.Call("AddAttachedFile_DragEnter", 0);
+        Assert.Equal(status, Status(page.Call("AddAttachedFile_Drop", 0)));
+        // the dropped bytes are written to a file of their own, which the page's row then names
+        Assert.Equal(status == 0, page.Scripts.Any(s => Regex.IsMatch(s, @"^\$\('#file-upload-path-0'\)\.val\('.*/dropped\.txt'\);$")));
     }
 
     [Fact]
