@@ -226,6 +226,44 @@ public class FormJobTests
         Assert.Equal(status == 0, page.Scripts.Any(s => Regex.IsMatch(s, @"^\$\('#file-upload-path-0'\)\.val\('.*/dropped\.txt'\);$")));
     }
 
+    [Theory]
+    [InlineData("SetPresentationOrgInfo")]
+    [InlineData("SetPresentationOrgInfoPartSignGroup")]
+    public void SubmissionOfficeIsWrittenIntoKousei(string job)
+    {
+        using var work = new WorkData();
+        using var page = Start(work);
+        Assert.Equal(0, page.Call(job, work.Id, Proc, "kousei.xml", Proc, Form, "123456", "別の提出先").GetInt32());
+        Assert.Contains("別の提出先", work.Read(Proc, "kousei.xml"));
+        // and the page shows the form again
+        Assert.Equal(2, page.Called("F3egclCallSetXMLDoc").Length);
+    }
+
+    [Theory]
+    [InlineData("F3egclFileManageAppli_AppendFeeInfoAttribute", Proc, "1000", Proc, Form)]
+    [InlineData("F3egclFileManageAppli_AppendFeeInfoAttributePartSignGroup", Proc, "1000", Form)]
+    public void FeesAreSetAndTheFormShownAgain(string job, params string[] args)
+    {
+        using var work = new WorkData();
+        using var page = Start(work);
+        Assert.Contains("<様式ID>900A000000000100001</様式ID>", Others0(page.Call(job, args.Prepend(work.Id).ToArray<object>())));
+        Assert.Equal(2, page.Called("F3egclCallSetXMLDoc").Length);
+        var failed = page.Call(job, args.Prepend("").ToArray<object>());
+        Assert.Equal((-1, 1007), (Status(failed), failed.GetProperty("msgId").GetInt32()));
+    }
+
+    [Theory]
+    [InlineData("F3egclFileManageAppli_AppendAttachedAttribute", Proc, "kousei.xml", "0")]
+    [InlineData("F3egclFileManageAppli_AppendAttachedAttributePartSignGroup", Proc, "kousei.xml", "0")]
+    [InlineData("F3egclFileManageAppli_AppendAttachedAttributePartSignForGroupApply", Proc, "0")]
+    public void AttachedAttributesAreAppended(string job, params string[] args)
+    {
+        using var work = new WorkData();
+        using var page = Start(work);
+        var reply = page.Call(job, args.Prepend(work.Id).ToArray<object>());
+        Assert.Equal(0, reply.ValueKind == JsonValueKind.Number ? reply.GetInt32() : Status(reply));
+    }
+
     [Fact]
     public void ApplicationStartsFromThePortalAndTheFormDataRoundTrips()
     {

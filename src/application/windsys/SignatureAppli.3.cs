@@ -348,7 +348,7 @@ namespace zentaLio.application.windsys
         }
 
         /// <summary>
-        /// URLが存在するか（HEADの応答が成功）を調べる。存在すれば 0、応答がエラーなら 1、接続できなければ -1。
+        /// URLが存在するか（GETの応答ヘッダが成功）を調べる。存在すれば 0、応答がエラーなら 1、接続できなければ -1。
         /// </summary>
         public ReturnValues UrlExistsCheck(string url)
         {
