@@ -265,6 +265,42 @@ public class FormJobTests
     }
 
     [Fact]
+    public void MinistryReferencesAreWrittenIntoKousei()
+    {
+        using var work = new WorkData();
+        using var page = Start(work);
+        // the sample procedure has no ministry references: the job fails
+        Assert.Equal(-1, page.Call("SetMinistRefInfo", work.Id, Proc, "kousei.xml", "照会A", "", "").GetInt32());
+        work.Write(Proc, "kousei.xml", work.Read(Proc, "kousei.xml").Replace("<手数料情報/>",
+            "<府省照会情報><府省照会1><府省照会情報/></府省照会1><府省照会2><府省照会情報/></府省照会2></府省照会情報><手数料情報/>"));
+        string form = Set(work.Read(Proc, Form), "件名", "照会つき");
+        Assert.Equal(0, page.Call("SetMinistRefInfo", work.Id, Proc, "kousei.xml", "照会A,照会B", Form, Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(form))).GetInt32());
+        Assert.Matches("<府省照会1>\\s*<府省照会情報>照会A</府省照会情報>\\s*</府省照会1>\\s*<府省照会2>\\s*<府省照会情報>照会B</府省照会情報>", work.Read(Proc, "kousei.xml"));
+        Assert.Contains("<件名>照会つき</件名>", work.Read(Proc, Form));
+    }
+
+    [Fact]
+    public void OfficialDocumentsOfThePageAreWrittenForPreview()
+    {
+        using var work = new WorkData();
+        using var page = new Page(s => s.Contains("getElementsByName('strHtml')") ? "<html>公文書</html>" : s.Contains("getElementsByName('tenpu')") ? "<html>添付</html>" : null);
+        page.Call("F3egclInitAppli_initDocumentDetails", work.Id, "[\"tenpu\"]");
+        string koubunsho = Path.Combine(AppliCommonUtility.CLIENT_WORK_FOLDER, "koubunsho");
+        Assert.Equal("<html>公文書</html>", File.ReadAllText(Path.Combine(koubunsho, "kanbunsho.html")));
+        Assert.Equal("<html>添付</html>", File.ReadAllText(Path.Combine(koubunsho, "tenpu.html")));
+    }
+
+    [Fact]
+    public void GroupApplicationStartsFromThePortal()
+    {
+        using var work = new WorkData();
+        using var page = FormPage();
+        Assert.Equal(0, page.Call("F3egclInitAppli_initAppliPartSignGroup", "0", "001", work.Id, Proc, "kousei.xml", Proc, Form, Form, TagMap, AppliList, "False", "", "").GetInt32());
+        Assert.True(File.Exists(work.Proc(Proc, "900A000000000100001_check.xml")));
+        Assert.Contains("<件名", Shows(page));
+    }
+
+    [Fact]
     public void ApplicationStartsFromThePortalAndTheFormDataRoundTrips()
     {
         using var work = new WorkData();
@@ -289,6 +325,9 @@ public class FormJobTests
         Shown["件名"] = "変更";
         page.Call("F3egclXMLDataAppli_changeProc", work.Id, Proc, Form, TagMap);
         Assert.Contains("<件名>変更</件名>", work.Read(Proc, Form));
+        Shown["件名"] = "様式変更";
+        page.Call("F3egclXMLDataAppli_changeForm", work.Id, Proc, Form, TagMap);
+        Assert.Contains("<件名>様式変更</件名>", work.Read(Proc, Form));
         Assert.Equal(0, page.Call("F3egclInitAppli_tagMapping", work.Id, Proc, Form, TagMap).GetInt32());
         Assert.Equal(-1, page.Call("F3egclInitAppli_tagMapping", work.Id, Proc, "../../" + Form, TagMap).GetInt32());
     }
