@@ -297,7 +297,7 @@ public class FormJobTests
         using var page = FormPage();
         Assert.Equal(0, page.Call("F3egclInitAppli_initAppliPartSignGroup", "0", "001", work.Id, Proc, "kousei.xml", Proc, Form, Form, TagMap, AppliList, "False", "", "").GetInt32());
         Assert.True(File.Exists(work.Proc(Proc, "900A000000000100001_check.xml")));
-        Assert.Contains("<件名", Shows(page));
+        Assert.Contains("<件名", page.Called("F3egclCallSetXMLDoc").Last());
     }
 
     [Fact]
