@@ -301,6 +301,16 @@ public class FormJobTests
     }
 
     [Fact]
+    public void GroupApplyFormIsDeletedWithItsDefinitions()
+    {
+        using var work = new WorkData();
+        using var page = Start(work);
+        Assert.Equal(-1, page.Call("F3egclXMLDataAppli_deleteFormPartSignForGroupApply", "", Proc, Proc, Form).GetInt32());
+        Assert.Equal(0, page.Call("F3egclXMLDataAppli_deleteFormPartSignForGroupApply", work.Id, Proc, Proc, Form).GetInt32());
+        Assert.All(new[] { Form, "kousei.xml", TagMap, "900A000000000100001schema.xsd" }, f => Assert.False(File.Exists(work.Proc(Proc, f)), f));
+    }
+
+    [Fact]
     public void ApplicationStartsFromThePortalAndTheFormDataRoundTrips()
     {
         using var work = new WorkData();
