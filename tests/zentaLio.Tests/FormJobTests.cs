@@ -18,7 +18,7 @@ public class FormJobTests
         formInfoList = new[] { new { procId = Proc, formId = "900A000000000100001", formVersion = "0001", formFileName = Form, serverCheckFileName = "900A000000000100001_check.xml" } } } });
 
     /// <summary>The page: records the scripts the program evaluates and answers them (answer: script → result, null for the default).</summary>
-    internal sealed class Page : IDisposable
+    sealed class Page : IDisposable
     {
         public readonly ConcurrentQueue<string> Scripts = new();
         readonly BlockingCollection<string> replies = new();
@@ -60,8 +60,8 @@ public class FormJobTests
         _ => null,
     });
 
-    /// <summary>Starts an application of the sample procedure as the portal's page does (control type 0: initial display).</summary>
-    /// (InvokeScript quotes its arguments as they are.) With show, the page then shows the form it was handed.
+    /// <summary>Starts an application of the sample procedure as the portal's page does (control type 0: initial display);
+    /// with show, the page then shows the form it was handed.</summary>
     Page Start(WorkData work, bool show = true)
     {
         var page = FormPage();
@@ -70,6 +70,7 @@ public class FormJobTests
         return page;
     }
 
+    /// <summary>The form handed to the page (InvokeScript quotes its arguments as they are).</summary>
     static string Shows(Page page) => Regex.Match(Assert.Single(page.Called("F3egclCallSetXMLDoc")), @"^\w+\(""(.*)""\);$", RegexOptions.Singleline).Groups[1].Value;
     static string Set(string xml, string tag, string value) => Regex.Replace(xml, $"<{tag}\\s*/>|<{tag}></{tag}>", $"<{tag}>{value}</{tag}>");
     static string Others0(JsonElement reply) => reply.GetProperty("others")[0].GetString();
