@@ -14,7 +14,8 @@ public class FormJobTests
 {
     const string Proc = "900A000000000100", Form = "900A000000000100001_01.xml", TagMap = "900A000000000100_tagmapping.xml";
     static readonly string Data = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/portal/data", Proc));
-    static string AppliList => JsonSerializer.Serialize(new[] { new { procId = Proc, normalOrSendProcId = Proc, applyId = "1", actionType = "1", fabFileName = "kousei.xml", tagMappingFileName = TagMap,
+    static string AppliList => AppliListOf("1");
+    static string AppliListOf(string actionType) => JsonSerializer.Serialize(new[] { new { procId = Proc, normalOrSendProcId = Proc, applyId = "1", actionType, fabFileName = "kousei.xml", tagMappingFileName = TagMap,
         formInfoList = new[] { new { procId = Proc, formId = "900A000000000100001", formVersion = "0001", formFileName = Form, serverCheckFileName = "900A000000000100001_check.xml" } } } });
 
     /// <summary>The page: records the scripts the program evaluates and answers them (answer: script → result, null for the default).</summary>
@@ -62,10 +63,10 @@ public class FormJobTests
 
     /// <summary>Starts an application of the sample procedure as the portal's page does (control type 0: initial display);
     /// with show, the page then shows the form it was handed.</summary>
-    Page Start(WorkData work, bool show = true)
+    Page Start(WorkData work, bool show = true, string actionType = "1")
     {
         var page = FormPage();
-        page.Call("F3egclInitAppli_initAppli", work.Id, AppliList, "001", "False", "0", Proc, "kousei.xml", Form, "", "", Proc, Form);
+        page.Call("F3egclInitAppli_initAppli", work.Id, AppliListOf(actionType), "001", "False", "0", Proc, "kousei.xml", Form, "", "", Proc, Form);
         if (show) page.Call("F3egclXMLDataAppli_setXMLFormInfo", Shows(page), Def("mapping.xml"), Def("structure.txt"), Def("repeat.txt"));
         return page;
     }
@@ -254,13 +255,15 @@ public class FormJobTests
     }
 
     [Theory]
-    [InlineData("F3egclFileManageAppli_AppendAttachedAttribute", Proc, "kousei.xml", "0")]
-    [InlineData("F3egclFileManageAppli_AppendAttachedAttributePartSignGroup", Proc, "kousei.xml", "0")]
-    [InlineData("F3egclFileManageAppli_AppendAttachedAttributePartSignForGroupApply", Proc, "0")]
-    public void AttachedAttributesAreAppended(string job, params string[] args)
+    [InlineData("1", "F3egclFileManageAppli_AppendAttachedAttribute", Proc, "kousei.xml", "0")]
+    [InlineData("4", "F3egclFileManageAppli_AppendAttachedAttributePartSign", "0")]
+    [InlineData("1", "F3egclFileManageAppli_AppendAttachedAttributePartSignGroup", Proc, "kousei.xml", "0")]
+    [InlineData("1", "F3egclFileManageAppli_AppendAttachedAttributePartSignForGroupApply", Proc, "0")]
+    public void AttachedAttributesAreAppended(string actionType, string job, params string[] args)
     {
+        // (the part-signature form needs an application of action type 4, the documents signed apart)
         using var work = new WorkData();
-        using var page = Start(work);
+        using var page = Start(work, true, actionType);
         var reply = page.Call(job, args.Prepend(work.Id).ToArray<object>());
         Assert.Equal(0, reply.ValueKind == JsonValueKind.Number ? reply.GetInt32() : Status(reply));
     }
