@@ -1,4 +1,8 @@
 using System.Collections.Concurrent;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Xml;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using CommunityToolkit.Maui.Storage;
@@ -8,6 +12,7 @@ using WebKit;
 using Xunit;
 using Xunit.Abstractions;
 using zentaLio.application.common;
+using zentaLio.application.windsys;
 using static zentaLio.Tests.TestProgram;
 
 namespace zentaLio.Tests;
@@ -58,9 +63,12 @@ public class AppliDataTests : IDisposable
     /// <summary>Starts an application of the portal's sample procedure as the page does.</summary>
     void InitAppli()
     {
+        // navigations that earlier tests started may still land (each sets the portal address): let them settle
+        for (var (last, until) = ("", DateTime.Now.AddSeconds(10)); DateTime.Now < until && last != (last = ClientApi.codeBase + MainWebView.Url?.AbsoluteString);)
+            Thread.Sleep(1000);
         var page = PortalUrl + "/recept/startup/?proc_id=" + Proc;
         OnMain(() => Main.Instance.NavigateToUrl(page));
-        WaitFor(() => MainWebView.Url?.AbsoluteString == page);
+        WaitFor(() => MainWebView.Url?.AbsoluteString == page && !MainWebView.IsLoading);
         Call("F3egclInitAppli_initAppli", work.Id, List, "001", "false", "0", Proc, "kousei.xml", Proc + "001_01.xml", "", "", Proc, Proc + "001_01.xml");
         Assert.True(File.Exists(work.Proc(Proc, Proc + "001_01.xml")));
     }
@@ -83,7 +91,21 @@ public class AppliDataTests : IDisposable
         try
         {
             var saved = Start("F3egclFileManageAppli_SaveApplication", work.Id, Proc, Proc, "false");
-            var window = Shown<SaveData>();
+            return SaveAs(saved, folder, name, password);
+        }
+        finally
+        {
+            FolderPicker.Chooser = null;
+        }
+    }
+
+    string SaveAs(Task<JsonElement> saved, string folder, string name, string password)
+    {
+        FolderPicker.Chooser = (_, _) => Task.FromResult(folder);
+        try
+        {
+            var window = WaitFor(() => Popup.Current as SaveData ?? (saved.IsCompleted ? (object)saved.Result.ToString() : null)) as SaveData
+                ?? throw new Xunit.Sdk.XunitException(saved.Result.ToString());
             OnMain(() =>
             {
                 window.FindByName<RadioButton>("chk_RadioButton2_Pc").IsChecked = true;
@@ -152,6 +174,84 @@ public class AppliDataTests : IDisposable
         scripts.Clear();
         Call("F3egclInitAppli_initAppli", work.Id, List, "001", "false", "2", Proc, "kousei.xml", Proc + "001_01.xml", "", "", Proc, Proc + "001_01.xml");
         Assert.Contains(scripts, s => s.StartsWith("F3egclCallSetXMLDoc(") && s.Contains(Proc + "001"));
+    }
+
+    /// <summary>The user at the certificate popup: the IC card and its PIN, or a PFX file and its password.</summary>
+    static void ChooseCertificate(string pfx, string password)
+    {
+        var window = Shown<PersonalCertSelectWindow>();
+        T Find<T>(string name) where T : Element => window.FindByName<T>(name);
+        MacCatalystFilePicker.Chooser = (_, _) => Task.FromResult(new[] { pfx });
+        try
+        {
+            OnMain(() =>
+            {
+                Find<RadioButton>("_radioCardReader").IsChecked = pfx == null; // the radio group is not kept here
+                Find<RadioButton>("_radioPfxFile").IsChecked = pfx != null;
+                Click(Find<Button>("BtnSelect"));
+            });
+            WaitFor(() => Find<VisualElement>("CertSelectPassInputPanel").IsVisible);
+        }
+        finally
+        {
+            MacCatalystFilePicker.Chooser = null;
+        }
+        OnMain(() =>
+        {
+            Find<Entry>("CertSelectPassInputEntry").Text = password;
+            Click(Find<Button>("CertSelectPassOKButton"));
+        });
+        var info = WaitFor(() => Find<VisualElement>("CertificateInfoPanel") is { IsVisible: true } panel ? panel : null);
+        OnMain(() =>
+        {
+            var buttons = info.GetVisualTreeDescendants().OfType<Button>().ToList();
+            Click(buttons.Count == 1 ? buttons[0] : buttons.Single(b => b.Text == "OK"));
+        });
+    }
+
+    /// <summary>The configuration information in a saved zip, and the certificate of its signature, checked against the signature.</summary>
+    static X509Certificate2 SignerOf(string file, string password)
+    {
+        using var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(file) { Password = password };
+        var doc = new XmlDocument { PreserveWhitespace = true };
+        doc.Load(zip.GetInputStream(zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Single(e => e.Name.EndsWith(Proc + "/kousei.xml"))));
+        var signed = new SignatureClass.MySignedXml(doc);
+        signed.LoadXml((XmlElement)doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+        var cert = X509CertificateLoader.LoadCertificate(Convert.FromBase64String(doc.GetElementsByTagName("X509Certificate", SignedXml.XmlDsigNamespaceUrl)[0].InnerText));
+        // the form files it names are not resolved here: the configuration information itself is checked
+        foreach (var r in signed.SignedInfo.References.Cast<Reference>().Where(r => !r.Uri.StartsWith('#')).ToList()) signed.SignedInfo.References.Remove(r);
+        Assert.True(signed.CheckSignature(cert, true));
+        return cert;
+    }
+
+    const string SignInfo = "{\"signatureIF\":\"0\",\"issuer\":\"Test CA\"}";
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void SignAndSaveSignsTheFormAndSavesIt(bool card)
+    {
+        using var key = RSA.Create(2048);
+        var user = card ? TestCard.UserCert : TestCard.Certificates(key).user.CopyWithPrivateKey(key);
+        var pfx = card ? null : Path.Combine(work.Temp, "me.p12");
+        if (!card) File.WriteAllBytes(pfx, user.Export(X509ContentType.Pfx, "secret"));
+        InitAppli();
+        var signed = Start("F3egclFileManageAppli_SignAndSave", work.Id, Proc, "kousei.xml", "1", "false", SignInfo, "1");
+        ChooseCertificate(pfx, card ? TestCard.Pin : "secret");
+        var file = SaveAs(signed, Directory.CreateDirectory(Path.Combine(work.Temp, "saved")).FullName, "signed", "pass1234");
+        Assert.Equal(user.Thumbprint, SignerOf(file, "pass1234").Thumbprint);
+    }
+
+    [Fact]
+    public void CancelledCertificateChoiceSignsNothing()
+    {
+        InitAppli();
+        var before = work.Read(Proc, "kousei.xml");
+        var signed = Start("F3egclFileManageAppli_SignAndSave", work.Id, Proc, "kousei.xml", "1", "false", SignInfo, "1");
+        var window = Shown<PersonalCertSelectWindow>();
+        OnMain(() => Click(window.FindByName<Frame>("CertSelectViewPanel").GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "キャンセル")));
+        Assert.Equal(1, signed.Result.GetProperty("procStatus").GetInt32());
+        Assert.Equal(before, work.Read(Proc, "kousei.xml"));
     }
 
     [Fact]
