@@ -213,8 +213,13 @@ public class AppliDataTests : IDisposable
     static X509Certificate2 SignerOf(string file, string password)
     {
         using var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(file) { Password = password };
+        return SignerOf(zip.GetInputStream(zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Single(e => e.Name.EndsWith(Proc + "/kousei.xml"))));
+    }
+
+    static X509Certificate2 SignerOf(Stream xml)
+    {
         var doc = new XmlDocument { PreserveWhitespace = true };
-        doc.Load(zip.GetInputStream(zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Single(e => e.Name.EndsWith(Proc + "/kousei.xml"))));
+        doc.Load(xml);
         var signed = new SignatureClass.MySignedXml(doc);
         signed.LoadXml((XmlElement)doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
         var cert = X509CertificateLoader.LoadCertificate(Convert.FromBase64String(doc.GetElementsByTagName("X509Certificate", SignedXml.XmlDsigNamespaceUrl)[0].InnerText));
@@ -240,6 +245,33 @@ public class AppliDataTests : IDisposable
         ChooseCertificate(pfx, card ? TestCard.Pin : "secret");
         var file = SaveAs(signed, Directory.CreateDirectory(Path.Combine(work.Temp, "saved")).FullName, "signed", "pass1234");
         Assert.Equal(user.Thumbprint, SignerOf(file, "pass1234").Thumbprint);
+    }
+
+    [Fact]
+    public void UserVerificationSignsTheIdentificationAndGivesTheHolderToThePage()
+    {
+        _ = TestCard.UserCert;
+        var folder = AppliCommonUtility.INDIVIDUAL_AUTHORIZATION_FOLDER;
+        var existed = Directory.Exists(folder);
+        try
+        {
+            var verified = Start("F3egclXMLDataAppli_userVerificationSignAndSave", "山田", "太郎", "1980-01-23", "", "key", "0", "kc");
+            ChooseCertificate(null, TestCard.Pin);
+            Assert.Equal(0, verified.Result.GetInt32());
+            var identification = Path.Combine(folder, "identification.xml");
+            Assert.Contains("<氏名>山田　太郎</氏名>", File.ReadAllText(identification));
+            Assert.Contains("<生年月日>19800123</生年月日>", File.ReadAllText(identification));
+            using (var xml = File.OpenRead(identification))
+                Assert.Equal(TestCard.UserCert.Thumbprint, SignerOf(xml).Thumbprint);
+            // the page gets the certificate, the signed identification, and the holder's name and birth date from the certificate
+            var certInfo = scripts.Single(s => s.StartsWith("getCertInfo("));
+            Assert.StartsWith("getCertInfo(\"" + TestCard.UserCert.GetRawCertDataString() + "\"", certInfo);
+            Assert.Contains($"\"{TestCard.HolderName}\", \"{TestCard.BirthDate}\"", certInfo);
+        }
+        finally
+        {
+            if (!existed && Directory.Exists(folder)) Directory.Delete(folder, true);
+        }
     }
 
     [Fact]
