@@ -275,6 +275,16 @@ public class AppliDataTests : IDisposable
     }
 
     [Fact]
+    public void SelectCertificateUIGivesTheChosenCertificateToThePage()
+    {
+        _ = TestCard.UserCert;
+        var selected = Start("F3egclXMLDataAppli_SelectCertificateUI");
+        ChooseCertificate(null, TestCard.Pin);
+        Assert.Equal(0, selected.Result.GetInt32());
+        Assert.Contains(scripts, s => s.StartsWith("getCertInfo(\"" + TestCard.UserCert.GetRawCertDataString() + "\""));
+    }
+
+    [Fact]
     public void CancelledCertificateChoiceSignsNothing()
     {
         InitAppli();
