@@ -10,7 +10,6 @@ using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Storage;
 using WebKit;
 using Xunit;
-using Xunit.Abstractions;
 using zentaLio.application.common;
 using zentaLio.application.windsys;
 using static zentaLio.Tests.TestProgram;
@@ -25,11 +24,10 @@ public class AppliDataTests : IDisposable
     readonly WorkData work = new();
     readonly BlockingCollection<string> replies = new();
     readonly ConcurrentQueue<string> scripts = new();
-    readonly ITestOutputHelper output;
 
-    public AppliDataTests(ITestOutputHelper output)
+    /// <summary>Plays the page: keeps the scripts the program evaluates, answers replies, its form fields and F3egclCallSetXMLDoc.</summary>
+    public AppliDataTests()
     {
-        this.output = output;
         WKWebView.ScriptHandler = (webView, script) =>
         {
             scripts.Enqueue(script);
