@@ -82,20 +82,8 @@ public class AppliDataTests : IDisposable
     static T Shown<T>() where T : Popup => WaitFor(() => Popup.Current as T);
 
     /// <summary>Saves the application as the user does at the SaveData popup: to a folder, a file name and a password.</summary>
-    string SaveAs(string name, string password)
-    {
-        var folder = Directory.CreateDirectory(Path.Combine(work.Temp, "saved")).FullName;
-        FolderPicker.Chooser = (_, _) => Task.FromResult(folder);
-        try
-        {
-            var saved = Start("F3egclFileManageAppli_SaveApplication", work.Id, Proc, Proc, "false");
-            return SaveAs(saved, folder, name, password);
-        }
-        finally
-        {
-            FolderPicker.Chooser = null;
-        }
-    }
+    string SaveAs(string name, string password, string job = "F3egclFileManageAppli_SaveApplication") =>
+        SaveAs(Start(job, work.Id, Proc, Proc, "false"), Directory.CreateDirectory(Path.Combine(work.Temp, "saved")).FullName, name, password);
 
     string SaveAs(Task<JsonElement> saved, string folder, string name, string password)
     {
@@ -294,11 +282,13 @@ public class AppliDataTests : IDisposable
         Assert.Equal(before, work.Read(Proc, "kousei.xml"));
     }
 
-    [Fact]
-    public void SaveApplicationWritesTheEncryptedData()
+    [Theory]
+    [InlineData("F3egclFileManageAppli_SaveApplication")]
+    [InlineData("F3egclFileManageAppli_SaveApplicationPartSignGroup")]
+    public void SaveApplicationWritesTheEncryptedData(string job)
     {
         InitAppli();
-        var file = SaveAs("data", "pass1234");
+        var file = SaveAs("data", "pass1234", job);
         Assert.Equal("data.zip", Path.GetFileName(file));
         using var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(file) { Password = "pass1234" };
         var kousei = zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Single(e => e.Name.EndsWith(Proc + "/kousei.xml"));
