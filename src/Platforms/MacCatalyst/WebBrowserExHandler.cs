@@ -326,7 +326,7 @@ public class WebBrowserExHandler : WebViewHandler
     public void SetCodeBase(Uri uri)
     {
         // Uriからドメインのみ取り出す
-        var url = uri.AbsoluteUri.Replace(uri.AbsolutePath, "");
+        var url = uri.GetLeftPart(UriPartial.Authority);
         _webBrowser?.clientApi.SetCodeBase(url);
     }
 
