@@ -180,7 +180,7 @@ public class SendTests
             Assert.Equal(0, page.Call("F3egclReflectSuspendProcInfoClass_reflectSuspendProcInfo", "1", "10", "kc-" + work.Id).GetProperty("procStatus").GetInt32());
             return page.Seen.Single(s => s.StartsWith("dispMakingApply("));
         }
-        var cloud = Path.Combine(TestProgram.PortalStore, "cloud", "tempdata", work.Id + ".zip");
+        var cloud = Path.Combine(TestProgram.PortalStore, "cloud", "tempdata", work.Id + ".zip.enc");
         string plain = AppliCommonUtility.CLIENT_MANAGE_FILE_PATH, enc = AppliCommonUtility.CLIENT_MANAGE_ENC_FILE_PATH;
         Assert.False(File.Exists(plain) || File.Exists(enc));
         try
@@ -203,6 +203,30 @@ public class SendTests
         {
             File.Delete(plain);
             File.Delete(enc);
+        }
+    }
+
+    [Fact]
+    public void SuspendedApplicationIsImportedBackFromThePortal()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        try
+        {
+            Init(page, work);
+            page.Call("F3egclFileManageAppli_SaveAndStop", "整理1", work.Id, Proc, Form, Proc + ":::::::::株式会社:::山田:::見本手続:::1:::0", "kc-" + work.Id, "", "");
+            Assert.False(Directory.Exists(AppliCommonUtility.getIdentifierFolderPath(work.Id)));
+            page.Seen.Clear();
+            Assert.Equal(0, page.Call("F3egclFileManageAppli_importAppliData", work.Id + ".zip.enc", "kc-" + work.Id, "", "001", "").GetProperty("procStatus").GetInt32());
+            Assert.True(File.Exists(work.Proc(Proc, Form)));
+            Assert.Contains(page.Seen, s => s.StartsWith("restartInputApplication(") && s.Contains(work.Id));
+            // a name the portal does not have: the load fails and the page is answered no result
+            Assert.Equal(JsonValueKind.Null, page.Call("F3egclFileManageAppli_importAppliData", "absent-" + work.Id + ".zip.enc", "kc-" + work.Id, "", "001", "").ValueKind);
+        }
+        finally
+        {
+            File.Delete(AppliCommonUtility.CLIENT_MANAGE_FILE_PATH);
+            File.Delete(AppliCommonUtility.CLIENT_MANAGE_ENC_FILE_PATH);
         }
     }
 

@@ -24,11 +24,11 @@ namespace zentaLio.application.windsys
         /// <param name="identifierName">クラウドID</param>
         public void deleteCloudTempData(string identifierName)
         {
-            // The server receives the identifier with ".zip" appended, the name saveTempData sent. For
-            // example, "abc" is sent as "abc.zip", then Base64-encoded into an encoded-word.
+            // The server receives the identifier with ".zip.enc" appended, the name saveTempData sent. For
+            // example, "abc" is sent as "abc.zip.enc", then Base64-encoded into an encoded-word.
             string[] sendArgs = new string[2];
             sendArgs[0] = identifierName;
-            sendArgs[1] = ".zip";
+            sendArgs[1] = ".zip.enc";
 
             string pathReq = "/cloud-data/delete-tempdata";
             setCodeBase(ClientApi.codeBase);

@@ -1204,8 +1204,11 @@ namespace zentaLio.application.windsys
             ProxyUtil proxyUtil = new ProxyUtil(webBrowser);
             HttpWebRequest req = proxyUtil.getHttpWebRequest(uri, method, contentType);
 
-            // The whole zip is read into memory before sending. Memory use grows with the zip
-            // size, and a missing file throws before any request is sent.
+            // The zip is encrypted and sent whole as "<zip>.enc", the name the management file keeps and
+            // loadCloudTempData asks for. Memory use grows with the zip size, and a missing file throws
+            // before any request is sent.
+            new DataEncryptoClass().dataEncrypto(Path.Combine(saveFolderPath, zipFileName));
+            zipFileName += ".enc";
             byte[] postdata = File.ReadAllBytes(Path.Combine(saveFolderPath, zipFileName));
 
             //Zipファイル名をBase64エンコードしてヘッダー値を作成
