@@ -55,7 +55,7 @@ public class SendTests
     /// <summary>The application screen opened on the portal's sample procedure (initAppli, as the page calls it).</summary>
     static void Init(Page page, WorkData work)
     {
-        var list = JsonSerializer.Serialize(new[] { new { procId = Proc, actionType = "1", signType = "1", fabFileName = "kousei.xml", dispProcName = "見本手続", gbizIdSignOmitApplyFlag = "0", applyDataMax = "0",
+        var list = JsonSerializer.Serialize(new[] { new { normalOrSendProcId = Proc, procId = Proc, actionType = "1", signType = "1", fabFileName = "kousei.xml", dispProcName = "見本手続", gbizIdSignOmitApplyFlag = "0", applyDataMax = "0",
             formInfoList = new[] { new { procId = Proc, formId = Proc + "001", formVersion = "0001", formName = "見本申請書", formFileName = Form } } } });
         Assert.Equal(JsonValueKind.Null, page.Call("F3egclInitAppli_initAppli", work.Id, list, "1", "false", "0", Proc, "kousei.xml", Form, "", "", Proc, Form).ValueKind);
         Assert.True(File.Exists(work.Proc(Proc, Form)));
@@ -222,6 +222,26 @@ public class SendTests
             Assert.Contains(page.Seen, s => s.StartsWith("restartInputApplication(") && s.Contains(work.Id));
             // a name the portal does not have: the load fails and the page is answered no result
             Assert.Equal(JsonValueKind.Null, page.Call("F3egclFileManageAppli_importAppliData", "absent-" + work.Id + ".zip.enc", "kc-" + work.Id, "", "001", "").ValueKind);
+        }
+        finally
+        {
+            File.Delete(AppliCommonUtility.CLIENT_MANAGE_FILE_PATH);
+            File.Delete(AppliCommonUtility.CLIENT_MANAGE_ENC_FILE_PATH);
+        }
+    }
+
+    [Fact]
+    public void SuspendedGroupApplicationIsImportedBackFromThePortal()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        try
+        {
+            Init(page, work);
+            Assert.Equal(0, page.Call("F3egclFileManageAppli_SaveAndStopPartSignGroup", work.Id, "G1", "見本グループ", Proc, Form, Proc + ":::::::::株式会社:::山田:::見本手続:::1:::0:::" + Proc, "整理1", "kc-" + work.Id).GetInt32());
+            Assert.False(Directory.Exists(AppliCommonUtility.getIdentifierFolderPath(work.Id)));
+            Assert.Equal(0, page.Call("F3egclFileManageAppli_importAppliDataPartSignGroup", work.Id + ".zip.enc", "001", "G1", "", "kc-" + work.Id).GetInt32());
+            Assert.True(File.Exists(work.Proc(Proc, Form)));
         }
         finally
         {
