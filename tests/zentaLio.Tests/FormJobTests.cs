@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using WebKit;
 using Microsoft.Maui.Storage;
 using zentaLio.application.common;
+using zentaLio.application.windsys.common;
 using Xunit;
 
 namespace zentaLio.Tests;
@@ -43,6 +44,9 @@ public class FormJobTests
             }
             throw new TimeoutException(name);
         }
+        /// <summary>Posts a page call that gets no reply (FunctionList).</summary>
+        public void Post(string name, params object[] args) =>
+            Assert.True(TestProgram.MainWebView.PostMessage("F3egclPostMessage", JsonSerializer.Serialize(new object[] { name }.Concat(args))).Wait(TimeSpan.FromSeconds(30)));
         public string[] Called(string function) => Scripts.Where(s => s.StartsWith(function + "(")).ToArray();
         public void Dispose() => WKWebView.ScriptHandler = null;
     }
@@ -344,5 +348,53 @@ public class FormJobTests
         Assert.Contains("<件名>様式変更</件名>", work.Read(Proc, Form));
         Assert.Equal(0, page.Call("F3egclInitAppli_tagMapping", work.Id, Proc, Form, TagMap).GetInt32());
         Assert.Equal(-1, page.Call("F3egclInitAppli_tagMapping", work.Id, Proc, "../../" + Form, TagMap).GetInt32());
+    }
+
+    [Theory]
+    [InlineData("True")]
+    [InlineData("False")]
+    public void SavedAppliDataIsThePagesValues(string addStylesheet)
+    {
+        using var work = new WorkData();
+        using var page = Start(work);
+        Shown["件名"] = "保存";
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_saveAppliData", work.Id, Proc, Form, addStylesheet)));
+        Assert.Contains("<件名>保存</件名>", work.Read(Proc, Form));
+        // the form's stylesheet is named in the file only when the page asks for it
+        Assert.Equal(addStylesheet == "True", work.Read(Proc, Form).Contains("<?xml-stylesheet"));
+    }
+
+    [Fact]
+    public void EraParallelPeriodFlagSetsWhetherHeiseiGoesOn()
+    {
+        var doc = new System.Xml.XmlDocument();
+        doc.LoadXml("<t><v><era>平成</era><year>31</year><month>5</month><day>1</day></v>"
+            + "<inputCheck><inputData><date><era/><year/><month/><day/></date></inputData></inputCheck></t>");
+        string Check() => InputCheck.check(doc.DocumentElement.FirstChild, doc.DocumentElement.LastChild) is { } codes ? string.Join(",", codes) : "";
+        using var page = new Page();
+        Assert.Equal("0220", Check());
+        try
+        {
+            // the call runs off the main thread and is not answered: wait for the check to change
+            page.Post("SetEraParallelPeriodFlag", "1");
+            TestProgram.WaitFor(() => Check() == "");
+        }
+        finally
+        {
+            page.Post("SetEraParallelPeriodFlag", "");
+            TestProgram.WaitFor(() => Check() == "0220");
+        }
+    }
+
+    [Fact]
+    public void RestartLoginGoesBackToThePortalsStartPage()
+    {
+        using var page = new Page();
+        string other = TestProgram.PortalUrl + "/recept/startup/?restart=1";
+        TestProgram.OnMain(() => Main.Instance.NavigateToUrl(other));
+        TestProgram.WaitFor(() => TestProgram.MainWebView.Url?.AbsoluteString == other && !TestProgram.MainWebView.IsLoading);
+        Assert.Equal(0, page.Call("F3egclInitAppli_restartLogin", "").GetInt32());
+        Assert.Equal(TestProgram.PortalUrl + "/recept/startup/", Main.InitialUrl);
+        TestProgram.WaitFor(() => TestProgram.MainWebView.Url?.AbsoluteString == Main.InitialUrl && !TestProgram.MainWebView.IsLoading);
     }
 }
