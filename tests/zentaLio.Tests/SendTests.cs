@@ -95,20 +95,28 @@ public class SendTests
     {
         Init(page, work);
         var before = Arrived();
+        Assert.Equal(0, SignedWithPfx(work, () => page.Call("F3egclFileManageAppli_SignAndSend", work.Id, Proc, "kousei.xml", "1", "false", "false", SignInfo, "1")).GetProperty("procStatus").GetInt32());
+        Assert.Contains("<Signature", work.Read(Proc, "kousei.xml"));
+        return Assert.Single(Arrived().Except(before));
+    }
+
+    const string SignInfo = "{\"issuer\":\"zentaLio sender\",\"signatureIF\":\"0\"}";
+
+    /// <summary>The page's call that signs, with the user choosing a PFX file at the certificate window; its answer.</summary>
+    static JsonElement SignedWithPfx(WorkData work, Func<JsonElement> call)
+    {
         var pfx = Pfx(work.Temp);
         MacCatalystFilePicker.Chooser = (_, _) => Task.FromResult(new[] { pfx });
         try
         {
-            var reply = Task.Run(() => page.Call("F3egclFileManageAppli_SignAndSend", work.Id, Proc, "kousei.xml", "1", "false", "false", "{\"issuer\":\"zentaLio sender\",\"signatureIF\":\"0\"}", "1"));
+            var reply = Task.Run(call);
             ChoosePfx();
-            Assert.Equal(0, reply.Result.GetProperty("procStatus").GetInt32());
+            return reply.Result;
         }
         finally
         {
             MacCatalystFilePicker.Chooser = null;
         }
-        Assert.Contains("<Signature", work.Read(Proc, "kousei.xml"));
-        return Assert.Single(Arrived().Except(before));
     }
 
     [Fact]
@@ -120,6 +128,21 @@ public class SendTests
         // the data as it was before signing, from the backup the send made
         Assert.Equal(0, page.Call("F3egclPostProcessAppli_restoreAppliData", work.Id).GetProperty("procStatus").GetInt32());
         Assert.DoesNotContain("<Signature", work.Read(Proc, "kousei.xml"));
+    }
+
+    [Fact]
+    public void GroupApplicationIsSignedWithAPfxAndSentToTheGroupEntry()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        // the group page's list: the procedure sent (sendFlg 3) with its form's server check file
+        var list = JsonSerializer.Serialize(new[] { new { procId = Proc, normalOrSendProcId = Proc, applyId = "1", actionType = "1", sendFlg = "3", aapsSeikakuSeikyuFlg = "0", fabFileName = "kousei.xml", tagMappingFileName = Proc + "_tagmapping.xml",
+            formInfoList = new[] { new { procId = Proc, formId = Proc + "001", formVersion = "0001", formFileName = Form, serverCheckFileName = Proc + "001_check.xml" } } } });
+        Assert.Equal(0, page.Call("F3egclInitAppli_initAppliPartSignGroup", "0", "001", work.Id, Proc, "kousei.xml", Proc, Form, Form, Proc + "_tagmapping.xml", list, "False", "", "").GetInt32());
+        var before = Arrived();
+        Assert.Equal(0, SignedWithPfx(work, () => page.Call("F3egclFileManageAppli_SignAndSendPartSignGroup", work.Id, Proc, "900A000000000200", "1", "", "", Proc + "001_check.xml:::", "false", "", "1", SignInfo)).GetInt32());
+        Assert.Contains("<Signature", work.Read(Proc, "kousei.xml"));
+        Assert.Single(Arrived().Except(before));
     }
 
     [Fact]
