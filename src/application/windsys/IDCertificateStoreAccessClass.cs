@@ -1,6 +1,4 @@
-using System.Collections;
 using System.Security.Cryptography.X509Certificates;
-using zentaLio.application.windsys.common;
 
 namespace zentaLio.application.windsys;
 
@@ -15,18 +13,7 @@ public class IDCertificateStoreAccessClass
     /// </summary>
     public ReturnValues idCertificateStoreAccess(bool isAuth)
     {
-        using X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-        store.Open(OpenFlags.ReadOnly);
-        X509Certificate2 cert = store.Certificates.Cast<X509Certificate2>()
-            .Where(x => x.HasPrivateKey && x.NotBefore <= DateTime.Now && DateTime.Now <= x.NotAfter)
-            .Where(x => isAuth != x.Extensions.OfType<X509KeyUsageExtension>().Any(k => k.KeyUsages.HasFlag(X509KeyUsageFlags.NonRepudiation)))
-            .OrderByDescending(x => x.NotAfter)
-            .FirstOrDefault();
-        if (cert == null)
-        {
-            var cause = new SignatureException(MessageCode.E0015);
-            return new ReturnValues(-1, 0, "FATAL", cause.Message, cause, null);
-        }
-        return new ReturnValues(0, 0, string.Empty, string.Empty, null, new ArrayList { cert, null });
+        return CertificateStoreAccessClass.selectLatest(
+            x => isAuth != x.Extensions.OfType<X509KeyUsageExtension>().Any(k => k.KeyUsages.HasFlag(X509KeyUsageFlags.NonRepudiation)));
     }
 }
