@@ -59,7 +59,7 @@ public class AppliDataTests : IDisposable
     }
 
     /// <summary>Starts an application of the portal's sample procedure as the page does.</summary>
-    void InitAppli()
+    void InitAppli(string list = null)
     {
         // navigations that earlier tests started may still land (each sets the portal address): let them settle
         for (var (last, until) = ("", DateTime.Now.AddSeconds(10)); DateTime.Now < until && last != (last = ClientApi.codeBase + MainWebView.Url?.AbsoluteString);)
@@ -67,7 +67,7 @@ public class AppliDataTests : IDisposable
         var page = PortalUrl + "/recept/startup/?proc_id=" + Proc;
         OnMain(() => Main.Instance.NavigateToUrl(page));
         WaitFor(() => MainWebView.Url?.AbsoluteString == page && !MainWebView.IsLoading);
-        Call("F3egclInitAppli_initAppli", work.Id, List, "001", "false", "0", Proc, "kousei.xml", Proc + "001_01.xml", "", "", Proc, Proc + "001_01.xml");
+        Call("F3egclInitAppli_initAppli", work.Id, list ?? List, "001", "false", "0", Proc, "kousei.xml", Proc + "001_01.xml", "", "", Proc, Proc + "001_01.xml");
         Assert.True(File.Exists(work.Proc(Proc, Proc + "001_01.xml")));
     }
 
@@ -229,6 +229,18 @@ public class AppliDataTests : IDisposable
         InitAppli();
         var signed = Start("F3egclFileManageAppli_SignAndSave", work.Id, Proc, "kousei.xml", "1", "false", SignInfo, "1");
         ChooseCertificate(pfx, card ? TestCard.Pin : "secret");
+        var file = SaveAs(signed, Directory.CreateDirectory(Path.Combine(work.Temp, "saved")).FullName, "signed", "pass1234");
+        Assert.Equal(user.Thumbprint, SignerOf(file, "pass1234").Thumbprint);
+    }
+
+    [Fact]
+    public void SignAndSavePartSignAddsTheSignatureToTheBaseProcedureAndSavesIt()
+    {
+        var user = TestCard.UserCert;
+        // a partial amendment: the sample procedure is the base (actionType 4) that the signature is added to
+        InitAppli(List.Replace("\"actionType\":\"1\"", "\"actionType\":\"4\""));
+        var signed = Start("F3egclFileManageAppli_SignAndSavePartSign", work.Id, Proc, Proc, "", "", "true", "1", SignInfo, Proc + ":::kousei.xml", "", "1");
+        ChooseCertificate(null, TestCard.Pin);
         var file = SaveAs(signed, Directory.CreateDirectory(Path.Combine(work.Temp, "saved")).FullName, "signed", "pass1234");
         Assert.Equal(user.Thumbprint, SignerOf(file, "pass1234").Thumbprint);
     }

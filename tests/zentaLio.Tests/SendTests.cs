@@ -131,6 +131,28 @@ public class SendTests
     }
 
     [Fact]
+    public void PartSignBindsTheSecondProcedureIntoTheBaseSignsItAndSendsIt()
+    {
+        using var work = new WorkData();
+        using var page = new Page();
+        const string Second = "900A000000000200";
+        object Entry(string proc, string actionType, string fabFileName) => new { normalOrSendProcId = proc, procId = proc, actionType, signType = "1", fabFileName, dispProcName = "見本手続", gbizIdSignOmitApplyFlag = "0", applyDataMax = "0",
+            formInfoList = new[] { new { procId = proc, formId = proc + "001", formVersion = "0001", formName = "見本申請書", formFileName = proc + "001_01.xml" } } };
+        // the amendment: the sample procedure as the base (actionType 4) and a second procedure with its own configuration file
+        var list = JsonSerializer.Serialize(new[] { Entry(Proc, "4", "kousei.xml"), Entry(Second, "1", "kousei2.xml") });
+        page.Call("F3egclInitAppli_initAppli", work.Id, list, "1", "false", "0", Proc, "kousei.xml", Form, "", "", Proc, Form);
+        Directory.CreateDirectory(work.Proc(Second));
+        foreach (var file in Directory.GetFiles(work.Proc(Proc)))
+            work.Write(Second, Path.GetFileName(file).Replace(Proc, Second).Replace("kousei.xml", "kousei2.xml"), File.ReadAllText(file).Replace(Proc, Second));
+        var before = Arrived();
+        Assert.Equal(0, SignedWithPfx(work, () => page.Call("F3egclFileManageAppli_SignAndSendPartSign", work.Id, Proc + ":::" + Second, Second, "", "", "false", "1", SignInfo,
+            Proc + ":::kousei.xml;;;" + Second + ":::kousei2.xml", "", "1")).GetProperty("procStatus").GetInt32());
+        Assert.False(Directory.Exists(work.Proc(Second)));
+        Assert.Contains("<Signature", work.Read(Proc, "kousei2.xml"));
+        Assert.Single(Arrived().Except(before));
+    }
+
+    [Fact]
     public void GroupApplicationIsSignedWithAPfxAndSentToTheGroupEntry()
     {
         using var work = new WorkData();
