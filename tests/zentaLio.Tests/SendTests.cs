@@ -52,11 +52,14 @@ public class SendTests
 {
     const string Proc = "900A000000000100", Form = Proc + "001_01.xml";
 
-    /// <summary>The application screen opened on the portal's sample procedure (initAppli, as the page calls it).</summary>
-    static void Init(Page page, WorkData work)
+    /// <summary>A procedure in the page's list, with its one form.</summary>
+    static object Entry(string proc, string actionType = "1", string fabFileName = "kousei.xml") => new { normalOrSendProcId = proc, procId = proc, actionType, signType = "1", fabFileName, dispProcName = "見本手続", gbizIdSignOmitApplyFlag = "0", applyDataMax = "0",
+        formInfoList = new[] { new { procId = proc, formId = proc + "001", formVersion = "0001", formName = "見本申請書", formFileName = proc + "001_01.xml" } } };
+
+    /// <summary>The application screen opened on the portal's sample procedure (initAppli, as the page calls it), by default its only one.</summary>
+    static void Init(Page page, WorkData work, params object[] entries)
     {
-        var list = JsonSerializer.Serialize(new[] { new { normalOrSendProcId = Proc, procId = Proc, actionType = "1", signType = "1", fabFileName = "kousei.xml", dispProcName = "見本手続", gbizIdSignOmitApplyFlag = "0", applyDataMax = "0",
-            formInfoList = new[] { new { procId = Proc, formId = Proc + "001", formVersion = "0001", formName = "見本申請書", formFileName = Form } } } });
+        var list = JsonSerializer.Serialize(entries.Length > 0 ? entries : [Entry(Proc)]);
         Assert.Equal(JsonValueKind.Null, page.Call("F3egclInitAppli_initAppli", work.Id, list, "1", "false", "0", Proc, "kousei.xml", Form, "", "", Proc, Form).ValueKind);
         Assert.True(File.Exists(work.Proc(Proc, Form)));
     }
@@ -136,11 +139,8 @@ public class SendTests
         using var work = new WorkData();
         using var page = new Page();
         const string Second = "900A000000000200";
-        object Entry(string proc, string actionType, string fabFileName) => new { normalOrSendProcId = proc, procId = proc, actionType, signType = "1", fabFileName, dispProcName = "見本手続", gbizIdSignOmitApplyFlag = "0", applyDataMax = "0",
-            formInfoList = new[] { new { procId = proc, formId = proc + "001", formVersion = "0001", formName = "見本申請書", formFileName = proc + "001_01.xml" } } };
         // the amendment: the sample procedure as the base (actionType 4) and a second procedure with its own configuration file
-        var list = JsonSerializer.Serialize(new[] { Entry(Proc, "4", "kousei.xml"), Entry(Second, "1", "kousei2.xml") });
-        page.Call("F3egclInitAppli_initAppli", work.Id, list, "1", "false", "0", Proc, "kousei.xml", Form, "", "", Proc, Form);
+        Init(page, work, Entry(Proc, "4"), Entry(Second, "1", "kousei2.xml"));
         Directory.CreateDirectory(work.Proc(Second));
         foreach (var file in Directory.GetFiles(work.Proc(Proc)))
             work.Write(Second, Path.GetFileName(file).Replace(Proc, Second).Replace("kousei.xml", "kousei2.xml"), File.ReadAllText(file).Replace(Proc, Second));
