@@ -18,6 +18,9 @@ using System.Xml.Linq;
 using System.Security.Cryptography;
 using System.Globalization;
 using log4net.Core;
+#if USES_MISSING_MEMBERS
+using zentaLio.application.windsys.interop;
+#endif
 namespace zentaLio
 {
     public partial class ClientApi
@@ -568,6 +571,108 @@ namespace zentaLio
                                     targets.Dequeue();
                                     if (targets.Count == 0)
                                     {
+#if USES_MISSING_MEMBERS
+                                        var result = FuksuTempJSON.CreateFuksuListWithSignatureIF(capturedIdentifier, capturedBaseProcIdList);
+                                        if (result.procStatus != 0)   //戻り値が0以外の場合
+                                        {
+                                            log4net.GlobalContext.Properties["resultInfo"] = COMMON_PROC_FAILURE + result.procStatus;
+                                            FormeGovLogger.writeExceptionMessage("LoadApplication", "PostSignCompleteAction", result.cause);
+                                            postProcessAppli.restoreAppliData(capturedIdentifier);
+
+                                            webBrowser.InvokeScript("TransitionPage", new object[] { "Tetuduki" });
+                                            webBrowser.InvokeScript("showNotificationDialog", new object[] { result.errorInfo });
+                                            return false;
+                                        }
+
+                                        // The backup is deleted only after the signature list
+                                        // succeeds. A later failure in this callback can no longer
+                                        // restore it.
+                                        postProcessAppli.deleteBackupAppliData(capturedIdentifier, capturedBaseProcIdList);
+                                        
+                                        //　ファイル送信(SL)
+                                        //強制送信を行う
+                                        if (capturedBaseProcIdList.Count > 0)
+                                        {
+                                            if (!Directory.Exists(AppliCommonUtility.CLIENT_WORK_FOLDER_TEMP))
+                                            {
+                                                Directory.CreateDirectory(AppliCommonUtility.CLIENT_WORK_FOLDER_TEMP);
+                                            }
+
+                                            foreach (string baseProcId in capturedBaseProcIdList)
+                                            {
+                                                foreach (var addSignInfoCheckItem in applyInfoBeanList.Where(x => x.procId == baseProcId))
+                                                {
+                                                    var tagMappingFileName2 = addSignInfoCheckItem.tagMappingFileName;
+                                                    var procedureServerCheckFileName = addSignInfoCheckItem.formInfoList[0].serverCheckFileName;
+
+                                                    // File.Copy throws if the target already exists in
+                                                    // the shared temp folder. Two beans with the same
+                                                    // file name would therefore fail the whole callback,
+                                                    // and the outer catch returns false.
+                                                    File.Copy(Path.Combine(AppliCommonUtility.CLIENT_WORK_FOLDER + "/" + capturedIdentifier + "/" + baseProcId, tagMappingFileName2), Path.Combine(AppliCommonUtility.CLIENT_WORK_FOLDER_TEMP, tagMappingFileName2));
+                                                    File.Copy(Path.Combine(AppliCommonUtility.CLIENT_WORK_FOLDER + "/" + capturedIdentifier + "/" + baseProcId, procedureServerCheckFileName), Path.Combine(AppliCommonUtility.CLIENT_WORK_FOLDER_TEMP, procedureServerCheckFileName));
+                                                }
+                                            }
+                                            string tetudukiSousinFolder = Path.Combine(AppliCommonUtility.SUBMIT_WORK_FOLDER, capturedIdentifier, AppliCommonUtility.FC_PROC_FOLDER, BASEPROCEDURE_ID);
+                                            if (Directory.Exists(tetudukiSousinFolder))
+                                            {
+                                                // Directory.Move fails if the target exists, so any
+                                                // earlier send folder is removed first.
+                                                Directory.Delete(tetudukiSousinFolder, true);
+                                            }
+                                            Directory.Move(AppliCommonUtility.CLIENT_WORK_FOLDER_TEMP, tetudukiSousinFolder);
+
+
+                                            var sendAppli = new SignatureAppli();
+
+                                            result = sendAppli.forceSendData(capturedIdentifier, NO_SIGNED_DATA, capturedBaseProcIdList);
+
+                                            if (result.procStatus != 0)
+                                            {
+                                                return false;
+                                            }
+
+                                            result = RikyouApps.DeleteFukusurenkeiFilesAndFolders(capturedIdentifier);
+                                            if (result.procStatus != 0)
+                                            {
+                                                return false;
+                                            }
+
+                                            // The signing argument is always true whenever the
+                                            // list is non-empty, because the list contains its own
+                                            // first element.
+                                            result = sendAppli.sendAppliData(capturedIdentifier, capturedBaseProcIdList, capturedBaseFabFileName, DIV_SIZE, capturedBaseProcIdList.Contains(capturedBaseProcIdList.First()), capturedSaveFlag);
+                                            if (result.procStatus != 0)
+                                            {
+                                                FormeGovLogger.writeExceptionMessage("LoadApplication", "PostSignCompleteAction", result.cause);
+                                                postProcessAppli.restoreAppliData(capturedIdentifier);
+                                                webBrowser.InvokeScript("TransitionPage", new object[] { "Tetuduki" });
+                                                webBrowser.InvokeScript("showNotificationDialog", new object[] { result.errorInfo });
+                                                return false;
+                                            }
+
+                                        }
+
+                                        baseProcessKakuninSakusei postProc = new();
+                                        try
+                                        {
+                                            ReturnValues sousinOutput = postProc.sousin_baseProcesKakunin(capturedBaseProcIdList, capturedIdentifier, capturedBaseProcIdList.Contains(capturedBaseProcIdList.First()), false);
+                                            if (sousinOutput.procStatus != 0)
+                                            {
+                                                return false;
+                                            }
+
+                                            capturedWebBrowser.InvokeScript("TransitionPage", new object[] { "Tetuduki" });
+                                            capturedWebBrowser.InvokeScript("TransitionPage", new object[] { "Complete" });
+
+                                            postProc.executePostProcess(capturedBaseProcIdList, capturedIdentifier);
+                                        }
+                                        catch (Exception e)
+                                        {
+                                            capturedWebBrowser.InvokeScript("TransitionPage", new object[] { "Tetuduki" });
+                                            capturedWebBrowser.InvokeScript("showNotificationDialog", new object[] { e.Message });
+                                        }
+#else
                                         // 署名後の申請データを送信する
                                         var sendAppli = new SignatureAppli();
                                         sendAppli.init(capturedWebBrowser);
@@ -582,6 +687,7 @@ namespace zentaLio
                                         }
                                         capturedWebBrowser.InvokeScript("TransitionPage", new object[] { "Tetuduki" });
                                         capturedWebBrowser.InvokeScript("TransitionPage", new object[] { "Complete" });
+#endif
                                     }
                                     else
                                     {

@@ -14,6 +14,15 @@ using System.Web;
 using System.Xml.Linq;
 using Microsoft.VisualBasic;
 using zentaLio.application.common;
+#if USES_MISSING_MEMBERS
+using zentaLio.application.error;
+using zentaLio.application.invest;
+using zentaLio.application.logger;
+using zentaLio.application.navigate;
+using zentaLio.application.util;
+using windsys.com;
+using com.bellerel.error;
+#endif
 using zentaLio.application.windsys;
 using zentaLio.bean;
 using zentaLio.Properties;
@@ -469,6 +478,413 @@ namespace zentaLio
             return returnValues;
         }
 
+#if USES_MISSING_MEMBERS
+        /// <summary>
+        /// 申請提出処理処理.
+        /// <remarks>引数は可変、申請提出等の処理と作成している申請に合わせて変更可能</remarks>
+        /// </summary>
+        /// <param name="identifier">申請書識別ID</param>
+        /// <param name="attachFileIndex">最新の添付ファイル番号(「add-file-1」等の「1」にあたる部分)</param>
+        /// <returns>処理結果</returns>
+        public ReturnValues F3egclPostProcessAppli_EntrySignCheck(string identifier, string attachFileIndex, bool addSignFlag)
+        {
+            var methodName = "F3egclPostProcessAppli_EntrySignCheck";
+
+            int lastAttachFileIndex = int.Parse(attachFileIndex);
+            this.resetProgress();
+
+            PostProcessAppli postProcessAppli = new PostProcessAppli();
+            methodName = nameof(postProcessAppli.TempDataCheck);
+            ReturnValues returnValues = postProcessAppli.TempDataCheck(identifier, this.webBrowser);
+            if (returnValues.procStatus != 0)
+            {
+                return returnValues;
+            }
+
+            // 返却結果情報ファイル名を取得
+            string resultConfFileName = string.Empty;
+            // 返却結果情報ファイル名_ファイルリスト
+            List<string> resultConfFileNameList = new List<string>();
+
+            // 提出先情報より返却結果情報ファイル名を取得する
+            resultConfFileName = this.applyInfoBeanList.Where(x => x.actionType.Equals("2")).Select(x => x.presentationOrgInfo.resultConfFileName).Single();
+
+
+            string folderPath = AppliCommonUtility.getProcFolderPath(identifier, Constants.PART_SIGN_PROC_NAME);
+            DirectoryInfo procfolderInfo = new DirectoryInfo(folderPath);
+
+            FileInfo[] procfiles = procfolderInfo.GetFiles();
+            foreach (var file in procfiles)
+            {
+                resultConfFileNameList.Add(file.Name);
+            }
+
+            if (string.IsNullOrEmpty(resultConfFileName))
+            {
+                return new ReturnValues(-1, 4001, "FATAL", "resultConfFileName:" + resultConfFileName, null, null);
+            }
+
+            // 署名検証_申請書など本体ファイルチェック
+            FileManageAppli fileManageAppli = new FileManageAppli();
+            methodName = nameof(FileManageAppli.checkFormUsingResultConf);
+            returnValues = fileManageAppli.checkFormUsingResultConf(identifier, resultConfFileNameList, Constants.PART_SIGN_PROC_NAME, resultConfFileName);
+            if (returnValues.procStatus != 0)
+            {
+                return returnValues;
+            }
+
+            // 署名検証_添付企画ファイルチェック
+            returnValues = fileManageAppli.checkSchemaUsingFabDef(identifier, resultConfFileNameList, Constants.PART_SIGN_PROC_NAME, resultConfFileName);
+            if (returnValues.procStatus != 0)
+            {
+                return returnValues;
+            }
+            methodName = nameof(postProcessAppli.backupAppliData);
+            returnValues = postProcessAppli.backupAppliData(identifier, new List<string>() { this.baseProcId });
+            if (returnValues.procStatus != 0)
+            {
+                return returnValues;
+            }
+
+            // 申請書情報データの初期処理
+            SignatureAppli signatureAppli = new SignatureAppli();
+            signatureAppli.init(this.webBrowser);
+
+            // 削除する添付対象情報を構築
+            List<string> deleteActionSignAttachedList = this.applyInfoBeanList.Select(x => x.procId).Where(x=>!x.Equals(this.baseProcId)).ToList();
+
+            // 添付情報保存JSONに残したままの不要な添付対象枝番情報を削除
+            foreach (var item in this.applyInfoBeanList)
+            {
+                if (item.procId.Equals(this.baseProcId))
+                {
+                    continue;
+                }
+
+                // 「該当あり」のものを最初に削除する
+                methodName = "signatureAppli.delAttachedInfoPartSign";
+                signatureAppli.delAttachedInfoPartSign(identifier, item.procId, item.fabFileName);
+            }
+
+            signatureAppli.delTag2PartSign();
+
+            // BaseProcIdの添付情報のみ残し、他は部分署名情報[添付対象]から削除
+            foreach (var item in this.applyInfoBeanList.Where(x => !deleteActionSignAttachedList.Contains(x.procId)))
+            {
+                // 「該当なし」のものを最後に削除する
+                methodName = "signatureAppli.delAttachedInfoPartSign";
+                signatureAppli.delAttachedInfoPartSign(identifier, item.procId, item.fabFileName);
+            }
+
+            // 添付情報初期化
+            signatureAppli.delMultiProcTestValues();
+
+            // 提出先機関の名称を取得
+            string presentationOrgName = string.Empty;
+            presentationOrgName = this.applyInfoBeanList.Where(x => x.actionType.Equals("2")).Select(x => x.presentationOrgInfo.presentationOrgName).Single();
+
+            var bAddSignFlag = addSignFlag;
+
+            // データ暗号化状態チェック
+            bool bFileSecureType = this.webBrowser.clientApi.callF3egclGetFileSecureTypeStatus();
+            if (bFileSecureType)
+            {
+                return new ReturnValues(-1, 61510, string.Empty, string.Empty, null, null);
+            }
+
+            // 連続申請処理対象全てをコンテナから転送
+            returnValues = signatureAppli.sendAppliData(identifier, new List<string>() { this.baseProcId }, null, this.DIV_SIZE, bFileSecureType, false);
+            if (returnValues.procStatus != 0)
+            {
+                return returnValues;
+            }
+
+            // パート署名処理を行う
+            SavePartSignAppli savePartSignAppli = new SavePartSignAppli();
+            string[] pathArray = this.targetFabFileName.Split(',');
+
+            List<string> partSignFileNameList = new List<string>();
+            // 対象ファイル名を格納する。
+            foreach (var fileName in pathArray)
+            {
+                int index = this.applyInfoBeanList.Select(x => x.fabFileName).ToList().IndexOf(fileName);
+                if (index >= 0)
+                {
+                    partSignFileNameList.Add(this.applyInfoBeanList[index].fabFileName);
+                }
+                else
+                {
+                    return new ReturnValues(-1, 4001, "FATAL", "targetFabFileName:不正な値 " + fileName, null, null);
+                }
+            }
+
+            methodName = nameof(savePartSignAppli.executePartSign);
+            // パート署名処理を行う
+            returnValues = savePartSignAppli.executePartSign(this.webBrowser, identifier, partSignFileNameList, this.targetSignAttributeAvailable, this.targetSignAttribute);
+            if (returnValues.procStatus != 0)
+            {
+                // 申請書情報データの復元後、処理失敗をnewReturnValuesで返す。
+                returnValues = postProcessAppli.restoreAppliData(identifier);
+                return new ReturnValues(-1, 0, "FATAL", string.Empty, null, null);
+            }
+
+            bool authUseFlag = this.IsUsedAuthentication();
+            if (authUseFlag)
+            {
+                // 署名と記録が非同期になるためプログレスバーを非表示にしておく
+                this.webBrowser.clientApi.callF3egclResetGuiProgress();
+
+                methodName = nameof(DigitalSignatureAuthAppli.Initialize);
+                DigitalSignatureAuthAppli digitalSignatureAuthAppli = new DigitalSignatureAuthAppli();
+                string jsonFilePath = digitalSignatureAuthAppli.Initialize(identifier);
+
+                if (!string.IsNullOrEmpty(jsonFilePath))
+                {
+                    string jsonResult = string.Empty;
+
+                    //JSONファイル取得
+                    //① ユーザーが選択した手続ファイル（jsonResult）
+                    string targetFileNamesJsonRaw = File.ReadAllText(jsonFilePath);
+
+                    //文字列化（改行・前後空白除去、空なら空扱い）
+                    string effectiveJson = (targetFileNamesJsonRaw ?? string.Empty).Trim();
+                    if (effectiveJson.Length > 0)
+                    {
+                        //② constants.formファイル名取得
+                        string constantsFormFileName = GetConstantFormFileName(partSignFileNameList);
+            
+                        //手続ファイル名のオブジェクト化
+                        JsonNode targetRoot = JsonNode.Parse(effectiveJson);
+                        JsonArray targetFileNameArray = targetRoot["フォーム"] as JsonArray;
+
+                        //constants.form を強制的に含める
+                        if (!string.IsNullOrEmpty(constantsFormFileName))
+                        {
+                            
+                            bool exists = targetFileNameArray
+                                .Any(x => string.Equals(x.GetValue<string>(), constantsFormFileName, StringComparison.OrdinalIgnoreCase));
+            
+                            if (!exists)
+                            {
+                                // 構築した手続ファイル名の配列に constants.formファイル名 追加
+                                targetFileNameArray.Add(constantsFormFileName);
+                            }
+                        }
+            
+                        //署名アルゴリズム取得
+                        string manageFormFileName = GetManageFormFileName(partSignFileNameList);
+                        string algorithm = GetAlgorithm(partSignFileNameList, manageFormFileName);
+
+                        //署名アルゴリズムに対応した手続ファイルの選別
+                        string absolutePath = AppliCommonUtility.getProcFolderPath(identifier,Constants.PART_SIGN_PROC_NAME);
+                        JsonArray arrangedJsonFiles = new JsonArray();
+                        foreach (string targetFileNameJson in targetFileNameArray.Select(x => x.GetValue<string>()))
+                        {
+                            //② constants.form の場合
+                            if (!string.IsNullOrEmpty(constantsFormFileName)
+                                && string.Equals(targetFileNameJson, constantsFormFileName, StringComparison.OrdinalIgnoreCase))
+                            {
+                                //フォームファイルをそのまま挿入
+                                arrangedJsonFiles.Add(targetFileNameJson);
+                            }
+                            else
+                            {
+                                //署名中フォルダ内のファイルを回す
+                                foreach (string fileNameInTemp in Directory.GetFiles(absolutePath, "*"))
+                                {
+                                    string nameInTemp = Path.GetFileName(fileNameInTemp);
+                                    
+                                    //フォルダ名がファイル名に対応
+                                    bool isMatched = string.Equals(nameInTemp, targetFileNameJson, StringComparison.OrdinalIgnoreCase);
+                                    
+                                    //アルゴリズムに対応した手続ファイルを選別
+                                    if (isMatched)
+                                    {
+                                        switch (algorithm)
+                                        {
+                                            case Constants.CM07: //カレント方式
+                                            case Constants.CM25: //ユースケース純正カレント方式
+                                                string encryptedFileName = nameInTemp + ENC_EXTENSION;
+                                                arrangedJsonFiles.Add(encryptedFileName);
+                                                break;
+                                            case Constants.CM08: //先頭添付方式
+                                                if (Path.GetExtension(nameInTemp) != zentaLio.application.common.Consts.KANKYOU_PART_CONF)
+                                                {
+                                                    string encryptedFileName2 = nameInTemp + ENC_EXTENSION;
+                                                    arrangedJsonFiles.Add(encryptedFileName2);
+                                                }
+                                                break;
+                                            case Constants.CM16: //第1の配列要素のみ付与する方式
+                                                arrangedJsonFiles.Add(targetFileNameJson + ENC_EXTENSION);
+                                                break;
+                                            default:
+                                                StaticLogger.ErrorLine($"予期せぬ署名アルゴリズム: {algorithm}", "FATAL", null, null);
+
+                                                methodName = nameof(postProcessAppli.restoreAppliData);
+                                                returnValues = postProcessAppli.restoreAppliData(identifier);
+                                                return new ReturnValues(-1, 0, "FATAL", string.Empty, null, null);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+
+                        jsonResult = arrangedJsonFiles.ToJsonString();
+                    }
+
+                    // 署名対象を順に署名する
+                    Queue<string> targets = new Queue<string>();
+                    targets.Enqueue(jsonResult);
+                    string signConfFolderPath = AppliCommonUtility.getConfigFolderPath(identifier);
+                    while (targets.Count > 0)
+                    {
+                        string target = targets.Dequeue();
+                        ReturnValues signResult = digitalSignatureAuthAppli.SignWithDigitalAuthentication(signConfFolderPath, target, bAddSignFlag, this.baseProcId, presentationOrgName);
+
+                        // 部分署名のキャンセルの場合
+                        if (signResult.procStatus == 3)
+                        {
+                            targets.Clear();
+                            returnValues = postProcessAppli.restoreAppliData(identifier);
+
+                            return new ReturnValues(-9, 0, string.Empty, string.Empty, null, null);
+                        }
+
+                        if (signResult.procStatus != 0)
+                        {
+                            targets.Clear();
+                            returnValues = postProcessAppli.restoreAppliData(identifier);
+                            return new ReturnValues(-1, 0, "FATAL", signResult.procStatus == 1 ? string.Empty : signResult.errorInfo, null, null);
+                        }
+                    }
+                }
+                else
+                {
+                    // パート署名処理を行う
+                    returnValues = savePartSignAppli.savePartSign(this.webBrowser, identifier, partSignFileNameList, this.targetSignAttributeAvailable, this.targetSignAttribute, this.baseProcId, bAddSignFlag);
+                    if (returnValues.procStatus != 0)
+                    {
+                        // 申請書情報データの復元後、処理失敗をnewReturnValuesで返す。
+                        returnValues = postProcessAppli.restoreAppliData(identifier);
+                        return new ReturnValues(-1, 0, "FATAL", string.Empty, null, null);
+                    }
+                }
+            }
+            else
+            {
+                // パート署名処理を行う
+                returnValues = savePartSignAppli.savePartSign(this.webBrowser, identifier, partSignFileNameList, this.targetSignAttributeAvailable, this.targetSignAttribute);
+                if (returnValues.procStatus != 0)
+                {
+                    // 申請書情報データの復元後、処理失敗をnewReturnValuesで返す。
+                    returnValues = postProcessAppli.restoreAppliData(identifier);
+                    return new ReturnValues(-1, 0, "FATAL", string.Empty, null, null);
+                }
+            }
+            // コンテナから転送されたことにして、申請データ送信（保存）に移行させる
+            this.isTransfering = true;
+
+            string baseFabFileName = applyInfoBeanList.Where(x => x.procId == this.baseProcId).Select(x => x.fabFileName).Single();
+            int saveRet = F3egclXMLDataAppli_saveAppliData(identifier, string.Empty, string.Empty, true);
+            if (saveRet < 0)
+            {// 申請データ保存が失敗、NGの場合
+                methodName = nameof(postProcessAppli.restoreAppliData);
+                returnValues = postProcessAppli.restoreAppliData(identifier);
+                return new ReturnValues(-1, 0, "FATAL", string.Empty, null, null);
+            }
+            string nextPageUrl = "mainForm.html";
+
+            // 申請データの保存が不要な場合には申請データ保存処理を行わない。
+            methodName = "AppliDataSaveNeeded";
+            DalrarenAppliDataSaveOutput appliDataSave = AppliCommonUtility.IsAppliDataSaveNeeded(identifier);
+
+            // なし以外の場合に申請データファイルを生成する。
+            if (appliDataSave.fileOutput != AppliDataFileOutput.None)
+            {
+                methodName = "sendAppliData";
+                returnValues = signatureAppli.sendAppliData(identifier, applyInfoBeanList.Select(x => x.procId).ToList(), baseFabFileName, this.DIV_SIZE, false, true);
+                if (returnValues.procStatus != 0)
+                {
+                    StaticLogger.ErrorLine("署名後の申請データ送信に失敗しました。", "FATAL", null, null);
+                    methodName = nameof(postProcessAppli.restoreAppliData);
+                    returnValues = postProcessAppli.restoreAppliData(identifier);
+                    return new ReturnValues(-1, 0, "FATAL", string.Empty, null, null);
+                }
+            }
+
+            methodName = nameof(postProcessAppli.getApplyComplProcurement);
+            returnValues = postProcessAppli.getApplyComplProcurement(identifier, nextPageUrl);
+            if (returnValues.procStatus != 0)
+            {
+                return returnValues;
+            }
+
+            // 返却結果情報コンテナから外出しした返却結果情報ファイルを署名中作業フォルダに複製し、
+            // 返却結果情報ファイルに記載された署名検証対象ファイル一覧についてコンテナから外出しした署名検証対象ファイルを署名中作業フォルダに複製する
+            string resut = returnValues.others[0].ToString();
+
+            string confFolderPath = AppliCommonUtility.getConfigFolderPath(identifier);
+            methodName = "getSendingTargetFolderListJson";
+            returnValues = AppliCommonUtility.getSendingTargetFolderListJson(confFolderPath, resut);
+            if (returnValues.procStatus != 0)
+            {
+                return returnValues;
+            }
+            string encodeToStrJson = returnValues.others[0].ToString();
+
+            methodName = "getSendedFileList";
+            returnValues = AppliCommonUtility.getSendedFileList(confFolderPath, encodeToStrJson);
+            if (returnValues.procStatus != 0)
+            {
+                return returnValues;
+            }
+            Dictionary<string, List<string>> sendFileList = new Dictionary<string, List<string>> { { identifier, (List<string>)returnValues.others[0] } };
+
+            // コンテナから外出しした返却結果情報ファイルから、コンテナに保管されている実際に送信されているファイルの一覧情報を、
+            // ファイル保存メッセージのJSONの具体的なフォーマットに変換する
+            methodName = "getFilesJson";
+            returnValues = AppliCommonUtility.getFilesJson(sendFileList);
+            if (returnValues.procStatus != 0)
+            {
+                return returnValues;
+            }
+            string filesJson = returnValues.others[0].ToString();
+
+            // コンテナから外出しした返却結果情報ファイルから、署名検証に用いる手続ファイルの一覧を取得し、署名済みの手続ファイルをコンテナーから取り出した上でデジタル署名対象となる手続識別子の一覧を取得する
+            methodName = "F3egclCheckDigitalSign";
+            returnValues = this.F3egclCheckDigitalSign(confFolderPath, resut, filesJson, identifier);
+            if (returnValues.procStatus != 0)
+            {
+                return returnValues;
+            }
+            if (!((bool)returnValues.others[0]))
+            {
+                StaticLogger.ErrorLine("署名検証でエラーが発生しました。", "FATAL", null, null);
+                methodName = nameof(postProcessAppli.restoreAppliData);
+                returnValues = postProcessAppli.restoreAppliData(identifier);
+                return new ReturnValues(-1, 0, "FATAL", string.Empty, new SignaturedInfoValidateException(SignaturedInfoValidateException.ErrorCode.ERR_110_003), null);
+            }
+
+            object returnValueObj = returnValues.others[1];
+            StaticLogger.InfoLine("署名検証結果：" + returnValueObj);
+            if (SignatureAppli.SIGN_OK.Equals(returnValueObj))
+            {
+                methodName = nameof(postProcessAppli.restoreAppliData);
+                returnValues = postProcessAppli.restoreAppliData(identifier);
+                return new ReturnValues(0, 0, string.Empty, string.Empty, null, null);
+            }
+            else  // 署名検証に失敗した場合は返却結果情報ファイル内から署名検証失敗の理由を取得し、今後の処理は行わず、
+                  // 直ちに認証に失敗したことを理由とする異常終了のレスポンスを返却する。
+            {
+                string error = returnValueObj + "署名検証でエラーが発生しました。";
+                StaticLogger.ErrorLine(error, "FATAL", null, null);
+                methodName = nameof(postProcessAppli.restoreAppliData);
+                returnValues = postProcessAppli.restoreAppliData(identifier);
+                return new ReturnValues(-1, 0, "FATAL", string.Empty, new SignaturedInfoValidateException(SignaturedInfoValidateException.ErrorCode.ERR_110_003), null);
+            }
+        }
+#endif
+
         /// <summary>
         /// F3egclPostProcessAppli_restoreAppliData.
         /// </summary>
@@ -681,6 +1097,51 @@ namespace zentaLio
             return returnValues;
         }
         #endregion
+
+#if USES_MISSING_MEMBERS
+        /// <summary>
+        /// タイマーコントロール名取得処理.
+        /// </summary>
+        /// <param name="arriveId">到達ID</param>
+        /// <returns>ReturnValues</returns>
+        public ReturnValues GetArrive(string arriveId)
+        {
+            var methodName = "GetArrive";
+
+            PostProcessAppli postProcessAppli = new PostProcessAppli();
+            TimeoutThread tt = new TimeoutThread();
+
+            ReturnValues returnValues = new ReturnValues(0, 0, string.Empty, string.Empty, null, null);
+            ThreadStart timeout = delegate ()
+            {
+                tt.Timeout(arriveId);
+                returnValues = postProcessAppli.getTimeoutControlName(this.webBrowser, identifier);
+            };
+
+            Thread Timeout_th = new Thread(timeout);
+
+            try
+            {
+                methodName = nameof(Timeout_th.Start);
+
+                Timeout_th.Start();
+
+                methodName = nameof(Timeout_th.Join);
+
+                Timeout_th.Join();
+            }
+
+            finally
+            {
+                if (Timeout_th.IsAlive)
+                {
+                    Timeout_th.Interrupt();
+                }
+            }
+
+            return returnValues;
+        }
+#endif
 
     }
 }
