@@ -76,4 +76,19 @@ public class AppStartTests
             Main.TargetUrl = target;
         }
     }
+
+    [Fact]
+    public void NewWindowLinkOpensInTheBrowserAndTheViewStaysOnItsPage()
+    {
+        var view = MainWebView;
+        var shown = WaitFor(() => view.IsLoading ? null : view.Url?.AbsoluteString);
+        var link = PortalUrl + "/recept/startup/?window=new";
+        // the user clicks a target="_blank" link (or the page calls window.open)
+        view.ActivateLink(new NSUrl(link), targetsNewWindow: true);
+        Assert.True(view.NavigationTask.Wait(TimeSpan.FromSeconds(30)));
+        WaitFor(() => { lock (OpenedInBrowser) return OpenedInBrowser.Remove(link); });
+        Assert.Equal(shown, WaitFor(() => view.Url?.AbsoluteString));
+        // the program goes on
+        Assert.NotNull(WaitFor(() => UIApplication.SharedApplication));
+    }
 }

@@ -33,6 +33,7 @@ namespace Microsoft.Maui
         {
             DispatcherProvider.SetCurrent(new MainThreadDispatcherProvider());
             Storage.MacCatalystFilePicker.Install();
+            ApplicationModel.MacCatalystBrowser.Install();
 
             var mauiApp = CreateMauiApp();
             Services = mauiApp.Services;
