@@ -1,5 +1,12 @@
-// Stand-in for Apple's UIKit drag and drop (UIDragItem, UIDropProposal, UIDropOperation, IUIDropSession),
-// for building and running the Mac Catalyst code on Linux.
+// Stand-in for Apple's UIKit drag and drop (UIDragItem, UIDropProposal, UIDropOperation, IUIDropSession, and a
+// view's drop interactions: UIView.AddInteraction, UIDropInteraction, IUIDropInteractionDelegate), for building
+// and running the Mac Catalyst code on Linux. UIView.Drop plays the user dropping files on a view.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using Foundation;
 
 namespace UIKit
@@ -28,5 +35,90 @@ namespace UIKit
     public interface IUIDropSession
     {
         UIDragItem[] Items { get; }
+    }
+
+    /// <summary>Something a view does on its own when the user acts on it (here: a drop interaction).</summary>
+    public interface IUIInteraction
+    {
+    }
+
+    /// <summary>
+    /// The delegate of a drop interaction. Its methods are all optional; UIKit finds the ones it implements by
+    /// their Export selectors (dropInteraction:sessionDidUpdate:, dropInteraction:performDrop:), and so does this
+    /// stand-in.
+    /// </summary>
+    public interface IUIDropInteractionDelegate
+    {
+    }
+
+    /// <summary>Makes the view it is added to a drop target; its delegate decides and takes the drop.</summary>
+    public class UIDropInteraction : NSObject, IUIInteraction
+    {
+        public UIDropInteraction(IUIDropInteractionDelegate @delegate) { Delegate = @delegate; }
+        public IUIDropInteractionDelegate Delegate { get; }
+    }
+
+    public static class UIDropInteractionDelegate_Extensions
+    {
+        /// <summary>Hands the drop to the delegate's dropInteraction:performDrop:, if it implements it.</summary>
+        public static void PerformDrop(this IUIDropInteractionDelegate This, UIDropInteraction interaction, IUIDropSession session) =>
+            Send(This, "dropInteraction:performDrop:", interaction, session);
+
+        internal static object Send(IUIDropInteractionDelegate target, string selector, params object[] args)
+        {
+            var method = NSObject.FindExport(target, selector, false);
+            if (method == null) return null;
+            try
+            {
+                return method.Invoke(target, args);
+            }
+            catch (TargetInvocationException e) when (e.InnerException != null)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
+        }
+    }
+
+    public partial class UIView
+    {
+        readonly List<IUIInteraction> interactions = new();
+
+        public IUIInteraction[] Interactions => interactions.ToArray();
+
+        public void AddInteraction(IUIInteraction interaction) => interactions.Add(interaction);
+
+        sealed class DropSession : IUIDropSession
+        {
+            public UIDragItem[] Items { get; init; }
+        }
+
+        /// <summary>
+        /// Plays the user dropping these files or folders on the view (test hook), as UIKit delivers a drop, on the
+        /// main thread: the view's drop interactions are asked in turn what their delegate proposes
+        /// (dropInteraction:sessionDidUpdate:, cancel when it does not say); the first that proposes copy or move
+        /// takes the drop (dropInteraction:performDrop:). Returns whether one took it.
+        /// </summary>
+        public bool Drop(params string[] paths)
+        {
+            var session = new DropSession
+            {
+                Items = Array.ConvertAll(paths, p => new UIDragItem(new NSItemProvider(NSUrl.FromPath(p, Directory.Exists(p))))),
+            };
+            bool taken = false;
+            MainLoop.Invoke(() =>
+            {
+                foreach (var interaction in interactions.OfType<UIDropInteraction>())
+                {
+                    var d = interaction.Delegate;
+                    var proposal = UIDropInteractionDelegate_Extensions.Send(d, "dropInteraction:sessionDidUpdate:", interaction, session) as UIDropProposal;
+                    if (proposal?.Operation is not (UIDropOperation.Copy or UIDropOperation.Move)) continue;
+                    d.PerformDrop(interaction, session);
+                    taken = true;
+                    break;
+                }
+            });
+            return taken;
+        }
     }
 }

@@ -5,7 +5,7 @@ using CoreGraphics;
 
 namespace UIKit
 {
-    public class UIView : UIResponder
+    public partial class UIView : UIResponder
     {
         public UIView() { }
         public UIView(CGRect frame) { Frame = frame; }

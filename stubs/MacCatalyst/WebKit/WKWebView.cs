@@ -45,6 +45,15 @@ namespace WebKit
         public WKWebView(CGRect frame, WKWebViewConfiguration configuration) : base(frame)
         {
             Configuration = configuration ?? new WKWebViewConfiguration();
+            AddInteraction(new UIDropInteraction(new PageDrop()));
+        }
+
+        /// <summary>
+        /// WebKit's own drop handling: it offers a drop to the page's script (drag events), and the page decides.
+        /// There is no JavaScript engine here, so no page takes a drop: the delegate proposes nothing.
+        /// </summary>
+        sealed class PageDrop : NSObject, IUIDropInteractionDelegate
+        {
         }
 
         public WKWebViewConfiguration Configuration { get; }
