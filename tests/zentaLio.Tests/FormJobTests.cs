@@ -397,4 +397,17 @@ public class FormJobTests
         Assert.Equal(TestProgram.PortalUrl + "/recept/startup/", Main.InitialUrl);
         TestProgram.WaitFor(() => TestProgram.MainWebView.Url?.AbsoluteString == Main.InitialUrl && !TestProgram.MainWebView.IsLoading);
     }
+
+    [Fact]
+    public void FileDroppedOnTheWebViewIsSetInThePage()
+    {
+        using var work = new WorkData();
+        string file = Path.Combine(work.Temp, "tenpu.txt");
+        File.WriteAllText(file, "添付");
+        using var page = AttachPage();
+        // the page names the row the file is dragged over; the user drops the file from the desktop on the web view
+        page.Call("AddAttachedFile_DragEnter", 0);
+        Assert.True(TestProgram.MainWebView.Drop(file));
+        TestProgram.WaitFor(() => page.Scripts.Contains($"$('#file-upload-path-0').val('{file}');"));
+    }
 }
