@@ -2,7 +2,8 @@
 //
 //   POST /recept/application-form-entry/AppFormDocDist   (empty form body; DownloadAppliFormClass)
 //        -> application/octet-stream: a zip built now from data/<procedure>/, holding the folder entry
-//           "<procedure>/" and then "<procedure>/<file>" for each file. The procedure is the session's
+//           "<procedure>/" and then "<procedure>/<file>" for each file (not its subfolders: page/ holds the
+//           page's own definitions, which are no part of the package). The procedure is the session's
 //           (chosen on /recept/startup/ or /recept/client-startup4/ with proc_id); without one, the only
 //           procedure in data/ if there is just one; else 404.
 //   POST /recept/application-form-import/load                  (FileManageAppli.checkUsefulData)

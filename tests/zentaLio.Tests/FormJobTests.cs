@@ -52,7 +52,7 @@ public class FormJobTests
     }
 
     readonly Dictionary<string, string> Shown = new() { ["氏名"] = "山田太郎", ["住所"] = "東京都", ["件名"] = "見本" };
-    static string Def(string suffix) => File.ReadAllText(Path.Combine(Data, "900A000000000100001_" + suffix));
+    static string Def(string suffix) => File.ReadAllText(Path.Combine(Data, "page", "900A000000000100001_" + suffix));
 
     /// <summary>A page showing the sample form: it sets and reads its items (Shown), one 明細 row.</summary>
     Page FormPage() => new(s => Regex.Match(s, @"^(\w+)\(").Groups[1].Value switch
@@ -396,5 +396,22 @@ public class FormJobTests
         Assert.Equal(0, page.Call("F3egclInitAppli_restartLogin", "").GetInt32());
         Assert.Equal(TestProgram.PortalUrl + "/recept/startup/", Main.InitialUrl);
         TestProgram.WaitFor(() => TestProgram.MainWebView.Url?.AbsoluteString == Main.InitialUrl && !TestProgram.MainWebView.IsLoading);
+    }
+
+    [Fact]
+    public void TwoFormsOfOneFormIdAreCopiedAndMapped()
+    {
+        const string Second = "900A000000000100001_02.xml";
+        using var work = new WorkData();
+        using var page = FormPage();
+        // the page lists a second form of the sample's form ID, which the user makes as a copy of the shown one
+        var list = JsonSerializer.Serialize(new[] { new { procId = Proc, normalOrSendProcId = Proc, applyId = "1", actionType = "1", fabFileName = "kousei.xml", tagMappingFileName = TagMap,
+            formInfoList = new[] { Form, Second }.Select(f => new { procId = Proc, formId = "900A000000000100001", formVersion = "0001", formFileName = f }) } });
+        page.Call("F3egclInitAppli_initAppli", work.Id, list, "001", "False", "0", Proc, "kousei.xml", Form + ":::" + Second, "", "", Proc, Form);
+        page.Call("F3egclXMLDataAppli_setXMLFormInfo", Shows(page), Def("mapping.xml"), Def("structure.txt"), Def("repeat.txt"));
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_addForm", work.Id, Proc, Form)));
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_copyForm", work.Id, Proc, Form, Second, TagMap)));
+        Assert.Equal(0, page.Call("F3egclInitAppli_tagMapping", work.Id, Proc, Second, TagMap).GetInt32());
+        Assert.All(new[] { Form, Second }, f => Assert.Contains("<氏名>山田太郎</氏名>", work.Read(Proc, f)));
     }
 }
