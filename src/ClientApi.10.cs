@@ -434,9 +434,9 @@ namespace zentaLio
 
                 var resapplyNodeList = resapplyDoc.GetElementsByTagName("申請案件");
 
-                // Only 申請案件 entries whose file name is the work directory name plus ENC_EXTENSION
-                // are used when resuming.
-                var checkFileName = workDirectory + ENC_EXTENSION;
+                // Only 申請案件 entries whose file name is the work directory name plus ".zip" and
+                // ENC_EXTENSION (the saved archive's name) are used when resuming.
+                var checkFileName = workDirectory + ".zip" + ENC_EXTENSION;
 
                 string procIdStr = string.Empty;
 

@@ -721,7 +721,7 @@ public partial class ClientApi
 
             // Only the saved case whose file name matches the imported identifier supplies restart
             // info.
-            var fileNameOnly = identifierPath + ENC_EXTENSION;
+            var fileNameOnly = identifierPath + ".zip" + ENC_EXTENSION;
             var reStartSaveFileId = "";
             List<KeyValuePair<string, string>> dummyProcType = new List<KeyValuePair<string, string>>();
             foreach (XmlElement addElement in typeName)

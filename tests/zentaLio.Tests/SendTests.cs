@@ -264,7 +264,8 @@ public class SendTests
             page.Seen.Clear();
             Assert.Equal(0, page.Call("F3egclFileManageAppli_importAppliData", work.Id + ".zip.enc", "kc-" + work.Id, "", "001", "").GetProperty("procStatus").GetInt32());
             Assert.True(File.Exists(work.Proc(Proc, Form)));
-            Assert.Contains(page.Seen, s => s.StartsWith("restartInputApplication(") && s.Contains(work.Id));
+            // the page restarts on the case's configuration information (its text as the program reads it, and no signature)
+            Assert.Contains($"restartInputApplication(\"{work.Id};;;kousei.xml___{Proc}___{Conf(work)}___0\");", page.Seen);
             // a name the portal does not have: the load fails and the page is answered no result
             Assert.Equal(JsonValueKind.Null, page.Call("F3egclFileManageAppli_importAppliData", "absent-" + work.Id + ".zip.enc", "kc-" + work.Id, "", "001", "").ValueKind);
         }
@@ -285,7 +286,9 @@ public class SendTests
             Init(page, work);
             Assert.Equal(0, page.Call("F3egclFileManageAppli_SaveAndStopPartSignGroup", work.Id, "G1", "見本グループ", Proc, Form, Proc + ":::::::::株式会社:::山田:::見本手続:::1:::0:::" + Proc, "整理1", "kc-" + work.Id).GetInt32());
             Assert.False(Directory.Exists(AppliCommonUtility.getIdentifierFolderPath(work.Id)));
+            page.Seen.Clear();
             Assert.Equal(0, page.Call("F3egclFileManageAppli_importAppliDataPartSignGroup", work.Id + ".zip.enc", "001", "G1", "", "kc-" + work.Id).GetInt32());
+            Assert.Contains($"restartInputApplicationPartSignGroup(\"{work.Id}\", \"{Proc}:::kousei.xml___{Proc}___{Conf(work)}___0\");", page.Seen);
             Assert.True(File.Exists(work.Proc(Proc, Form)));
         }
         finally
@@ -370,4 +373,8 @@ public class SendTests
         Assert.DoesNotContain("<Signature", work.Read(Proc, "kousei.xml"));
         Assert.Empty(Arrived().Except(before));
     }
+
+    /// <summary>The imported configuration information as the program reads it to restart the page (readXMLDocFile, ConfInfoFile's text).</summary>
+    static string Conf(WorkData work) => new zentaLio.application.windsys.ConfInfoFile(zentaLio.application.windsys.OperateDocument.parse(
+        (string)new zentaLio.application.minezo.XMLDataAppli().readXMLDocFile(work.Proc(Proc, "kousei.xml")).others[0])).getString();
 }
