@@ -214,8 +214,10 @@ public class SendTests
         }
     }
 
-    [Fact]
-    public void SuspendedApplicationIsListedThenDeletedWithItsWorkData()
+    [Theory]
+    [InlineData("true")]
+    [InlineData("false")]
+    public void SuspendedApplicationIsListedThenDeletedWithItsWorkData(string workDeleteFlag)
     {
         using var work = new WorkData();
         using var page = new Page();
@@ -226,19 +228,21 @@ public class SendTests
             return page.Seen.Single(s => s.StartsWith("dispMakingApply("));
         }
         var cloud = Path.Combine(TestProgram.PortalStore, "cloud", "tempdata", work.Id + ".zip.enc");
+        var saved = Path.Combine(AppliCommonUtility.CLIENT_MANAGE_SAVED_FOLDER, work.Id + ".zip.enc");
         string plain = AppliCommonUtility.CLIENT_MANAGE_FILE_PATH, enc = AppliCommonUtility.CLIENT_MANAGE_ENC_FILE_PATH;
         Assert.False(File.Exists(plain) || File.Exists(enc));
         try
         {
             Init(page, work);
             page.Call("F3egclFileManageAppli_SaveAndStop", "整理1", work.Id, Proc, Form, Proc + ":::::::::株式会社:::山田:::見本手続:::1:::0", "kc-" + work.Id, "", "");
-            Assert.True(File.Exists(cloud));
+            Assert.True(File.Exists(cloud) && File.Exists(saved));
             Assert.Contains($"<ファイル名>{work.Id}.zip.enc</ファイル名><申請ファイル名>整理1</申請ファイル名>", Listed());
 
-            Init(page, work); // opened again: the work folder is there
-            Assert.Equal(0, page.Call("F3egclPostProcessAppli_deleteAppliData", work.Id, "false").GetProperty("procStatus").GetInt32());
+            // deleted from the list (SaveAndStop removed the work folder): the entry, the portal's copy and the saved archive
+            Assert.Equal(0, page.Call("F3egclPostProcessAppli_deleteAppliData", work.Id, workDeleteFlag).GetProperty("procStatus").GetInt32());
             Assert.DoesNotContain(work.Id, Listed());
-            Assert.False(File.Exists(cloud));
+            Assert.False(File.Exists(cloud) || File.Exists(saved));
+            Init(page, work); // opened again: the work folder is there
             Assert.Equal(0, page.Call("F3egclPostProcessAppli_deleteWorkData", work.Id).GetProperty("procStatus").GetInt32());
             Assert.False(Directory.Exists(AppliCommonUtility.getIdentifierFolderPath(work.Id)));
             // nothing of the identifier is left to delete

@@ -75,13 +75,13 @@ namespace zentaLio.application.windsys
                         FormApplicationException.ERR_PARAM_NULL, info5, CLASS_NO, wCode7, 114, "deleteWorkData"), null);
                 }
 
-                // initialize runs before the flag is used, so a missing work folder or management
-                // folder fails both deletion modes.
-                initialize(identifierName, null);
                 // Only the exact string "0" deletes the working folders; any other non-empty value
                 // deletes the saved encrypted archive instead.
                 if ("0".Equals(deleteTargetFlag))
                 {
+                    // Only the working folders need the work folder checked (initialize): the saved
+                    // archive is kept after SaveAndStop has removed the work folder.
+                    initialize(identifierName, null);
                     // The webBrowser argument is used only in the other branch.
                     deleteIdentifier(identifierName);
                 }
