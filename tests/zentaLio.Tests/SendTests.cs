@@ -214,8 +214,10 @@ public class SendTests
         }
     }
 
-    [Fact]
-    public void SuspendedApplicationIsListedThenDeletedWithItsWorkData()
+    [Theory]
+    [InlineData("true")]
+    [InlineData("false")]
+    public void SuspendedApplicationIsListedThenDeletedWithItsWorkData(string workDeleteFlag)
     {
         using var work = new WorkData();
         using var page = new Page();
@@ -226,19 +228,21 @@ public class SendTests
             return page.Seen.Single(s => s.StartsWith("dispMakingApply("));
         }
         var cloud = Path.Combine(TestProgram.PortalStore, "cloud", "tempdata", work.Id + ".zip.enc");
+        var saved = Path.Combine(AppliCommonUtility.CLIENT_MANAGE_SAVED_FOLDER, work.Id + ".zip.enc");
         string plain = AppliCommonUtility.CLIENT_MANAGE_FILE_PATH, enc = AppliCommonUtility.CLIENT_MANAGE_ENC_FILE_PATH;
         Assert.False(File.Exists(plain) || File.Exists(enc));
         try
         {
             Init(page, work);
             page.Call("F3egclFileManageAppli_SaveAndStop", "整理1", work.Id, Proc, Form, Proc + ":::::::::株式会社:::山田:::見本手続:::1:::0", "kc-" + work.Id, "", "");
-            Assert.True(File.Exists(cloud));
+            Assert.True(File.Exists(cloud) && File.Exists(saved));
             Assert.Contains($"<ファイル名>{work.Id}.zip.enc</ファイル名><申請ファイル名>整理1</申請ファイル名>", Listed());
 
-            Init(page, work); // opened again: the work folder is there
-            Assert.Equal(0, page.Call("F3egclPostProcessAppli_deleteAppliData", work.Id, "false").GetProperty("procStatus").GetInt32());
+            // deleted from the list (SaveAndStop removed the work folder): the entry, the portal's copy and the saved archive
+            Assert.Equal(0, page.Call("F3egclPostProcessAppli_deleteAppliData", work.Id, workDeleteFlag).GetProperty("procStatus").GetInt32());
             Assert.DoesNotContain(work.Id, Listed());
-            Assert.False(File.Exists(cloud));
+            Assert.False(File.Exists(cloud) || File.Exists(saved));
+            Init(page, work); // opened again: the work folder is there
             Assert.Equal(0, page.Call("F3egclPostProcessAppli_deleteWorkData", work.Id).GetProperty("procStatus").GetInt32());
             Assert.False(Directory.Exists(AppliCommonUtility.getIdentifierFolderPath(work.Id)));
             // nothing of the identifier is left to delete
@@ -264,7 +268,8 @@ public class SendTests
             page.Seen.Clear();
             Assert.Equal(0, page.Call("F3egclFileManageAppli_importAppliData", work.Id + ".zip.enc", "kc-" + work.Id, "", "001", "").GetProperty("procStatus").GetInt32());
             Assert.True(File.Exists(work.Proc(Proc, Form)));
-            Assert.Contains(page.Seen, s => s.StartsWith("restartInputApplication(") && s.Contains(work.Id));
+            // the page restarts on the case's configuration information (its text as the program reads it, and no signature)
+            Assert.Contains($"restartInputApplication(\"{work.Id};;;kousei.xml___{Proc}___{Conf(work)}___0\");", page.Seen);
             // a name the portal does not have: the load fails and the page is answered no result
             Assert.Equal(JsonValueKind.Null, page.Call("F3egclFileManageAppli_importAppliData", "absent-" + work.Id + ".zip.enc", "kc-" + work.Id, "", "001", "").ValueKind);
         }
@@ -285,7 +290,9 @@ public class SendTests
             Init(page, work);
             Assert.Equal(0, page.Call("F3egclFileManageAppli_SaveAndStopPartSignGroup", work.Id, "G1", "見本グループ", Proc, Form, Proc + ":::::::::株式会社:::山田:::見本手続:::1:::0:::" + Proc, "整理1", "kc-" + work.Id).GetInt32());
             Assert.False(Directory.Exists(AppliCommonUtility.getIdentifierFolderPath(work.Id)));
+            page.Seen.Clear();
             Assert.Equal(0, page.Call("F3egclFileManageAppli_importAppliDataPartSignGroup", work.Id + ".zip.enc", "001", "G1", "", "kc-" + work.Id).GetInt32());
+            Assert.Contains($"restartInputApplicationPartSignGroup(\"{work.Id}\", \"{Proc}:::kousei.xml___{Proc}___{Conf(work)}___0\");", page.Seen);
             Assert.True(File.Exists(work.Proc(Proc, Form)));
         }
         finally
@@ -370,4 +377,8 @@ public class SendTests
         Assert.DoesNotContain("<Signature", work.Read(Proc, "kousei.xml"));
         Assert.Empty(Arrived().Except(before));
     }
+
+    /// <summary>The imported configuration information as the program reads it to restart the page (readXMLDocFile, ConfInfoFile's text).</summary>
+    static string Conf(WorkData work) => new zentaLio.application.windsys.ConfInfoFile(zentaLio.application.windsys.OperateDocument.parse(
+        (string)new zentaLio.application.minezo.XMLDataAppli().readXMLDocFile(work.Proc(Proc, "kousei.xml")).others[0])).getString();
 }
