@@ -12,7 +12,10 @@ using zentaLio.application.common;
 
 namespace zentaLio.Tests;
 
-/// <summary>Plays the page for the step-9 jobs: posts its calls and gathers the scripts the program evaluates.</summary>
+/// <summary>
+/// Plays the page for signing and sending, the official documents, the suspended applications (save and stop, list, import,
+/// delete), the browser openings and the smartphone signature: posts its calls and gathers the scripts the program evaluates.
+/// </summary>
 sealed class Page : IDisposable
 {
     public readonly BlockingCollection<string> Scripts = new();
