@@ -69,8 +69,6 @@ public class WebBrowserEx : WebView, IWebBrowserEx
     /// </summary>
     public string lastMessage { get; set; }
 
-    private string accessPermissionPath;
-
     public WebBrowserEx()
     {
         clientApi = new ClientApi(this);
@@ -206,14 +204,13 @@ public class WebBrowserEx : WebView, IWebBrowserEx
         }
     }
 
+    // Mac のサンドボックスがないここでは、ファイルへのアクセス権限を設けることも解除することもない
     public void GetAccessPermission(string filePath)
     {
-        accessPermissionPath = filePath;
     }
 
     public void ReleaseAccessPermission()
     {
-        accessPermissionPath = null;
     }
 
     public UIResult ShowDialog(object window)
