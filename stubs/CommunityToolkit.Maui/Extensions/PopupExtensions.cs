@@ -14,8 +14,8 @@ public static class PopupExtensions
     /// </summary>
     public static async Task<IPopupResult> ShowPopupAsync(this Page page, View view, IPopupOptions? options = null)
     {
-        var outcome = await Show(page, view, options).ConfigureAwait(false);
-        return new PopupResult(outcome.WasDismissedByTappingOutsideOfPopup);
+        await Show(page, view, options).ConfigureAwait(false);
+        return new PopupResult(false); // no tap outside is played here
     }
 
     /// <summary>
@@ -25,12 +25,11 @@ public static class PopupExtensions
     /// </summary>
     public static async Task<IPopupResult<T>> ShowPopupAsync<T>(this Page page, View view, IPopupOptions? options = null)
     {
-        var outcome = await Show(page, view, options).ConfigureAwait(false);
-        T? result = outcome.Result is T t ? t : default;
-        return new PopupResult<T>(result, outcome.WasDismissedByTappingOutsideOfPopup);
+        var result = await Show(page, view, options).ConfigureAwait(false);
+        return new PopupResult<T>(result is T t ? t : default, false);
     }
 
-    static Task<PopupOutcome> Show(Page page, View view, IPopupOptions? options)
+    static Task<object?> Show(Page page, View view, IPopupOptions? options)
     {
         ArgumentNullException.ThrowIfNull(page);
         ArgumentNullException.ThrowIfNull(view);

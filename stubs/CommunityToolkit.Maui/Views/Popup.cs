@@ -13,8 +13,7 @@ namespace CommunityToolkit.Maui.Views;
 
 /// <summary>
 /// A view shown over a page until it is closed. Only what the program calls, plus the hooks through
-/// which a test plays the user (<see cref="Current"/>, <see cref="Shown"/>, <see cref="Closed"/>,
-/// <see cref="TapOutside"/>).
+/// which a test plays the user (<see cref="Current"/>, <see cref="Shown"/>, <see cref="Closed"/>).
 /// </summary>
 public class Popup : ContentView
 {
@@ -46,12 +45,6 @@ public class Popup : ContentView
         get { lock (Gate) return ShownList.Count > 0 ? ShownList[^1] : null; }
     }
 
-    /// <summary>All popups shown and not yet closed, the first shown first.</summary>
-    public static IReadOnlyList<Popup> ShownPopups
-    {
-        get { lock (Gate) return ShownList.ToArray(); }
-    }
-
     /// <summary>
     /// Raised, on the thread that calls ShowPopupAsync (normally the main thread), right after a popup
     /// has become the shown one. A handler must not block that thread.
@@ -67,29 +60,9 @@ public class Popup : ContentView
         get { lock (Gate) return ShownList.Contains(this); }
     }
 
-    /// <summary>The page the popup is shown on, while it is shown.</summary>
-    public Page? ShownOnPage { get; private set; }
-
-    /// <summary>The options the popup is shown with (the caller's, or the defaults), while it is shown.</summary>
-    public IPopupOptions? ShownWithOptions { get; private set; }
-
-    TaskCompletionSource<PopupOutcome>? pending;
-    bool parentSetByShow;
-
-    /// <summary>
-    /// Plays a tap outside the popup. When the popup is shown and its options allow it, the popup
-    /// closes with no result and WasDismissedByTappingOutsideOfPopup true; otherwise nothing happens.
-    /// Returns whether the popup was dismissed.
-    /// </summary>
-    public bool TapOutside()
-    {
-        var options = ShownWithOptions;
-        if (!IsShown || options == null || !options.CanBeDismissedByTappingOutsideOfPopup)
-        {
-            return false;
-        }
-        return Finish(null, dismissedByTappingOutside: true);
-    }
+    TaskCompletionSource<object?>? pending;
+    /// <summary>The page Show made the popup's parent, while it is shown.</summary>
+    Page? parentSetByShow;
 
     /// <summary>
     /// Closes the popup with no result. Closing a popup that is not shown does nothing.
@@ -97,7 +70,7 @@ public class Popup : ContentView
     public Task CloseAsync(CancellationToken token = default)
     {
         token.ThrowIfCancellationRequested();
-        Finish(null, dismissedByTappingOutside: false);
+        Finish(null);
         return Task.CompletedTask;
     }
 
@@ -105,7 +78,7 @@ public class Popup : ContentView
     private protected Task CloseWithResultAsync(object? result, CancellationToken token)
     {
         token.ThrowIfCancellationRequested();
-        Finish(result, dismissedByTappingOutside: false);
+        Finish(result);
         return Task.CompletedTask;
     }
 
@@ -113,9 +86,9 @@ public class Popup : ContentView
     /// Makes this popup the shown one on <paramref name="page"/> and returns a task that completes when
     /// it closes. The task's continuations never run inline on the closing thread.
     /// </summary>
-    internal Task<PopupOutcome> Show(Page page, IPopupOptions options)
+    internal Task<object?> Show(Page page, IPopupOptions options)
     {
-        var tcs = new TaskCompletionSource<PopupOutcome>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var tcs = new TaskCompletionSource<object?>(TaskCreationOptions.RunContinuationsAsynchronously);
         lock (Gate)
         {
             if (pending != null)
@@ -126,13 +99,11 @@ public class Popup : ContentView
         }
 
         // Set up first, then make it the shown one, so whoever watches Current never sees it half shown.
-        ShownOnPage = page;
-        ShownWithOptions = options;
         if (Parent == null)
         {
             // As on a device, the popup sits above the page: resources and the window are found through it.
             Parent = page;
-            parentSetByShow = true;
+            parentSetByShow = page;
         }
         ToolkitDefaults.ApplyPopupDefaults(this);
 
@@ -141,13 +112,11 @@ public class Popup : ContentView
             if (!ReferenceEquals(pending, tcs))
             {
                 // Closed (from another thread) while being set up: undo what the setup did.
-                if (parentSetByShow && ReferenceEquals(Parent, page))
+                if (parentSetByShow != null && ReferenceEquals(Parent, page))
                 {
                     Parent = null;
                 }
-                parentSetByShow = false;
-                ShownOnPage = null;
-                ShownWithOptions = null;
+                parentSetByShow = null;
                 return tcs.Task;
             }
             ShownList.Add(this);
@@ -156,35 +125,28 @@ public class Popup : ContentView
         return tcs.Task;
     }
 
-    bool Finish(object? result, bool dismissedByTappingOutside)
+    void Finish(object? result)
     {
-        TaskCompletionSource<PopupOutcome>? tcs;
+        TaskCompletionSource<object?>? tcs;
         lock (Gate)
         {
             tcs = pending;
             if (tcs == null)
             {
-                return false;
+                return;
             }
             pending = null;
             ShownList.Remove(this);
         }
 
-        var page = ShownOnPage;
-        if (parentSetByShow)
+        if (parentSetByShow != null && ReferenceEquals(Parent, parentSetByShow))
         {
-            parentSetByShow = false;
-            if (ReferenceEquals(Parent, page))
-            {
-                Parent = null;
-            }
+            Parent = null;
         }
-        ShownOnPage = null;
-        ShownWithOptions = null;
+        parentSetByShow = null;
 
-        tcs.TrySetResult(new PopupOutcome(result, dismissedByTappingOutside));
-        Closed?.Invoke(null, new PopupClosedEventArgs(this, result, dismissedByTappingOutside));
-        return true;
+        tcs.TrySetResult(result);
+        Closed?.Invoke(null, new PopupClosedEventArgs(this, result));
     }
 }
 
@@ -197,9 +159,6 @@ public class Popup<T> : Popup
     /// </summary>
     public Task CloseAsync(T result, CancellationToken token = default) => CloseWithResultAsync(result, token);
 }
-
-/// <summary>How a shown popup ended: the result passed to CloseAsync, or a tap outside.</summary>
-internal readonly record struct PopupOutcome(object? Result, bool WasDismissedByTappingOutsideOfPopup);
 
 /// <summary>Arguments of <see cref="Popup.Shown"/>.</summary>
 public sealed class PopupShownEventArgs(Popup popup, Page page, IPopupOptions options) : EventArgs
@@ -215,14 +174,11 @@ public sealed class PopupShownEventArgs(Popup popup, Page page, IPopupOptions op
 }
 
 /// <summary>Arguments of <see cref="Popup.Closed"/>.</summary>
-public sealed class PopupClosedEventArgs(Popup popup, object? result, bool wasDismissedByTappingOutsideOfPopup) : EventArgs
+public sealed class PopupClosedEventArgs(Popup popup, object? result) : EventArgs
 {
     /// <summary>The popup that closed.</summary>
     public Popup Popup { get; } = popup;
 
-    /// <summary>The result passed to CloseAsync (null for a tap outside or a close without result).</summary>
+    /// <summary>The result passed to CloseAsync (null for a close without result).</summary>
     public object? Result { get; } = result;
-
-    /// <summary>Whether a tap outside closed it.</summary>
-    public bool WasDismissedByTappingOutsideOfPopup { get; } = wasDismissedByTappingOutsideOfPopup;
 }

@@ -40,11 +40,7 @@ namespace Foundation
     /// <summary>Where a server or proxy asks for credentials: host, port, realm and method.</summary>
     public class NSUrlProtectionSpace : NSObject
     {
-        public static readonly string AuthenticationMethodDefault = "NSURLAuthenticationMethodDefault";
         public static readonly string AuthenticationMethodHTTPBasic = "NSURLAuthenticationMethodHTTPBasic";
-        public static readonly string AuthenticationMethodHTTPDigest = "NSURLAuthenticationMethodHTTPDigest";
-        public static readonly string AuthenticationMethodNTLM = "NSURLAuthenticationMethodNTLM";
-        public static readonly string AuthenticationMethodNegotiate = "NSURLAuthenticationMethodNegotiate";
 
         public NSUrlProtectionSpace(string host, int port, string protocol, string realm, string authenticationMethod, bool isProxy = false)
         {

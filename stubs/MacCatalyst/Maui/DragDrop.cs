@@ -15,7 +15,6 @@ namespace Microsoft.Maui.Controls
         sealed class Details : IUIDropSession
         {
             public UIDragItem[] Items { get; init; }
-            public UIDropProposal Proposal { get; set; }
         }
 
         static readonly ConditionalWeakTable<object, Details> details = new();
@@ -25,10 +24,6 @@ namespace Microsoft.Maui.Controls
 
         /// <summary>The platform details of a drop of these files or folders.</summary>
         public static PlatformDropEventArgs CreateDropArgs(params string[] paths) => Attach<PlatformDropEventArgs>(paths);
-
-        /// <summary>The proposal the drop target made for the drag (SetDropProposal), if any.</summary>
-        public static UIDropProposal GetDropProposal(PlatformDragEventArgs args) =>
-            args != null && details.TryGetValue(args, out var d) ? d.Proposal : null;
 
         static T Attach<T>(string[] paths) where T : class
         {
@@ -44,9 +39,9 @@ namespace Microsoft.Maui.Controls
             /// <summary>What is being dragged (null when the event did not come from a drag of items).</summary>
             public IUIDropSession DropSession => args != null && details.TryGetValue(args, out var d) ? d : null;
 
+            /// <summary>What the drop would do, for the Mac to show while dragging; nothing shows it here.</summary>
             public void SetDropProposal(UIDropProposal proposal)
             {
-                if (args != null && details.TryGetValue(args, out var d)) d.Proposal = proposal;
             }
         }
 

@@ -54,11 +54,6 @@ namespace ObjCRuntime
             lock (objects)
                 return objects.TryGetValue(h, out var w) && w.TryGetTarget(out var o) ? o : null;
         }
-
-        public static void Forget(NativeHandle h)
-        {
-            lock (objects) objects.Remove(h);
-        }
     }
 
     /// <summary>An Objective-C selector: a method name such as "webView:didFinishNavigation:".</summary>

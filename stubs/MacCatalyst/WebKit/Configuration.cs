@@ -1,8 +1,8 @@
 // Stand-in for Apple's WebKit configuration classes (WKWebViewConfiguration, WKPreferences, WKProcessPool,
 // WKWebsiteDataStore, WKHttpCookieStore, WKUserContentController, WKUserScript, WKScriptMessage), for
 // building and running the Mac Catalyst code on Linux. A data store's cookies are kept in memory and sent
-// with the web view's requests; the content controller keeps the scripts and message handlers registered on
-// it and delivers the messages a page posts.
+// with the web view's requests; the content controller keeps the message handlers registered on it and
+// delivers the messages a page posts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -133,12 +133,10 @@ namespace WebKit
         {
             Source = source;
             InjectionTime = injectionTime;
-            IsForMainFrameOnly = isForMainFrameOnly;
         }
 
         public NSString Source { get; }
         public WKUserScriptInjectionTime InjectionTime { get; }
-        public bool IsForMainFrameOnly { get; }
     }
 
     /// <summary>A message a page posted with window.webkit.messageHandlers.&lt;name&gt;.postMessage(body).</summary>
@@ -164,23 +162,11 @@ namespace WebKit
 
     public class WKUserContentController : NSObject
     {
-        readonly List<WKUserScript> scripts = new();
         readonly Dictionary<string, IWKScriptMessageHandler> handlers = new();
 
-        public WKUserScript[] UserScripts
-        {
-            get { lock (scripts) return scripts.ToArray(); }
-        }
-
-        /// <summary>The names pages can post to (window.webkit.messageHandlers.&lt;name&gt;).</summary>
-        public string[] ScriptMessageHandlerNames
-        {
-            get { lock (handlers) return handlers.Keys.ToArray(); }
-        }
-
+        /// <summary>No JavaScript runs here, so the script is not kept: the page's calls are played through PostMessage.</summary>
         public void AddUserScript(WKUserScript userScript)
         {
-            lock (scripts) scripts.Add(userScript);
         }
 
         public void AddScriptMessageHandler(IWKScriptMessageHandler scriptMessageHandler, string name)

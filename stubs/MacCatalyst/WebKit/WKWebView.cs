@@ -413,14 +413,9 @@ namespace WebKit
             var first = challenges.FirstOrDefault(c => c.Scheme.Equals("Basic", StringComparison.OrdinalIgnoreCase))
                         ?? challenges.FirstOrDefault();
             if (first == null) return null;
-            string method = first.Scheme.ToLowerInvariant() switch
-            {
-                "basic" => NSUrlProtectionSpace.AuthenticationMethodHTTPBasic,
-                "digest" => NSUrlProtectionSpace.AuthenticationMethodHTTPDigest,
-                "ntlm" => NSUrlProtectionSpace.AuthenticationMethodNTLM,
-                "negotiate" => NSUrlProtectionSpace.AuthenticationMethodNegotiate,
-                _ => NSUrlProtectionSpace.AuthenticationMethodDefault,
-            };
+            // the program tells Basic from the other schemes only: those keep the name the server gives them
+            string method = first.Scheme.Equals("Basic", StringComparison.OrdinalIgnoreCase)
+                ? NSUrlProtectionSpace.AuthenticationMethodHTTPBasic : first.Scheme;
             var realm = Regex.Match(first.Parameter ?? string.Empty, "realm=\"([^\"]*)\"", RegexOptions.IgnoreCase);
             var host = uri;
             if (proxy) host = HttpClient.DefaultProxy.GetProxy(uri) ?? uri;
