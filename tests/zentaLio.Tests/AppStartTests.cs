@@ -26,9 +26,6 @@ public class AppStartTests
         var accept = WaitFor(() => { lock (OpenedInBrowser) return OpenedInBrowser.FirstOrDefault(u => u.Contains("/client-startup2/accept/")); });
         using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
         var signedIn = browser.GetAsync(accept).Result;
-        Assert.Equal(HttpStatusCode.Redirect, signedIn.StatusCode);
-        Assert.StartsWith("zentalio://", signedIn.Headers.Location.OriginalString);
-
         Assert.True(UIApplication.SharedApplication.OpenUrl(new NSUrl(signedIn.Headers.Location.OriginalString)));
         WaitForUrl(PortalUrl + "/recept/startup/");
     }

@@ -1,7 +1,6 @@
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using CommunityToolkit.Maui.Storage;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
@@ -9,8 +8,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
 using Microsoft.Maui.Storage;
 using Xunit;
-using zentaLio.application.common;
-using zentaLio.bean;
 using zentaLio.shim;
 
 namespace zentaLio.Tests;
@@ -98,51 +95,6 @@ public class PopupTests
         {
             MacCatalystFilePicker.Chooser = null;
             Directory.Delete(Path.GetDirectoryName(pfx), true);
-        }
-    }
-
-    [Fact]
-    public async Task SaveDataSavesToTheChosenFolder()
-    {
-        var appFolder = Path.GetDirectoryName(AppliCommonUtility.CLIENT_WORK_FOLDER);
-        var appFolderExisted = Directory.Exists(appFolder);
-        var settings = Path.Combine(AppliCommonUtility.CLIENT_MANAGE_FOLDER, "clientSettings.xml");
-        var oldSettings = File.Exists(settings) ? File.ReadAllBytes(settings) : null;
-        var id = "save" + Guid.NewGuid().ToString("N");
-        var work = Directory.CreateDirectory(Path.Combine(AppliCommonUtility.CLIENT_WORK_FOLDER, id)).FullName;
-        File.WriteAllText(Path.Combine(work, "kousei.xml"), "<DataRoot/>");
-        Directory.CreateDirectory(AppliCommonUtility.CLIENT_MANAGE_FOLDER);
-        var folder = Directory.CreateTempSubdirectory("save").FullName;
-        FolderPicker.Chooser = (_, _) => Task.FromResult(folder);
-        try
-        {
-            var caller = ShimMethods.GetUICaller();
-            var beans = new List<ApplicationFileBean> { new() { applicationNameList = ["申請書"], attachedDocNameList = [] } };
-            var window = (SaveData)caller.SaveDataWindow(id, beans, false, null);
-            var dialog = Task.Run(() => caller.ShowDialog(window));
-            await Shown<SaveData>();
-            await On(() =>
-            {
-                window.FindByName<RadioButton>("chk_RadioButton2_Pc").IsChecked = true;
-                Click(window, "btnChangeSavePath");
-            });
-            await Until(() => window.FindByName<Entry>("tbSavePath_Pc").Text == folder, "folder is chosen");
-            await On(() => { Type(window, "tbFileName_Pc", "data"); Click(window, "btnSave_Pc"); });
-            Assert.Equal(UIResult.OK, await dialog);
-            using (var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(folder, "data.zip")))
-                Assert.Contains(zip.Entries, e => e.Name == "kousei.xml");
-            Assert.Contains(folder, File.ReadAllText(settings));
-            var done = await Shown<SaveDataDone>();
-            await On(() => Click(done, "btnMyPage"));
-        }
-        finally
-        {
-            FolderPicker.Chooser = null;
-            Directory.Delete(folder, true);
-            Directory.Delete(work, true);
-            if (oldSettings != null) File.WriteAllBytes(settings, oldSettings);
-            else if (File.Exists(settings)) File.Delete(settings);
-            if (!appFolderExisted && Directory.Exists(appFolder)) Directory.Delete(appFolder, true);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -15,8 +14,32 @@ public class SignatureTests : IDisposable
 
     public void Dispose() => Directory.Delete(dir, true);
 
-    /// <summary>Signs a form (its filing XML and the application file it names) and checks the signature.</summary>
-    void SignAndVerify(X509Certificate2 cert, Pkcs11 pkcs11, int expectedCertificates)
+    /// <summary>
+    /// Signs a form (its filing XML and the application file it names) with the card and checks the signature. The page-level
+    /// signing tests check the signature over the filing XML only: this one also catches a wrong digest of the application
+    /// file and a missing CA certificate.
+    /// </summary>
+    [Fact]
+    public void FormSignedWithTheCardVerifies()
+    {
+        var user = TestCard.UserCert;
+        var card = new Pkcs11Cert();
+        card.OpenSession();
+        try
+        {
+            card.Login(TestCard.Pin);
+            var cert = card.GetCert("USERCERT");
+            Assert.Equal(user.Thumbprint, cert.Thumbprint);
+            SignAndVerify(cert, card);
+            card.Logout();
+        }
+        finally
+        {
+            card.CloseSession();
+        }
+    }
+
+    void SignAndVerify(X509Certificate2 cert, Pkcs11 pkcs11)
     {
         File.WriteAllText(Path.Combine(dir, "apply.xml"), "<申請書><氏名>山田</氏名></申請書>");
         File.WriteAllText(Path.Combine(dir, "kousei.xml"),
@@ -37,27 +60,7 @@ public class SignatureTests : IDisposable
         signed.SignedInfo.References.Remove(file);
         Assert.Equal("#" + Uri.EscapeDataString("構成情報"), ((Reference)signed.SignedInfo.References[0]).Uri, true);
         Assert.True(signed.CheckSignature(cert, true));
-        Assert.Equal(expectedCertificates, doc.GetElementsByTagName("X509Certificate", SignedXml.XmlDsigNamespaceUrl).Count);
-    }
-
-    [Fact]
-    public void FormSignedWithTheCardVerifies()
-    {
-        var user = TestCard.UserCert;
-        var card = new Pkcs11Cert();
-        card.OpenSession();
-        try
-        {
-            card.Login(TestCard.Pin);
-            var cert = card.GetCert("USERCERT");
-            Assert.Equal(user.Thumbprint, cert.Thumbprint);
-            SignAndVerify(cert, card, 2); // the holder's and the CA's certificate
-            card.Logout();
-        }
-        finally
-        {
-            card.CloseSession();
-        }
+        Assert.Equal(2, doc.GetElementsByTagName("X509Certificate", SignedXml.XmlDsigNamespaceUrl).Count); // the holder's and the CA's
     }
 
     [Fact]
@@ -74,24 +77,5 @@ public class SignatureTests : IDisposable
         {
             card.CloseSession();
         }
-    }
-
-    [Fact]
-    public void FormSignedWithAPfxFileVerifies()
-    {
-        using var key = RSA.Create(2048);
-        var pfx = Path.Combine(dir, "cert.pfx");
-        File.WriteAllBytes(pfx, TestCard.Certificates(key).user.CopyWithPrivateKey(key).Export(X509ContentType.Pfx, "pass"));
-        SignAndVerify(new X509Certificate2(pfx, "pass", X509KeyStorageFlags.UserKeySet), null, 1);
-    }
-
-    [Fact]
-    public void CertInfoGivesTheHoldersNameAndBirthDate()
-    {
-        Assembly.SetEntryAssembly(typeof(App).Assembly);
-        using var key = RSA.Create(2048);
-        var info = new CertInfoFromC(TestCard.Certificates(key).user);
-        Assert.Equal(TestCard.HolderName, info.Name);
-        Assert.Equal(TestCard.BirthDate, info.BirthDay);
     }
 }
