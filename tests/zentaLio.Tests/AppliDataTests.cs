@@ -4,7 +4,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Xml;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using CommunityToolkit.Maui.Storage;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Storage;
@@ -46,17 +45,7 @@ public class AppliDataTests : IDisposable
     }
 
     /// <summary>Calls a page function through the bridge and gives its answer (the reply's second element).</summary>
-    JsonElement Call(string name, params object[] args)
-    {
-        Assert.True(MainWebView.PostMessage("F3egclPostMessage", JsonSerializer.Serialize(args.Prepend(name))).Wait(TimeSpan.FromSeconds(30)));
-        while (replies.TryTake(out var script, TimeSpan.FromSeconds(60)))
-        {
-            var text = JsonSerializer.Deserialize<string>(Regex.Match(script, "^F3egclMessageEventListenerMac\\((\".*\")\\);$").Groups[1].Value);
-            var reply = JsonDocument.Parse(text).RootElement;
-            if (reply[0].GetString() == name) return reply[1].Clone();
-        }
-        throw new TimeoutException(name);
-    }
+    JsonElement Call(string name, params object[] args) => PageCall(replies, name, args);
 
     /// <summary>Starts an application of the portal's sample procedure as the page does.</summary>
     void InitAppli(string list = null)
@@ -160,39 +149,6 @@ public class AppliDataTests : IDisposable
         scripts.Clear();
         Call("F3egclInitAppli_initAppli", work.Id, List, "001", "false", "2", Proc, "kousei.xml", Proc + "001_01.xml", "", "", Proc, Proc + "001_01.xml");
         Assert.Contains(scripts, s => s.StartsWith("F3egclCallSetXMLDoc(") && s.Contains(Proc + "001"));
-    }
-
-    /// <summary>The user at the certificate popup: the IC card and its PIN, or a PFX file and its password.</summary>
-    static void ChooseCertificate(string pfx, string password)
-    {
-        var window = Shown<PersonalCertSelectWindow>();
-        T Find<T>(string name) where T : Element => window.FindByName<T>(name);
-        MacCatalystFilePicker.Chooser = (_, _) => Task.FromResult(new[] { pfx });
-        try
-        {
-            OnMain(() =>
-            {
-                Find<RadioButton>("_radioCardReader").IsChecked = pfx == null; // the radio group is not kept here
-                Find<RadioButton>("_radioPfxFile").IsChecked = pfx != null;
-                Click(Find<Button>("BtnSelect"));
-            });
-            WaitFor(() => Find<VisualElement>("CertSelectPassInputPanel").IsVisible);
-        }
-        finally
-        {
-            MacCatalystFilePicker.Chooser = null;
-        }
-        OnMain(() =>
-        {
-            Find<Entry>("CertSelectPassInputEntry").Text = password;
-            Click(Find<Button>("CertSelectPassOKButton"));
-        });
-        var info = WaitFor(() => Find<VisualElement>("CertificateInfoPanel") is { IsVisible: true } panel ? panel : null);
-        OnMain(() =>
-        {
-            var buttons = info.GetVisualTreeDescendants().OfType<Button>().ToList();
-            Click(buttons.Count == 1 ? buttons[0] : buttons.Single(b => b.Text == "OK"));
-        });
     }
 
     /// <summary>The configuration information in a saved zip, and the certificate of its signature, checked against the signature.</summary>

@@ -1,5 +1,4 @@
 using System.Reflection;
-using CommunityToolkit.Maui.Views;
 using Foundation;
 using UIKit;
 using zentaLio.shim;
@@ -16,33 +15,12 @@ public class CertSelectTests
     {
         var user = TestCard.UserCert;
         var chosen = Task.Run(ShimMethods.CertSelectUI); // as ClientApi asks for the certificate to sign with
-        var window = WaitFor(() => Popup.Current as PersonalCertSelectWindow);
-        T Find<T>(string name) where T : Element => window.FindByName<T>(name);
-
+        // a wrong PIN first: the window says so and asks again
+        var window = ChooseCertificate(null, "0000", TestCard.Pin);
         OnMain(() =>
         {
-            Find<RadioButton>("_radioCardReader").IsChecked = true;
-            Click(Find<Button>("BtnSelect"));
-        });
-        WaitFor(() => Find<VisualElement>("CertSelectPassInputPanel").IsVisible);
-        OnMain(() =>
-        {
-            Find<Entry>("CertSelectPassInputEntry").Text = "0000";
-            Click(Find<Button>("CertSelectPassOKButton"));
-        });
-        WaitFor(() => Find<Label>("CertSelectPassInputErrorMsg").IsVisible);
-        OnMain(() =>
-        {
-            Assert.Equal("パスワードに誤りがあります。", Find<Label>("CertSelectPassInputErrorMsg").Text);
-            Find<Entry>("CertSelectPassInputEntry").Text = TestCard.Pin;
-            Click(Find<Button>("CertSelectPassOKButton"));
-        });
-        var info = WaitFor(() => Find<VisualElement>("CertificateInfoPanel") is { IsVisible: true } panel ? panel : null);
-        OnMain(() =>
-        {
-            Assert.Equal(TestCard.HolderName, Find<Label>("subjectCommonName").Text);
-            var buttons = info.GetVisualTreeDescendants().OfType<Button>().ToList();
-            Click(buttons.Count == 1 ? buttons[0] : buttons.Single(b => b.Text == "OK"));
+            Assert.Equal("パスワードに誤りがあります。", window.FindByName<Label>("CertSelectPassInputErrorMsg").Text);
+            Assert.Equal(TestCard.HolderName, window.FindByName<Label>("subjectCommonName").Text);
         });
 
         Assert.True(chosen.Wait(TimeSpan.FromSeconds(30)));

@@ -34,19 +34,9 @@ public class FormJobTests
             };
         }
         /// <summary>Posts the page call and returns the program's reply to it.</summary>
-        public JsonElement Call(string name, params object[] args)
-        {
-            Assert.True(TestProgram.MainWebView.PostMessage("F3egclPostMessage", JsonSerializer.Serialize(new object[] { name }.Concat(args))).Wait(TimeSpan.FromSeconds(30)));
-            while (replies.TryTake(out var script, TimeSpan.FromSeconds(60)))
-            {
-                using var reply = JsonDocument.Parse(JsonSerializer.Deserialize<string>("\"" + Regex.Match(script, "^F3egclMessageEventListenerMac\\(\"(.*)\"\\);$").Groups[1].Value + "\""));
-                if (reply.RootElement[0].GetString() == name) return reply.RootElement[1].Clone();
-            }
-            throw new TimeoutException(name);
-        }
+        public JsonElement Call(string name, params object[] args) => TestProgram.PageCall(replies, name, args);
         /// <summary>Posts a page call that gets no reply (FunctionList).</summary>
-        public void Post(string name, params object[] args) =>
-            Assert.True(TestProgram.MainWebView.PostMessage("F3egclPostMessage", JsonSerializer.Serialize(new object[] { name }.Concat(args))).Wait(TimeSpan.FromSeconds(30)));
+        public void Post(string name, params object[] args) => TestProgram.PagePost(name, args);
         public string[] Called(string function) => Scripts.Where(s => s.StartsWith(function + "(")).ToArray();
         public void Dispose() => WKWebView.ScriptHandler = null;
     }

@@ -1,6 +1,4 @@
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
@@ -67,11 +65,7 @@ public class PopupTests
     [Fact]
     public async Task CertSelectWindowOpensPfxWithItsPassword()
     {
-        var pfx = Path.Combine(Directory.CreateTempSubdirectory("cert").FullName, "me.p12");
-        using (var rsa = RSA.Create(2048))
-        using (var c = new CertificateRequest("CN=zentaLio test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-                   .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)))
-            File.WriteAllBytes(pfx, c.Export(X509ContentType.Pfx, "secret"));
+        var pfx = TestProgram.MakePfx(Directory.CreateTempSubdirectory("cert").FullName, "zentaLio test");
         MacCatalystFilePicker.Chooser = (_, _) => Task.FromResult(new[] { pfx });
         try
         {

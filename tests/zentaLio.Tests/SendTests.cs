@@ -3,11 +3,7 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using WebKit;
 using Xunit;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using CommunityToolkit.Maui.Storage;
-using CommunityToolkit.Maui.Views;
-using Microsoft.Maui.Controls;
 using zentaLio.application.common;
 
 namespace zentaLio.Tests;
@@ -31,23 +27,10 @@ sealed class Page : IDisposable
 
     public void Dispose() => WKWebView.ScriptHandler = null;
 
-    public void Post(string name, params object[] args) =>
-        Assert.True(TestProgram.MainWebView.PostMessage("F3egclPostMessage", JsonSerializer.Serialize(new object[] { name }.Concat(args))).Wait(TimeSpan.FromSeconds(30)));
+    public void Post(string name, params object[] args) => TestProgram.PagePost(name, args);
 
     /// <summary>The page's call and the program's answer (the result in the reply).</summary>
-    public JsonElement Call(string name, params object[] args)
-    {
-        Post(name, args);
-        while (Scripts.TryTake(out var script, TimeSpan.FromSeconds(60)))
-        {
-            Seen.Add(script);
-            var m = Regex.Match(script, "^F3egclMessageEventListenerMac\\(\"(.*)\"\\);$");
-            if (!m.Success) continue;
-            var reply = JsonDocument.Parse(JsonSerializer.Deserialize<string>("\"" + m.Groups[1].Value + "\"")).RootElement;
-            if (reply[0].GetString() == name) return reply[1].Clone();
-        }
-        throw new TimeoutException(name);
-    }
+    public JsonElement Call(string name, params object[] args) => TestProgram.PageCall(Scripts, name, args, Seen);
 }
 
 [Collection(nameof(TestProgram))]
@@ -65,32 +48,6 @@ public class SendTests
         var list = JsonSerializer.Serialize(entries.Length > 0 ? entries : [Entry(Proc)]);
         Assert.Equal(JsonValueKind.Null, page.Call("F3egclInitAppli_initAppli", work.Id, list, "1", "false", "0", Proc, "kousei.xml", Form, "", "", Proc, Form).ValueKind);
         Assert.True(File.Exists(work.Proc(Proc, Form)));
-    }
-
-    /// <summary>Plays the user at the certificate window: a PFX file (the file picker's choice) with its password.</summary>
-    static void ChoosePfx()
-    {
-        var window = TestProgram.WaitFor(() => Popup.Current as PersonalCertSelectWindow);
-        T Find<T>(string name) where T : Element => window.FindByName<T>(name);
-        TestProgram.OnMain(() => { Find<RadioButton>("_radioCardReader").IsChecked = false; Find<RadioButton>("_radioPfxFile").IsChecked = true; TestProgram.Click(Find<Button>("BtnSelect")); });
-        TestProgram.WaitFor(() => Find<VisualElement>("CertSelectPassInputPanel").IsVisible);
-        TestProgram.OnMain(() => { Find<Entry>("CertSelectPassInputEntry").Text = "secret"; TestProgram.Click(Find<Button>("CertSelectPassOKButton")); });
-        var info = TestProgram.WaitFor(() => Find<VisualElement>("CertificateInfoPanel") is { IsVisible: true } panel ? panel : null);
-        TestProgram.OnMain(() =>
-        {
-            var buttons = info.GetVisualTreeDescendants().OfType<Button>().ToList();
-            TestProgram.Click(buttons.Count == 1 ? buttons[0] : buttons.Single(b => b.Text == "OK"));
-        });
-    }
-
-    static string Pfx(string dir)
-    {
-        var pfx = Path.Combine(dir, "me.p12");
-        using var rsa = RSA.Create(2048);
-        using var c = new CertificateRequest("CN=zentaLio sender", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-            .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
-        File.WriteAllBytes(pfx, c.Export(X509ContentType.Pfx, "secret"));
-        return pfx;
     }
 
     static string[] Arrived() => Directory.Exists(Path.Combine(TestProgram.PortalStore, "documents"))
@@ -111,18 +68,10 @@ public class SendTests
     /// <summary>The page's call that signs, with the user choosing a PFX file at the certificate window; its answer.</summary>
     static JsonElement SignedWithPfx(WorkData work, Func<JsonElement> call)
     {
-        var pfx = Pfx(work.Temp);
-        MacCatalystFilePicker.Chooser = (_, _) => Task.FromResult(new[] { pfx });
-        try
-        {
-            var reply = Task.Run(call);
-            ChoosePfx();
-            return reply.Result;
-        }
-        finally
-        {
-            MacCatalystFilePicker.Chooser = null;
-        }
+        var pfx = TestProgram.MakePfx(work.Temp, "zentaLio sender");
+        var reply = Task.Run(call);
+        TestProgram.ChooseCertificate(pfx, "secret");
+        return reply.Result;
     }
 
     [Fact]
