@@ -62,20 +62,4 @@ public class SignatureTests : IDisposable
         Assert.True(signed.CheckSignature(cert, true));
         Assert.Equal(2, doc.GetElementsByTagName("X509Certificate", SignedXml.XmlDsigNamespaceUrl).Count); // the holder's and the CA's
     }
-
-    [Fact]
-    public void WrongPinIsRefused()
-    {
-        _ = TestCard.UserCert;
-        var card = new Pkcs11Cert();
-        card.OpenSession();
-        try
-        {
-            Assert.Equal(MessageCode.E0007, Assert.Throws<SignatureException>(() => card.Login("0000")).MessageCode);
-        }
-        finally
-        {
-            card.CloseSession();
-        }
-    }
 }

@@ -5,19 +5,13 @@
 // passes them to DragEventArgs/DropEventArgs.
 using System;
 using System.Runtime.CompilerServices;
-using Foundation;
 using UIKit;
 
 namespace Microsoft.Maui.Controls
 {
     public static class MacCatalystDragDrop
     {
-        sealed class Details : IUIDropSession
-        {
-            public UIDragItem[] Items { get; init; }
-        }
-
-        static readonly ConditionalWeakTable<object, Details> details = new();
+        static readonly ConditionalWeakTable<object, FileDropSession> details = new();
 
         /// <summary>The platform details of a drag of these files or folders over a drop target.</summary>
         public static PlatformDragEventArgs CreateDragArgs(params string[] paths) => Attach<PlatformDragEventArgs>(paths);
@@ -28,9 +22,7 @@ namespace Microsoft.Maui.Controls
         static T Attach<T>(string[] paths) where T : class
         {
             var args = (T)Activator.CreateInstance(typeof(T), nonPublic: true);
-            var items = Array.ConvertAll(paths, p =>
-                new UIDragItem(new NSItemProvider(NSUrl.FromPath(p, System.IO.Directory.Exists(p)))));
-            details.Add(args, new Details { Items = items });
+            details.Add(args, new FileDropSession(paths));
             return args;
         }
 

@@ -37,6 +37,14 @@ namespace UIKit
         UIDragItem[] Items { get; }
     }
 
+    /// <summary>A drop of files or folders that whoever plays the user makes (UIView.Drop, MAUI's drag and drop events).</summary>
+    sealed class FileDropSession : IUIDropSession
+    {
+        public FileDropSession(string[] paths) =>
+            Items = Array.ConvertAll(paths, p => new UIDragItem(new NSItemProvider(NSUrl.FromPath(p, Directory.Exists(p)))));
+        public UIDragItem[] Items { get; }
+    }
+
     /// <summary>Something a view does on its own when the user acts on it (here: a drop interaction).</summary>
     public interface IUIInteraction
     {
@@ -88,11 +96,6 @@ namespace UIKit
 
         public void AddInteraction(IUIInteraction interaction) => interactions.Add(interaction);
 
-        sealed class DropSession : IUIDropSession
-        {
-            public UIDragItem[] Items { get; init; }
-        }
-
         /// <summary>
         /// Plays the user dropping these files or folders on the view (test hook), as UIKit delivers a drop, on the
         /// main thread: the view's drop interactions are asked in turn what their delegate proposes
@@ -101,10 +104,7 @@ namespace UIKit
         /// </summary>
         public bool Drop(params string[] paths)
         {
-            var session = new DropSession
-            {
-                Items = Array.ConvertAll(paths, p => new UIDragItem(new NSItemProvider(NSUrl.FromPath(p, Directory.Exists(p))))),
-            };
+            var session = new FileDropSession(paths);
             bool taken = false;
             MainLoop.Invoke(() =>
             {
