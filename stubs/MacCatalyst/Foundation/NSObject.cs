@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using ObjCRuntime;
 
 namespace Foundation
@@ -167,6 +168,22 @@ namespace Foundation
                 }
             }
             return null;
+        }
+
+        /// <summary>Calls the method of <paramref name="target"/> exported as <paramref name="selector"/>, if it has one (null if not), with its own exceptions.</summary>
+        internal static object SendExport(object target, string selector, bool implementedByApp, params object[] args)
+        {
+            var method = FindExport(target, selector, implementedByApp);
+            if (method == null) return null;
+            try
+            {
+                return method.Invoke(target, args);
+            }
+            catch (TargetInvocationException e) when (e.InnerException != null)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
         }
 
         // ---- main thread ------------------------------------------------------------------------------

@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.ExceptionServices;
 using Foundation;
 
 namespace UIKit
@@ -70,22 +68,7 @@ namespace UIKit
     {
         /// <summary>Hands the drop to the delegate's dropInteraction:performDrop:, if it implements it.</summary>
         public static void PerformDrop(this IUIDropInteractionDelegate This, UIDropInteraction interaction, IUIDropSession session) =>
-            Send(This, "dropInteraction:performDrop:", interaction, session);
-
-        internal static object Send(IUIDropInteractionDelegate target, string selector, params object[] args)
-        {
-            var method = NSObject.FindExport(target, selector, false);
-            if (method == null) return null;
-            try
-            {
-                return method.Invoke(target, args);
-            }
-            catch (TargetInvocationException e) when (e.InnerException != null)
-            {
-                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                throw;
-            }
-        }
+            NSObject.SendExport(This, "dropInteraction:performDrop:", false, interaction, session);
     }
 
     public partial class UIView
@@ -111,7 +94,7 @@ namespace UIKit
                 foreach (var interaction in interactions.OfType<UIDropInteraction>())
                 {
                     var d = interaction.Delegate;
-                    var proposal = UIDropInteractionDelegate_Extensions.Send(d, "dropInteraction:sessionDidUpdate:", interaction, session) as UIDropProposal;
+                    var proposal = NSObject.SendExport(d, "dropInteraction:sessionDidUpdate:", false, interaction, session) as UIDropProposal;
                     if (proposal?.Operation is not (UIDropOperation.Copy or UIDropOperation.Move)) continue;
                     d.PerformDrop(interaction, session);
                     taken = true;

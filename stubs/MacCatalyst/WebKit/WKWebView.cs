@@ -478,19 +478,8 @@ namespace WebKit
         MethodInfo FindCallback(string selector) => NSObject.FindExport(WeakNavigationDelegate, selector, true);
 
         /// <summary>Calls the delegate's method exported as <paramref name="selector"/> (first argument: this web view), if it has one.</summary>
-        void CallDelegate(string selector, params object[] args)
-        {
-            var method = FindCallback(selector);
-            if (method == null) return;
-            try
-            {
-                method.Invoke(WeakNavigationDelegate, new object[] { this }.Concat(args).ToArray());
-            }
-            catch (TargetInvocationException e) when (e.InnerException != null)
-            {
-                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-            }
-        }
+        void CallDelegate(string selector, params object[] args) =>
+            NSObject.SendExport(WeakNavigationDelegate, selector, true, new object[] { this }.Concat(args).ToArray());
 
         // ---- content ----------------------------------------------------------------------------------
 
