@@ -416,5 +416,17 @@ public class FormJobTests
         Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_copyForm", work.Id, Proc, Form, Second, TagMap)));
         Assert.Equal(0, page.Call("F3egclInitAppli_tagMapping", work.Id, Proc, Second, TagMap).GetInt32());
         Assert.All(new[] { Form, Second }, f => Assert.Contains("<氏名>山田太郎</氏名>", work.Read(Proc, f)));
+        // rules between the two forms write into the forms only, past the form ID's stylesheet, check and schema files
+        work.Write(Proc, Second, Regex.Replace(work.Read(Proc, Second), "<件名>.*</件名>", "<件名>別件</件名>"));
+        static string Sync(string f) => "<同期対象><同期対象ファイル名>" + f + "</同期対象ファイル名><同期対象xpath>DataRoot/申請内容/件名</同期対象xpath></同期対象>";
+        work.Write(Proc, "rules.xml", "<タグマッピング><対応規則1><転記元><転記元ファイル名>" + Form + "</転記元ファイル名><転記元xpath>DataRoot/申請者/氏名</転記元xpath><仕切り>様</仕切り></転記元>"
+            + "<転記先><転記先ファイル名>" + Second + "</転記先ファイル名><転記先xpath>DataRoot/申請内容/明細/品名</転記先xpath></転記先></対応規則1>"
+            + "<対応規則2>" + Sync(Form) + Sync(Second) + "</対応規則2></タグマッピング>");
+        Assert.Equal(0, page.Call("F3egclInitAppli_tagMapping", work.Id, Proc, Form, "rules.xml").GetInt32());
+        Assert.Contains("<品名>山田太郎様</品名>", work.Read(Proc, Second));
+        Assert.Contains("<件名>見本</件名>", work.Read(Proc, Second));
+        // the stylesheet, saved again with the forms, still makes the preview
+        Assert.Equal(0, Status(page.Call("F3egclXMLDataAppli_previewForm", work.Id, Proc, Form, Form, "False")));
+        Assert.Contains("<h1>見本申請書</h1>", work.Read(Proc, "900A000000000100001_01.html"));
     }
 }

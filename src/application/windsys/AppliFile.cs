@@ -12,13 +12,13 @@ class AppliFile : FormData
 
     public AppliFile(XmlDocument document) : base(document) { }
 
-    /// <summary>XPath（添字指定可）で指定した要素の値を置き換える</summary>
+    /// <summary>XPath（添字指定可）で指定した要素の値を置き換える（要素の無いファイルはそのまま）</summary>
     public void replaceTagValue(string xpath, string value)
     {
         ArrayList nodes = OperateDocument.getNodesByOrderXPath(document, xpath);
         if (nodes == null)
         {
-            throw new FormApplicationWarningException(ErrorDefine.C_WAR_3013, "xPath:" + xpath, CLASS_NO, "001");
+            return;
         }
         foreach (XmlNode node in nodes)
         {
