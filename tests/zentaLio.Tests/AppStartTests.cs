@@ -83,7 +83,7 @@ public class AppStartTests
         // the user clicks a target="_blank" link (or the page calls window.open)
         view.ActivateLink(new NSUrl(link), targetsNewWindow: true);
         Assert.True(view.NavigationTask.Wait(TimeSpan.FromSeconds(30)));
-        WaitFor(() => { lock (OpenedInBrowser) return OpenedInBrowser.Remove(link); });
+        Assert.True(Opened(link));
         Assert.Equal(shown, WaitFor(() => view.Url?.AbsoluteString));
         // the program goes on
         Assert.NotNull(WaitFor(() => UIApplication.SharedApplication));

@@ -143,11 +143,7 @@ public class FormJobTests
     }
 
     /// <summary>Whether the program opened the file in the browser.</summary>
-    static bool Opened(string path)
-    {
-        string url = new Uri(Path.GetFullPath(path)).AbsoluteUri;
-        return TestProgram.WaitFor(() => { lock (TestProgram.OpenedInBrowser) return TestProgram.OpenedInBrowser.Remove(url); });
-    }
+    static bool Opened(string path) => TestProgram.Opened(new Uri(Path.GetFullPath(path)).AbsoluteUri);
 
     [Fact]
     public void PreviewsAreWrittenAndOpenedInTheBrowser()

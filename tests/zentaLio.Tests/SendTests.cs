@@ -258,24 +258,18 @@ public class SendTests
     public void PageOpensPagesAndTheConfirmationInTheBrowser()
     {
         using var page = new Page();
-        void Opened(string url)
-        {
-            for (var i = 0; i < 600; i++, Thread.Sleep(50))
-                lock (TestProgram.OpenedInBrowser) if (TestProgram.OpenedInBrowser.Contains(url)) return;
-            throw new TimeoutException(url);
-        }
         var pay = TestProgram.PortalUrl + "/recept/pay?" + Guid.NewGuid().ToString("N");
         page.Post("F3egclFileManageAppli_openElectronicPayment", pay);
-        Opened(pay);
+        Assert.True(TestProgram.Opened(pay));
         var help = TestProgram.PortalUrl + "/recept/help?" + Guid.NewGuid().ToString("N");
         page.Post("F3egclFileManageAppli_openInBrowser", help);
-        Opened(help);
+        Assert.True(TestProgram.Opened(help));
         var html = "<html><body>申請内容 " + Guid.NewGuid() + "</body></html>";
         var file = Path.Combine(AppliCommonUtility.CLIENT_MANAGE_FOLDER, "ApplyInfoDetails.html");
         page.Post("F3egclFileManageAppli_openApplicationConfirmInfo", html);
         try
         {
-            Opened(new Uri(file).AbsoluteUri);
+            Assert.True(TestProgram.Opened(new Uri(file).AbsoluteUri));
             Assert.Equal(html, File.ReadAllText(file));
         }
         finally
