@@ -595,7 +595,12 @@ namespace zentaLio
                     sb.Append(":::");
                     var firstKey = "kousei.xml___" + item.Key;
                     var metDataVal = confInfoDataBean.confFileStrDic
-                        .Where(x => x.Key.Equals(firstKey)).Single();
+                        .Where(x => x.Key.Equals(firstKey)).FirstOrDefault();
+                    if (metDataVal.Key == null)
+                    {
+                        //読込failed
+                        return new ReturnValues(1, 0, string.Empty, string.Empty, null, null);
+                    }
                     sb.Append(metDataVal.Key);
                     sb.Append("___");
                     sb.Append(metDataVal.Value);
