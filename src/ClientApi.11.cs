@@ -60,12 +60,12 @@ namespace zentaLio
             }
 
             // Deleting previously saved attachments is attempted only after the backup exists. On
-            // failure the data is restored, but execution still continues with extractionFolder
-            // and the error result is overwritten.
+            // failure the data is restored and the error result is returned.
             returnValues = savedAttachedFileDeleteFiles(Path.Combine(AppliCommonUtility.CLIENT_WORK_FOLDER, identifier));
             if (returnValues.procStatus != ErrorNo.OK)
             {
                 postProcessAppli.restoreAppliData(identifier);
+                return returnValues;
             }
 
             methodName = "extractionFolder";
