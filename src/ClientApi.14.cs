@@ -133,8 +133,8 @@ namespace zentaLio
                                                                                     procIdNextProcId);
                     if (returnValues.procStatus != 0)
                     {
-                        // Returns without restoreAppliData, so a transcription failure leaves the
-                        // backup folder and any partial writes in place.
+                        // A transcription failure restores the backup before returning.
+                        postProcessAppli.restoreAppliData(identifier);
                         return returnValues;
                     }
                 }
@@ -152,6 +152,7 @@ namespace zentaLio
             returnValues = signatureAppli.checkAttachedFile(identifier, fabFormProcId, fabFormFileName, 1, int.Parse(attachedLastIndex), dicAttachedFileCheck);
             if (returnValues.procStatus != 0)
             {
+                postProcessAppli.restoreAppliData(identifier);
                 return returnValues;
             }
             // 添付書類参検エラー情報取得
@@ -449,9 +450,12 @@ namespace zentaLio
             string fabFormFileName = applyInfoBeanList.Where(x => x.procId.Equals(procId)).Select(x => x.fabFileName).Single();
             string setFeeInfoTargetFile = Path.Combine(procFolderPath, fabFormFileName);
             methodName = "signatureAppli.setFeeInfo";
-            // The status of setFeeInfo is overwritten by the loop below when tag mapping runs, so
-            // its failure is reported only when the flag is off.
+            // A failure of setFeeInfo is returned before any tag mapping runs.
             ReturnValues returnValues = signatureAppli.setFeeInfo(setFeeInfoTargetFile, inputFeeList);
+            if (returnValues.procStatus != 0)
+            {
+                return returnValues;
+            }
             if (exeTagMappingFlag)
             {
                 FileManageAppli fileManageAppli = new FileManageAppli();
