@@ -343,7 +343,7 @@ namespace zentaLio
             var doc = XDocument.Load(KouseiFilePaths[0]);
 
             var kouseiInfo = doc.Element(TagConstants.TagNameDataRoot)!.Element(TagConstants.TagNameKouseiInfo);
-            foreach (var attachInfoElm in kouseiInfo!.Elements(TagConstants.TagNameAttachedDocAttrInfo))
+            foreach (var attachInfoElm in kouseiInfo!.Elements(TagConstants.TagNameAttachedDocAttrInfo).ToList())
             {
                 if (attachInfoElm.Element("添付種別")!.Value.Equals(Constant.STRING_EMPTY) &&
                 attachInfoElm.Element(TagConstants.TagNameAttachedDocName)!.Value.Equals(Constant.STRING_EMPTY) &&
@@ -379,7 +379,7 @@ namespace zentaLio
                     bool isIsuccessCert = string.IsNullOrEmpty(signInfo?.Issuer) == false && cartInfo.Item1.Issuer.Contains(signInfo.Issuer);
                     bool isIsuccessCertOfTest = string.IsNullOrEmpty(signInfo?.IssuerOfTest) == false && cartInfo.Item1.Issuer.Contains(signInfo.IssuerOfTest);
 
-                    if (!isIsuccessCert && !isIsuccessCertOfTest)
+                    if (signInfo != null && !isIsuccessCert && !isIsuccessCertOfTest)
                     {
                         webBrowser.InvokeScript("showNotificationDialog", "設定された認証局以外の証明書が選択されました。");
                         return new ReturnValues(1, Constant.NUMBER_ZERO, "ISSUER_MISMATCH", "Issuer不一致", null, null);

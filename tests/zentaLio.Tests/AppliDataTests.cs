@@ -174,16 +174,16 @@ public class AppliDataTests : IDisposable
     const string SignInfo = "{\"signatureIF\":\"0\",\"issuer\":\"Test CA\"}";
 
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void SignAndSaveSignsTheFormAndSavesIt(bool card)
+    [InlineData(true, SignInfo)]
+    [InlineData(false, "")] // no sign info from the page: any certificate chosen signs
+    public void SignAndSaveSignsTheFormAndSavesIt(bool card, string signInfo)
     {
         using var key = RSA.Create(2048);
         var user = card ? TestCard.UserCert : TestCard.Certificates(key).user.CopyWithPrivateKey(key);
         var pfx = card ? null : Path.Combine(work.Temp, "me.p12");
         if (!card) File.WriteAllBytes(pfx, user.Export(X509ContentType.Pfx, "secret"));
         InitAppli();
-        var signed = Start("F3egclFileManageAppli_SignAndSave", work.Id, Proc, "kousei.xml", "1", "false", SignInfo, "1");
+        var signed = Start("F3egclFileManageAppli_SignAndSave", work.Id, Proc, "kousei.xml", "1", "false", signInfo, "1");
         ChooseCertificate(pfx, card ? TestCard.Pin : "secret");
         var file = SaveAs(signed, Directory.CreateDirectory(Path.Combine(work.Temp, "saved")).FullName, "signed", "pass1234");
         Assert.Equal(user.Thumbprint, SignerOf(file, "pass1234").Thumbprint);
