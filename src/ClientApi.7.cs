@@ -226,6 +226,8 @@ namespace zentaLio
                         returnValues = fileManageAppli.transcribeConfInfo(identifier, formNameList, item.procId, item.tagMappingFileName, fabFormFileName, fabFormProcId);
                         if (returnValues.procStatus != 0)
                         {
+                            // 申請書情報データの復元
+                            postProcessAppli.restoreAppliData(identifier);
                             return returnValues;
                         }
                     }
