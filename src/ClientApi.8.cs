@@ -385,9 +385,9 @@ public partial class ClientApi
         //案件切り出し
         for (var p = 0; p < displayedResultsInt; p++)
         {
-            // The loop stops once the list runs out, so a short last page is fine. A startPos past
-            // the end skips this check and throws on the index.
-            if (sortList.Count == (startPos + p))
+            // The loop stops once the list runs out, so a short last page or a startPos past the
+            // end gives a short or empty page.
+            if (sortList.Count <= (startPos + p))
             {
                 break;
             }
@@ -911,12 +911,16 @@ public partial class ClientApi
         XMLDataAppli xMLDataAppliClass_bk_20150527 = new XMLDataAppli();
         methodName = "getApplyList";
         var returnValues = xMLDataAppliClass_bk_20150527.getApplyList(identifier, procId);
+        if (returnValues.procStatus != ApiConst.PROC_SUCCESS)
+        {
+            return returnValues;
+        }
         var applyInfoList = returnValues.others;
 
         var procId_forArray = new StringBuilder();
         var formName_forArray = new StringBuilder();
 
-        // A failed getApplyList is not checked. A null others makes this loop throw.
+        // A failed getApplyList returns above. A successful one is expected to supply the list.
         foreach (List<string> applyRow in applyInfoList)
         {
             //手続識別子

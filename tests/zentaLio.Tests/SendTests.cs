@@ -173,10 +173,10 @@ public class SendTests
     {
         using var work = new WorkData();
         using var page = new Page();
-        string Listed()
+        string Listed(string pageNumber = "1")
         {
             page.Seen.Clear();
-            Assert.Equal(0, page.Call("F3egclReflectSuspendProcInfoClass_reflectSuspendProcInfo", "1", "10", "kc-" + work.Id).GetProperty("procStatus").GetInt32());
+            Assert.Equal(0, page.Call("F3egclReflectSuspendProcInfoClass_reflectSuspendProcInfo", pageNumber, "10", "kc-" + work.Id).GetProperty("procStatus").GetInt32());
             return page.Seen.Single(s => s.StartsWith("dispMakingApply("));
         }
         var cloud = Path.Combine(TestProgram.PortalStore, "cloud", "tempdata", work.Id + ".zip.enc");
@@ -189,6 +189,7 @@ public class SendTests
             page.Call("F3egclFileManageAppli_SaveAndStop", "整理1", work.Id, Proc, Form, Proc + ":::::::::株式会社:::山田:::見本手続:::1:::0", "kc-" + work.Id, "", "");
             Assert.True(File.Exists(cloud) && File.Exists(saved));
             Assert.Contains($"<ファイル名>{work.Id}.zip.enc</ファイル名><申請ファイル名>整理1</申請ファイル名>", Listed());
+            Assert.DoesNotContain(work.Id, Listed("2")); // a page past the saved cases is empty
 
             // deleted from the list (SaveAndStop removed the work folder): the entry, the portal's copy and the saved archive
             Assert.Equal(0, page.Call("F3egclPostProcessAppli_deleteAppliData", work.Id, workDeleteFlag).GetProperty("procStatus").GetInt32());
