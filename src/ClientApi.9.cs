@@ -407,10 +407,10 @@ public partial class ClientApi
 			// procId.
 			string procIdStr = filterList.Select((x) =>
 			{
-				return x.procId;
+				return x.actionType;
 			}).Single();
-			// When the selected procId is "2", the form is read from the folder of the procId
-			// argument instead.
+			// When the selected entry's action type is "2", the form is read from the folder of the
+			// procId argument instead.
 			if (procIdStr.Equals("2"))
 			{
 				applyFormProcId = procId;
