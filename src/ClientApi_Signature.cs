@@ -239,7 +239,7 @@ namespace zentaLio
 
                 //コピー元の構成情報から添付書類情報を取得
                 System.Collections.Generic.IEnumerable<System.Xml.Linq.XElement> resultXML
-                = System.Xml.Linq.XDocument.Load(Path.Combine(application.common.AppliCommonUtility.getProcFolderPath(identifier, copySourceInfo[0].procId), "kousei.xml"))
+                = copySourceInfo.Count == 0 ? Enumerable.Empty<System.Xml.Linq.XElement>() : System.Xml.Linq.XDocument.Load(Path.Combine(application.common.AppliCommonUtility.getProcFolderPath(identifier, copySourceInfo[0].procId), "kousei.xml"))
                     .Element("DataRoot").Element("構成情報").Elements("添付書類属性情報");
                 List<string> copyAttachedFileNameList = new List<string>();
                 //コピー元の書面が格納されている場合、署名データ出力用リストに追加
