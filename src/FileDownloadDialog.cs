@@ -245,7 +245,7 @@ namespace zentaLio
                     {
                         // InvokeOnMainThread waits for this block to finish, so fs is already
                         // assigned when the null check below runs.
-                        fs = self._getFileStreamCallback(response);
+                        fs = self._getFileStreamCallback?.Invoke(response);
                     });
 
                     // With no stream to write into, the download is cancelled and the loop stops
