@@ -404,7 +404,7 @@ namespace zentaLio.JPKI
             public delegate UInt32 C_Verify(UInt64 hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] UInt64 ulDataLen, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] UInt64 ulSignatureLen);
 
             [return: MarshalAs(UnmanagedType.U4)]
-            public delegate UInt32 C_VerifyFinal(UInt64 hSession, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] out UInt64 ulSignatureLen);
+            public delegate UInt32 C_VerifyFinal(UInt64 hSession, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] UInt64 ulSignatureLen);
 
             [return: MarshalAs(UnmanagedType.U4)]
             public delegate UInt32 C_VerifyInit(UInt64 hSession, ref CK_MECHANISM pMechanism, UInt64 hKey);

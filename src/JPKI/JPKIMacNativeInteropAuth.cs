@@ -717,7 +717,7 @@ internal static class JPKIMacNativeInteropAuth
         public delegate UInt32 C_Verify(ulong hSession, IntPtr pData, [MarshalAs(UnmanagedType.U8)] ulong ulDataLen, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] ulong ulSignatureLen);
 
         [return: MarshalAs(UnmanagedType.U4)]
-        public delegate UInt32 C_VerifyFinal(ulong hSession, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] out ulong ulSignatureLen);
+        public delegate UInt32 C_VerifyFinal(ulong hSession, IntPtr pSignature, [MarshalAs(UnmanagedType.U8)] ulong ulSignatureLen);
 
         [return: MarshalAs(UnmanagedType.U4)]
         public delegate UInt32 C_VerifyInit(ulong hSession, ref CK_MECHANISM pMechanism, ulong hKey);

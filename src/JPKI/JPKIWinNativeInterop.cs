@@ -197,7 +197,7 @@ namespace zentaLio.JPKI
                 uint hSession,
                 IntPtr pSignature,
                 [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U4)]
-            out UInt32 ulSignatureLen);
+            UInt32 ulSignatureLen);
 
             [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.StdCall)]
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U4)]

@@ -519,7 +519,7 @@ namespace zentaLio.JPKI
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAs(UnmanagedType.U4)]
-            public delegate uint C_VerifyFinal([MarshalAs(UnmanagedType.U4)] uint hSession, IntPtr pSignature, [MarshalAs(UnmanagedType.U4)] out uint ulSignatureLen);
+            public delegate uint C_VerifyFinal([MarshalAs(UnmanagedType.U4)] uint hSession, IntPtr pSignature, [MarshalAs(UnmanagedType.U4)] uint ulSignatureLen);
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAs(UnmanagedType.U4)]
