@@ -86,10 +86,10 @@ namespace zentaLio
 		public static bool CheckMethodProperties(object o, string method)
 		{
 			// GetMethod throws when several overloads share the name and returns null when none
-			// exists; null here makes the next line throw.
+			// exists; null here is reported as false.
 			MethodInfo mi = o.GetType().GetMethod(method);
 
-			if (mi.IsPublic && !mi.IsVirtual && !mi.Module.Name.Contains("mscorlib"))
+			if (mi != null && mi.IsPublic && !mi.IsVirtual && !mi.Module.Name.Contains("mscorlib"))
 			{
 				return true;
 			}
@@ -123,6 +123,7 @@ namespace zentaLio
 					else
 					{
 						block = s.Substring(pos);
+						pos = s.Length;
 					}
 					ret += Uri.EscapeDataString(block);
 				}
@@ -224,7 +225,7 @@ namespace zentaLio
 							//bool型
 							else if (paramTypeName == typeof(System.Boolean).Name)
 							{
-								a[i] = Convert.ToBoolean(s);
+								a[i] = s == "1" || (s != "0" && Convert.ToBoolean(s));
 							}
 
 							DbgLog.Log("ConvertMethodParameters: CONVERT PARAM ({0} to TYPE {1})", pinfos[i].Name, paramTypeName);
@@ -350,7 +351,11 @@ namespace zentaLio
             }
             else if( nType == NSObjectType.Value)
             {
-                long dummy = Convert.ToInt64(ret);
+                long dummy;
+                if (!long.TryParse((string)ret, out dummy))
+                {
+                    return ret;
+                }
                 ret = dummy;
                 // Values below Int32.MaxValue become int; larger values, and Int32.MaxValue
                 // itself, stay long.
