@@ -188,22 +188,32 @@ public partial class LoadApplication : Popup<UIResult>
             return result;
         });
 
-        var result1 = await task;
-
-        // 検索結果取得
-        if (task.Result != null)
+        try
         {
-            // 件数分ループ
-            int count = 1;
-            // Rows start at 1 and the grid is not cleared first, so calling this again adds rows
-            // on top of the same row indices.
-            count = 1;
-            foreach (var dto in result1)
+            var result1 = await task;
+
+            // 検索結果取得
+            if (task.Result != null)
             {
-                // 電子通報サービスの一覧格子のデータ表示処理
-                setViewData(dto, count);
-                count++;
+                // 件数分ループ
+                int count = 1;
+                // Rows start at 1; rows from an earlier load are removed first.
+                foreach (var child in saveDataList_Pc.Children.Where(c => saveDataList_Pc.GetRow(c) >= 1).ToList())
+                    saveDataList_Pc.Remove(child);
+                count = 1;
+                foreach (var dto in result1)
+                {
+                    // 電子通報サービスの一覧格子のデータ表示処理
+                    setViewData(dto, count);
+                    count++;
+                }
             }
+        }
+        catch (Exception ex)
+        {
+            // ロギング処理
+            FormeGovLogger.writeExceptionMessage("LoadApplication", "Read_List_Data", ex);
+            setErrorMessage(MessageUtil.getMessage(9999));
         }
     }
 
