@@ -149,21 +149,24 @@ namespace zentaLio.Models.View
 
             PublicKeyAlgorithm = x509Certificate2.PublicKey.EncodedKeyValue.Oid.FriendlyName + " (" + x509Certificate2.PublicKey.EncodedKeyValue.Oid.Value + ")";
 
-            // Only works for RSA keys: for other key types GetRSAPublicKey returns null, and the
-            // next line throws.
+            // Only RSA keys are shown: for other key types GetRSAPublicKey returns null, and the
+            // public key fields stay empty.
             var rsa = x509Certificate2.PublicKey.GetRSAPublicKey();
-            var rsaParameters = rsa.ExportParameters(false);
-            byte[] result1 = rsaParameters.Modulus;
-            // Hex bytes separated by spaces, e.g. {0x01,0xAB} gives "01 AB".
-            PublicKey = BitConverter.ToString(result1).Replace('-', ' ');
+            if (rsa != null)
+            {
+                var rsaParameters = rsa.ExportParameters(false);
+                byte[] result1 = rsaParameters.Modulus;
+                // Hex bytes separated by spaces, e.g. {0x01,0xAB} gives "01 AB".
+                PublicKey = BitConverter.ToString(result1).Replace('-', ' ');
 
-            byte[] result2 = rsaParameters.Exponent;
-            // The exponent bytes are big-endian, but this BigInteger constructor reads them
-            // little-endian. For the common 01 00 01 both orders give 65537.
-            var biInt = new BigInteger(result2);
-            PublicKeyExponent = biInt.ToString();
+                byte[] result2 = rsaParameters.Exponent;
+                // The exponent bytes are big-endian, but this BigInteger constructor reads them
+                // little-endian. For the common 01 00 01 both orders give 65537.
+                var biInt = new BigInteger(result2);
+                PublicKeyExponent = biInt.ToString();
 
-            PublicKeySize = rsa.KeySize.ToString();
+                PublicKeySize = rsa.KeySize.ToString();
+            }
 
             AnalayzeExtensions(x509Certificate2.Extensions);
 
