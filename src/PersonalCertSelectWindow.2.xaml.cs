@@ -63,7 +63,8 @@ public partial class PersonalCertSelectWindow : Popup<UIResult>
             }
 			
       // Otherwise the first listed certificate is preselected.
-      viewModel?.SelectItemCommand.Execute(viewModel.CertList[0]);
+      if (viewModel.CertList.Count > 0)
+          viewModel?.SelectItemCommand.Execute(viewModel.CertList[0]);
         }
 	}
 
