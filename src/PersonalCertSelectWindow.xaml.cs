@@ -310,6 +310,7 @@ public partial class PersonalCertSelectWindow : CommunityToolkit.Maui.Views.Popu
 				if (pkcs11 != null)
 				{
 					pkcs11.Logout();
+					pkcs11.CloseSession();
 				}
 			}
 		}
@@ -423,6 +424,6 @@ public partial class PersonalCertSelectWindow : CommunityToolkit.Maui.Views.Popu
 	private async void CertInfoOKButtonClicked(object sender, EventArgs e)
 	{
 		// OKクリック時の処理
-		_certInfoPopupTcs.SetResult(true);
+		_certInfoPopupTcs?.TrySetResult(true);
 	}
 }

@@ -88,9 +88,9 @@ namespace zentaLio
             {
                 ThrowPkcs11Exception(r, "C_Initialize");
             }
-            // Set only after C_Initialize is accepted, so CloseSession calls C_Finalize only when
-            // initialisation has happened.
-            bInitialized = true;
+            // Set only when this call initialised the library, so CloseSession calls C_Finalize only
+            // then and leaves another instance's open session alone.
+            bInitialized = r != 0x00000191;
 
             // スロット一覧取得
             ulong slotCount = 0;

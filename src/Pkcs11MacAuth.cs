@@ -96,7 +96,7 @@ namespace zentaLio
                 if (result != (uint)JPKIMacNativeInteropAuth.ResultValues.CKR_CRYPTOKI_ALREADY_INITIALIZED)
                     ThrowPkcs11Exception(result, "C_Initialize");
             }
-            bInitialized = true;
+            bInitialized = result != (uint)JPKIMacNativeInteropAuth.ResultValues.CKR_CRYPTOKI_ALREADY_INITIALIZED;
 
             ulong pSlotCount = 0;
             // First call passes null to learn only the count of slots with a token present; the
