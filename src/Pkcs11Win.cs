@@ -387,12 +387,15 @@ namespace zentaLio
                 Marshal.Copy(pkey_n, 0, keyValue.pValue, pkey_n.Length);
 
                 CK_ATTRIBUTE keyPublicExponent = CreateAttributeNone(CKA_PUBLIC_EXPONENT);
-                keyPublicExponent.ulValueLen = 4;
-                keyPublicExponent.AllocBuffer();
                 byte[] bExp = BitConverter.GetBytes(pkey_e);
-                // The exponent is stored as four big-endian bytes; BitConverter gives
-                // little-endian bytes on common platforms.
+                // The exponent is stored as big-endian bytes without leading zero bytes;
+                // BitConverter gives little-endian bytes on common platforms.
                 Array.Reverse(bExp); // LE => BE
+                int expStart = 0;
+                while (expStart < bExp.Length - 1 && bExp[expStart] == 0) expStart++;
+                bExp = bExp[expStart..];
+                keyPublicExponent.ulValueLen = (uint)bExp.Length;
+                keyPublicExponent.AllocBuffer();
                 Marshal.Copy(bExp, 0, keyPublicExponent.pValue, bExp.Length);
 
                 CK_ATTRIBUTE[] query = [
