@@ -56,7 +56,7 @@ public class SystemDialogs : ISystemDialogs
             // is rethrown from Result, wrapped in an AggregateException.
             var tcs = new TaskCompletionSource<IEnumerable<FileResult>?>();
 
-            MauiCompat.MainPage?.Dispatcher.Dispatch(
+            if (MauiCompat.MainPage?.Dispatcher.Dispatch(
                 async () =>
                 {
                     try
@@ -68,7 +68,10 @@ public class SystemDialogs : ISystemDialogs
                     {
                         tcs.SetException(ex);
                     }
-                });
+                }) != true)
+            {
+                tcs.TrySetResult(null);
+            }
 
             IEnumerable<FileResult>? r = tcs.Task.Result;
             if (r != null)
@@ -84,7 +87,7 @@ public class SystemDialogs : ISystemDialogs
         {
             var tcs = new TaskCompletionSource<FileResult?>();
 
-            MauiCompat.MainPage?.Dispatcher.Dispatch(
+            if (MauiCompat.MainPage?.Dispatcher.Dispatch(
                 async () =>
                 {
                     try
@@ -96,7 +99,10 @@ public class SystemDialogs : ISystemDialogs
                     {
                         tcs.SetException(ex);
                     }
-                });
+                }) != true)
+            {
+                tcs.TrySetResult(null);
+            }
 
             FileResult? r = tcs.Task.Result;
             if (r != null)
