@@ -265,7 +265,7 @@ public class WebBrowserEx : WebView, IWebBrowserEx
             if (WebBrowserCommon.AsyncFunctionList.Contains(name))
             {
                 var reply = JsonSerializer.Serialize(new object[] { name, ReplyValue(result) });
-                InvokeScript("F3egclMessageEventListenerMac", new object[] { JsonSerializer.Serialize(reply)[1..^1] });
+                InvokeScript("F3egclMessageEventListenerMac", new object[] { reply });
             }
         });
     }

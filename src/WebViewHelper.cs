@@ -90,7 +90,7 @@ namespace zentaLio
         /// グローバルのUserAgent値リードライトクラス
         /// WebViewHelperからのみ使用する
         /// </summary>
-        protected static class GlobalUserAgent
+        private static class GlobalUserAgent
         {
             // ユーザーエージェント値保持
             private static string kGlobalLastUserAgent;
@@ -111,15 +111,13 @@ namespace zentaLio
                     // thread with a run loop.
                     var t = WebViewHelper.WaitForAsyncResult<string>(WebViewHelper.GetUserAgentDefault().GetAwaiter());
 
-                    using (locker = new NSRecursiveLock())
-                    {
-                        System.Threading.Interlocked.Exchange(ref kGlobalLastUserAgentLocker, locker);
-                        kGlobalLastUserAgentLocker.Lock();
+                    locker = new NSRecursiveLock();
+                    System.Threading.Interlocked.Exchange(ref kGlobalLastUserAgentLocker, locker);
+                    kGlobalLastUserAgentLocker.Lock();
 
-                        kGlobalLastUserAgent = t;
+                    kGlobalLastUserAgent = t;
 
-                        kGlobalLastUserAgentLocker.Unlock();
-                    }
+                    kGlobalLastUserAgentLocker.Unlock();
                 }
             }
 
@@ -166,7 +164,7 @@ namespace zentaLio
 
             foreach (var ck in cookies)
             {
-                if (url != null && url.Host != null && !url.Host.Contains(ck.Domain))
+                if (url != null && url.Host != null && !CookieDomainMatches(url.Host, ck.Domain))
                 {
                     continue;
                 }
@@ -178,6 +176,42 @@ namespace zentaLio
             }
 
             return result;
+        }
+
+        private static bool CookieDomainMatches(string host, string domain)
+        {
+            if (string.IsNullOrEmpty(domain))
+                return false;
+            if (domain.StartsWith(".", StringComparison.Ordinal))
+                return host.EndsWith(domain, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(host, domain.Substring(1), StringComparison.OrdinalIgnoreCase);
+            return string.Equals(host, domain, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static string EscapeJsString(string s)
+        {
+            if (s == null)
+                return string.Empty;
+            var sb = new StringBuilder(s.Length);
+            foreach (var c in s)
+            {
+                switch (c)
+                {
+                    case '\\': sb.Append("\\\\"); break;
+                    case '"': sb.Append("\\\""); break;
+                    case '\n': sb.Append("\\n"); break;
+                    case '\r': sb.Append("\\r"); break;
+                    case '\u2028': sb.Append("\\u2028"); break;
+                    case '\u2029': sb.Append("\\u2029"); break;
+                    default:
+                        if (c < ' ')
+                            sb.Append("\\u" + ((int)c).ToString("x4"));
+                        else
+                            sb.Append(c);
+                        break;
+                }
+            }
+            return sb.ToString();
         }
 
         /// <summary>
@@ -251,10 +285,10 @@ namespace zentaLio
                 return await InvokeScript(wv, scriptName);
             }
 
-            // Every argument is wrapped in double quotes without escaping, so numbers arrive as
+            // Every argument is escaped and wrapped in double quotes, so numbers arrive as
             // strings; example: args 1 and "a" give f("1", "a");.
             string argsStr = string.Join(", ", args
-                .Select(s => "\"" + s?.ToString() + "\"")
+                .Select(s => "\"" + EscapeJsString(s?.ToString()) + "\"")
                 .ToArray());
             string script = $"{scriptName}({argsStr});";
 

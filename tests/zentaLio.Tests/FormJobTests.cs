@@ -65,8 +65,8 @@ public class FormJobTests
         return page;
     }
 
-    /// <summary>The form handed to the page (InvokeScript quotes its arguments as they are).</summary>
-    static string Shows(Page page) => Regex.Match(Assert.Single(page.Called("F3egclCallSetXMLDoc")), @"^\w+\(""(.*)""\);$", RegexOptions.Singleline).Groups[1].Value;
+    /// <summary>The form handed to the page (InvokeScript escapes its arguments as JavaScript strings).</summary>
+    static string Shows(Page page) => JsonSerializer.Deserialize<string>(Regex.Match(Assert.Single(page.Called("F3egclCallSetXMLDoc")), @"^\w+\(("".*"")\);$", RegexOptions.Singleline).Groups[1].Value);
     static string Set(string xml, string tag, string value) => Regex.Replace(xml, $"<{tag}\\s*/>|<{tag}></{tag}>", $"<{tag}>{value}</{tag}>");
     static string Others0(JsonElement reply) => reply.GetProperty("others")[0].GetString();
 

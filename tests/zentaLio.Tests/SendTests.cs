@@ -222,7 +222,7 @@ public class SendTests
             Assert.Equal(0, page.Call("F3egclFileManageAppli_importAppliData", work.Id + ".zip.enc", "kc-" + work.Id, "", "001", "").GetProperty("procStatus").GetInt32());
             Assert.True(File.Exists(work.Proc(Proc, Form)));
             // the page restarts on the case's configuration information (its text as the program reads it, and no signature)
-            Assert.Contains($"restartInputApplication(\"{work.Id};;;kousei.xml___{Proc}___{Conf(work)}___0\");", page.Seen);
+            Assert.Contains($"restartInputApplication(\"{work.Id};;;kousei.xml___{Proc}___{Conf(work)}___0\");", page.Seen.Select(Regex.Unescape));
             // a name the portal does not have: the load fails and the page is answered no result
             Assert.Equal(JsonValueKind.Null, page.Call("F3egclFileManageAppli_importAppliData", "absent-" + work.Id + ".zip.enc", "kc-" + work.Id, "", "001", "").ValueKind);
         }
@@ -245,7 +245,7 @@ public class SendTests
             Assert.False(Directory.Exists(AppliCommonUtility.getIdentifierFolderPath(work.Id)));
             page.Seen.Clear();
             Assert.Equal(0, page.Call("F3egclFileManageAppli_importAppliDataPartSignGroup", work.Id + ".zip.enc", "001", "G1", "", "kc-" + work.Id).GetInt32());
-            Assert.Contains($"restartInputApplicationPartSignGroup(\"{work.Id}\", \"{Proc}:::kousei.xml___{Proc}___{Conf(work)}___0\");", page.Seen);
+            Assert.Contains($"restartInputApplicationPartSignGroup(\"{work.Id}\", \"{Proc}:::kousei.xml___{Proc}___{Conf(work)}___0\");", page.Seen.Select(Regex.Unescape));
             Assert.True(File.Exists(work.Proc(Proc, Form)));
         }
         finally
