@@ -105,9 +105,9 @@ namespace zentaLio
 
         protected override void Dispose(bool disposing)
         {
-            // Observers are removed before the base dispose so the web view no longer holds this
-            // object as an observer once its native handle is released.
-            if (this.IsSubscribed)
+            // On explicit dispose, observers are removed before the base dispose so the web view no
+            // longer holds this object as an observer once its native handle is released.
+            if (disposing && this.IsSubscribed)
             {
                 this.Unsubscribe();
             }
