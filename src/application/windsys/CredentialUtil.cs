@@ -90,7 +90,11 @@ namespace zentaLio.application.windsys {
 
             unmanagedCred.CredentialBlob = Marshal.StringToCoTaskMemUni(managedCred.CredentialBlob);
             if (unmanagedCred.AttributeCount != 0) {
-                Marshal.Copy(managedCred.Attributes.Cast<int>().ToArray(), 0, unmanagedCred.Attributes, managedCred.Attributes.Length);
+                int attrSize = Marshal.SizeOf(typeof(CREDENTIAL_ATTRIBUTE));
+                unmanagedCred.Attributes = Marshal.AllocCoTaskMem(attrSize * managedCred.Attributes.Length);
+                for (int i = 0; i < managedCred.Attributes.Length; i++) {
+                    Marshal.StructureToPtr(managedCred.Attributes[i], new IntPtr(unmanagedCred.Attributes.ToInt64() + (i * attrSize)), false);
+                }
             }
 
             return unmanagedCred;
