@@ -63,6 +63,7 @@ namespace zentaLio.application.windsys {
 			string appliZipFilePath = null;
 			string tmpDir = null;
 			DirectoryInfo newDir = null;
+			bool createdDir = false;
 
 			try {
 
@@ -81,6 +82,7 @@ namespace zentaLio.application.windsys {
 
 				newDir = new DirectoryInfo(path);
 				// 本来は存在チェックが必要だが、古いタイプの申請書はクライアント「作業中の申請書」に明示的なフォルダが作成されなかったため、値の有無に関わらずforceで作成する。（※通常時は申請開始時点で当該フォルダが作成されているため、本関数は申請フォルダダウンロードのケースしか存在しないが、古いタイプの申請書対応において、強制作成が必要になったため）
+				createdDir = !Directory.Exists(path);
 				Directory.CreateDirectory(path);
 
 				// CreateDirectory does not throw when the folder already exists, so this check is
@@ -141,9 +143,9 @@ namespace zentaLio.application.windsys {
 					fs.Dispose();
 				}
 
-				// When the download did not succeed, the whole identifier folder is deleted,
-				// including any files that were already in it.
-				if (!downloadAppliFormResult && newDir != null) {
+				// When the download did not succeed, the identifier folder is deleted only if
+				// this method created it.
+				if (!downloadAppliFormResult && newDir != null && createdDir) {
 					if (Directory.Exists(newDir.FullName)) {
 						newDir.Delete(true);
 					}
