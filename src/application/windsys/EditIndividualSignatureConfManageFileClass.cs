@@ -323,6 +323,7 @@ namespace zentaLio.application.windsys
                             if (Path.GetFileNameWithoutExtension(Path.GetFileName(kouseiInfo.Element("添付書類ファイル名称").Value)).Equals(Path.GetFileNameWithoutExtension(strfile)))
                             {
                                 File.Move(strfile, Path.Combine(MOVEPATH, Path.GetFileName(strfile)));
+                                break;
                             }
                         }
                     }
@@ -336,6 +337,7 @@ namespace zentaLio.application.windsys
                             if (Path.GetFileNameWithoutExtension(kouseiInfo.Element("申請書ファイル名称").Value).Equals(Path.GetFileNameWithoutExtension(strfile)))
                             {
                                 File.Move(strfile, Path.Combine(MOVEPATH, Path.GetFileName(strfile)));
+                                break;
                             }
 
                             //様式IDが同じかつ申請書FILE名称が1のファイル
@@ -344,6 +346,7 @@ namespace zentaLio.application.windsys
                             .Substring(Path.GetFileNameWithoutExtension(kouseiInfo.Element("申請書ファイル名称").Value).Length - 1).Equals("1"))
                             {
                                 File.Move(strfile, Path.Combine(MOVEPATH, Path.GetFileName(strfile)));
+                                break;
                             }
                         }
                     }
