@@ -397,7 +397,7 @@ namespace zentaLio.application.windsys
                 if (tagValueList != null)
                 {
                     tagValueIterator = tagValueList.GetEnumerator();
-                    result = (string)tagValueIterator.Current;
+                    result = tagValueIterator.MoveNext() ? (string)tagValueIterator.Current : null;
                 }
                 return result;
             }
