@@ -54,7 +54,7 @@ namespace zentaLio.application.windsys
 		{
 			// Texts are stored as connection string entries and picked by position, so code is an
 			// index into that list, not a name.
-			var s = mainMessageRb?.ConnectionStrings?.ConnectionStrings[code]?.ConnectionString;
+			var s = getEntry(mainMessageRb, code);
 			if (s == null)
 			{
 				// A missing entry gives an empty string instead of null, so callers can
@@ -74,15 +74,24 @@ namespace zentaLio.application.windsys
 
 		public static string getCauseMessage(int code)
 		{
-			var s = causeMessageRb?.ConnectionStrings?.ConnectionStrings[code]?.ConnectionString;
+			var s = getEntry(causeMessageRb, code);
 			return s ?? string.Empty;
 		}
 
 		public static string getHelpMessage(int code)
 		{
-			var s = helpMessageRb?.ConnectionStrings?.ConnectionStrings[code]?.ConnectionString;
+			var s = getEntry(helpMessageRb, code);
 			return s ?? string.Empty;
 
+		}
+
+		/// <summary>
+		/// The text at position code, or null when the file holds no entry there.
+		/// </summary>
+		private static string getEntry(System.Configuration.Configuration rb, int code)
+		{
+			var entries = rb?.ConnectionStrings?.ConnectionStrings;
+			return (entries != null && code >= 0 && code < entries.Count) ? entries[code]?.ConnectionString : null;
 		}
 	}
 
