@@ -212,7 +212,7 @@ namespace zentaLio.application.windsys
                 var baseName = Path.GetFileName(appender.File);
                 // Strips the date-pattern length from the file name; e.g. File "app.log" with
                 // pattern "yyyyMMdd" (8 chars) leaves "".
-                baseName = baseName.Substring(0, baseName.Length - appender.DatePattern.Replace("'", "").Length);
+                baseName = baseName.Substring(0, Math.Max(0, baseName.Length - appender.DatePattern.Replace("'", "").Length));
                 CleanUp(directory, baseName, appender);
             }
         }
