@@ -637,14 +637,19 @@ namespace zentaLio.application.windsys
             }
             for (int i = 0; i < entrySize; i++)
             {
-                // Subfolders are skipped and every file is written directly into destFolder under
-                // its own name, so nested structure is flattened. Two files with the same name in
-                // different subfolders overwrite each other, and the last one enumerated is kept.
+                // Subfolders are recreated under destFolder and every file is written to the same
+                // relative path, so nested structure is kept.
+                string relativePath = Path.GetRelativePath(srcFolder.FullName, entries[i]);
                 if (!new DirectoryInfo(entries[i]).Exists)
                 {
                     // フォルダ以外をコピー
-                    FileInfo destFile = FileInfoUtill.GetFileInfoInstance(Path.Combine(destFolder.FullName, Path.GetFileName(entries[i])));
+                    FileInfo destFile = FileInfoUtill.GetFileInfoInstance(Path.Combine(destFolder.FullName, relativePath));
+                    Directory.CreateDirectory(destFile.DirectoryName!);
                     copy(FileInfoUtill.GetFileInfoInstance(entries[i]), destFile);
+                }
+                else
+                {
+                    Directory.CreateDirectory(Path.Combine(destFolder.FullName, relativePath));
                 }
             }
         }
