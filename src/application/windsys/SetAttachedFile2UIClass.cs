@@ -182,6 +182,7 @@ namespace zentaLio.application.windsys
 				else
 				{
 					wb.InvokeScript("eval", new object[] { setFileNameJs });
+					wb.InvokeScript("eval", new object[] { setFileUploadPathJs });
 				}
 
 				//ファイルサイズをKB単位に変換する
