@@ -1181,7 +1181,9 @@ namespace zentaLio.application.windsys
                 reqStream.Write(postdata, 0, postdata.Length);
             }
 
-            HttpWebResponse response = (HttpWebResponse)AppliCommonUtility.GetResponseWithLog(req, nameof(saveTempDataManage), "SignatureAppli.cs");
+            using (HttpWebResponse response = (HttpWebResponse)AppliCommonUtility.GetResponseWithLog(req, nameof(saveTempDataManage), "SignatureAppli.cs"))
+            {
+            }
         }
 
         /// <summary>
@@ -1233,7 +1235,9 @@ namespace zentaLio.application.windsys
 
             // Any HTTP failure surfaces as an exception from GetResponseWithLog. This method
             // returns nothing and lets it reach the caller.
-            HttpWebResponse response = (HttpWebResponse)AppliCommonUtility.GetResponseWithLog(req, nameof(saveTempData), "SignatureAppli.cs");
+            using (HttpWebResponse response = (HttpWebResponse)AppliCommonUtility.GetResponseWithLog(req, nameof(saveTempData), "SignatureAppli.cs"))
+            {
+            }
         }
 
     }
