@@ -37,7 +37,7 @@ namespace zentaLio.application.windsys {
                 // Strips the work-folder prefix, so each entry keeps one leading separator plus
                 // the "tmp" segment. For example, "tmp/a" has two separators and is rejected;
                 // "tmp" itself has one. Any folder inside the archive therefore yields "1".
-                string cPath = checkPath.Replace(beforePath + Path.DirectorySeparatorChar, "");
+                string cPath = checkPath.Replace(beforePath, "");
                 //ディレクトリの階層が２つ以上深いもの（サブディレクトリ以上の深度）は含まない。２つとなるのは階層の始めに書く区切り文字のため
                 if (cPath.Length - cPath.Replace(Path.DirectorySeparatorChar.ToString(), "").Length >= 2) {
                     // The first offending directory ends the scan. The extracted files stay in the
@@ -416,8 +416,11 @@ namespace zentaLio.application.windsys {
                 procIn.WindowStyle = ProcessWindowStyle.Hidden;
                 procIn.RedirectStandardOutput = true;
                 // The call blocks until the tool exits, with no timeout. Standard output is
-                // redirected but never read, so a tool that writes a lot to stdout may block.
-                Process.Start(procIn).WaitForExit();
+                // redirected and drained before waiting, so the tool cannot block on it.
+                using (Process proc = Process.Start(procIn)) {
+                    proc.StandardOutput.ReadToEnd();
+                    proc.WaitForExit();
+                }
 
                 StringBuilder initWith = null;
                 try {
