@@ -729,8 +729,8 @@ namespace zentaLio.application.windsys
             }
 
             /// <summary>
-            /// Returns an empty array instead of throwing when there is no subject or the adapter
-            /// reports failure, so an empty signature value can result.
+            /// Throws a CryptographicException when there is no subject or the adapter reports
+            /// failure, so no empty signature value can result.
             /// </summary>
             public override byte[] SignHash(byte[] hash, HashAlgorithmName hashAlgorithm, RSASignaturePadding padding)
             {
@@ -739,7 +739,7 @@ namespace zentaLio.application.windsys
                 {
                     return signedHash;
                 }
-                return ([]);
+                throw new CryptographicException();
             }
         }
         public struct CertProvInfo
