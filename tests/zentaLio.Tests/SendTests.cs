@@ -173,10 +173,10 @@ public class SendTests
     {
         using var work = new WorkData();
         using var page = new Page();
-        string Listed()
+        string Listed(string pageNumber = "1")
         {
             page.Seen.Clear();
-            Assert.Equal(0, page.Call("F3egclReflectSuspendProcInfoClass_reflectSuspendProcInfo", "1", "10", "kc-" + work.Id).GetProperty("procStatus").GetInt32());
+            Assert.Equal(0, page.Call("F3egclReflectSuspendProcInfoClass_reflectSuspendProcInfo", pageNumber, "10", "kc-" + work.Id).GetProperty("procStatus").GetInt32());
             return page.Seen.Single(s => s.StartsWith("dispMakingApply("));
         }
         var cloud = Path.Combine(TestProgram.PortalStore, "cloud", "tempdata", work.Id + ".zip.enc");
@@ -189,6 +189,7 @@ public class SendTests
             page.Call("F3egclFileManageAppli_SaveAndStop", "整理1", work.Id, Proc, Form, Proc + ":::::::::株式会社:::山田:::見本手続:::1:::0", "kc-" + work.Id, "", "");
             Assert.True(File.Exists(cloud) && File.Exists(saved));
             Assert.Contains($"<ファイル名>{work.Id}.zip.enc</ファイル名><申請ファイル名>整理1</申請ファイル名>", Listed());
+            Assert.DoesNotContain(work.Id, Listed("2")); // a page past the saved cases is empty
 
             // deleted from the list (SaveAndStop removed the work folder): the entry, the portal's copy and the saved archive
             Assert.Equal(0, page.Call("F3egclPostProcessAppli_deleteAppliData", work.Id, workDeleteFlag).GetProperty("procStatus").GetInt32());
@@ -221,7 +222,7 @@ public class SendTests
             Assert.Equal(0, page.Call("F3egclFileManageAppli_importAppliData", work.Id + ".zip.enc", "kc-" + work.Id, "", "001", "").GetProperty("procStatus").GetInt32());
             Assert.True(File.Exists(work.Proc(Proc, Form)));
             // the page restarts on the case's configuration information (its text as the program reads it, and no signature)
-            Assert.Contains($"restartInputApplication(\"{work.Id};;;kousei.xml___{Proc}___{Conf(work)}___0\");", page.Seen);
+            Assert.Contains($"restartInputApplication(\"{work.Id};;;kousei.xml___{Proc}___{Conf(work)}___0\");", page.Seen.Select(Regex.Unescape));
             // a name the portal does not have: the load fails and the page is answered no result
             Assert.Equal(JsonValueKind.Null, page.Call("F3egclFileManageAppli_importAppliData", "absent-" + work.Id + ".zip.enc", "kc-" + work.Id, "", "001", "").ValueKind);
         }
@@ -244,7 +245,7 @@ public class SendTests
             Assert.False(Directory.Exists(AppliCommonUtility.getIdentifierFolderPath(work.Id)));
             page.Seen.Clear();
             Assert.Equal(0, page.Call("F3egclFileManageAppli_importAppliDataPartSignGroup", work.Id + ".zip.enc", "001", "G1", "", "kc-" + work.Id).GetInt32());
-            Assert.Contains($"restartInputApplicationPartSignGroup(\"{work.Id}\", \"{Proc}:::kousei.xml___{Proc}___{Conf(work)}___0\");", page.Seen);
+            Assert.Contains($"restartInputApplicationPartSignGroup(\"{work.Id}\", \"{Proc}:::kousei.xml___{Proc}___{Conf(work)}___0\");", page.Seen.Select(Regex.Unescape));
             Assert.True(File.Exists(work.Proc(Proc, Form)));
         }
         finally
