@@ -597,11 +597,11 @@ public partial class ClientApi
         {
             foreach (FormInfoBean formInfoBeanEm in applyInfoBeanEm.formInfoList)
             {
-                TagConfCheckClass tagConfCheckClass_bk_20150608 = new TagConfCheckClass();
+                TagConfCheckClass tagConfCheckClass = new TagConfCheckClass();
                 methodName = "tagConfCheck";
                 // Each check uses the form ID, whereas the input check uses the server check file
                 // name.
-                returnValues = tagConfCheckClass_bk_20150608.tagConfCheck(identifier, applyInfoBeanEm.procId, formInfoBeanEm.formFileName, formInfoBeanEm.formId);
+                returnValues = tagConfCheckClass.tagConfCheck(identifier, applyInfoBeanEm.procId, formInfoBeanEm.formFileName, formInfoBeanEm.formId);
                 if (returnValues.procStatus != ApiConst.PROC_SUCCESS)
                 {
                     return returnValues;
@@ -660,30 +660,30 @@ public partial class ClientApi
             }
 
             //作業用ディレクトリの初期化処理
-            InitWorkDataClass initWorkData_bk_20120523 = new InitWorkDataClass();
+            InitWorkDataClass initWorkDataClass = new InitWorkDataClass();
             methodName = "initWorkData";
             // The working directory is reset before the cloud data is loaded, so earlier work data
             // cannot mix into this import.
-            ReturnValues returnValues = initWorkData_bk_20120523.initWorkData();
+            ReturnValues returnValues = initWorkDataClass.initWorkData();
             if (returnValues.procStatus != ApiConst.PROC_SUCCESS)
             {
                 return returnValues;
             }
 
-            FileManageAppli fileManageAppliClass_bk_20101130 = new FileManageAppli();
+            FileManageAppli fileManageAppliClass = new FileManageAppli();
 
             // 再編集者ローカル領域にファイル作成 
-            fileManageAppliClass_bk_20101130.loadCloudTempData(webBrowser, fileName);
+            fileManageAppliClass.loadCloudTempData(webBrowser, fileName);
 
             string clientManageFolder = AppliCommonUtility.CLIENT_MANAGE_SAVED_FOLDER;
 
             // 復号する
-            DataEncryptoClass dataEncryptoClass_bk_20130403 = new DataEncryptoClass();
+            DataEncryptoClass dataEncryptoClass = new DataEncryptoClass();
             methodName = "dataDecrypto";
             // The decrypted path is recorded before decryption, so finally removes a partly
             // written file even if decryption fails. The file name is expected to end in ".enc".
             returnAppliFileName = Path.Combine(clientManageFolder, fileName.Replace(".enc", ""));
-            returnValues = dataEncryptoClass_bk_20130403.dataDecrypto(Path.Combine(clientManageFolder, fileName));
+            returnValues = dataEncryptoClass.dataDecrypto(Path.Combine(clientManageFolder, fileName));
             if (returnValues.procStatus != ApiConst.PROC_SUCCESS)
             {
                 return returnValues;
@@ -691,7 +691,7 @@ public partial class ClientApi
 
             //端末申請データの取込み処理
             methodName = "importAppliData";
-            returnValues = fileManageAppliClass_bk_20101130.importAppliData(
+            returnValues = fileManageAppliClass.importAppliData(
             "kousei.xml", clientManageFolder, fileName.Replace(".enc", ""), null);
             //取込みできなかった場合は継続エラー
             if (returnValues.procStatus != ApiConst.PROC_SUCCESS)
@@ -777,7 +777,7 @@ public partial class ClientApi
                 var fileNameTemp = keyValue.Value.ToString();
                 methodName = "loadConfFile";
 
-                if (fileManageAppliClass_bk_20101130.loadConfFile(confInfoDataBean, procid, fileNameTemp, false) < 0)
+                if (fileManageAppliClass.loadConfFile(confInfoDataBean, procid, fileNameTemp, false) < 0)
                 {
                     return new ReturnValues(ApiConst.PROC_ERROR_CONTINUE, ApiConst.PROC_NORMAL, string.Empty, string.Empty, null);
                 }
@@ -789,7 +789,7 @@ public partial class ClientApi
                     foreach (var formFileName in confInfoDataBean.dummyConfFileDic[procid])
                     {
                         methodName = "loadDummyConfFileAfterMerge";
-                        if (fileManageAppliClass_bk_20101130.loadDummyConfFileAfterMerge(confInfoDataBean, procid, fileNameTemp, false) < 0)
+                        if (fileManageAppliClass.loadDummyConfFileAfterMerge(confInfoDataBean, procid, fileNameTemp, false) < 0)
                         {
                             return new ReturnValues(ApiConst.PROC_ERROR_CONTINUE, ApiConst.PROC_NORMAL, string.Empty, string.Empty, null);
                         }
@@ -810,7 +810,7 @@ public partial class ClientApi
                 var WORK_KEY = keyValue.Key.ToString();
 
                 methodName = "loadDummyConfFileBeforeMerge";
-                if (fileManageAppliClass_bk_20101130.loadDummyConfFileBeforeMerge(confInfoDataBean, WORK_KEY) < 0)
+                if (fileManageAppliClass.loadDummyConfFileBeforeMerge(confInfoDataBean, WORK_KEY) < 0)
                 {
                     return new ReturnValues(ApiConst.PROC_ERROR_CONTINUE, ApiConst.PROC_NORMAL, string.Empty, string.Empty, null);
                 }
@@ -842,7 +842,7 @@ public partial class ClientApi
 
             //読み込んだデータの有効性チェック
             methodName = "checkUsefulData";
-            var resultCheckUsefulData = fileManageAppliClass_bk_20101130.checkUsefulData(webBrowser, confInfoDataBean, resultFlag, groupId);
+            var resultCheckUsefulData = fileManageAppliClass.checkUsefulData(webBrowser, confInfoDataBean, resultFlag, groupId);
             // Either a negative result or 1 stops the restart, and that value is returned as
             // procStatus.
             if (resultCheckUsefulData < 0 || resultCheckUsefulData == 1)
@@ -908,9 +908,9 @@ public partial class ClientApi
         }
 
         //申請情報一覧取得
-        XMLDataAppli xMLDataAppliClass_bk_20150527 = new XMLDataAppli();
+        XMLDataAppli xmlDataAppliClass = new XMLDataAppli();
         methodName = "getApplyList";
-        var returnValues = xMLDataAppliClass_bk_20150527.getApplyList(identifier, procId);
+        var returnValues = xmlDataAppliClass.getApplyList(identifier, procId);
         if (returnValues.procStatus != ApiConst.PROC_SUCCESS)
         {
             return returnValues;

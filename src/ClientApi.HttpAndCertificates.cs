@@ -373,18 +373,18 @@ namespace zentaLio
             }
             else
             {
-                var cartInfo = ShimMethods.CertSelectUI();
-                if (cartInfo.Item1 != null)
+                var certInfo = ShimMethods.CertSelectUI();
+                if (certInfo.Item1 != null)
                 {
-                    bool isIsuccessCert = string.IsNullOrEmpty(signInfo?.Issuer) == false && cartInfo.Item1.Issuer.Contains(signInfo.Issuer);
-                    bool isIsuccessCertOfTest = string.IsNullOrEmpty(signInfo?.IssuerOfTest) == false && cartInfo.Item1.Issuer.Contains(signInfo.IssuerOfTest);
+                    bool isSuccessCert = string.IsNullOrEmpty(signInfo?.Issuer) == false && certInfo.Item1.Issuer.Contains(signInfo.Issuer);
+                    bool isSuccessCertOfTest = string.IsNullOrEmpty(signInfo?.IssuerOfTest) == false && certInfo.Item1.Issuer.Contains(signInfo.IssuerOfTest);
 
-                    if (signInfo != null && !isIsuccessCert && !isIsuccessCertOfTest)
+                    if (signInfo != null && !isSuccessCert && !isSuccessCertOfTest)
                     {
                         webBrowser.InvokeScript("showNotificationDialog", "設定された認証局以外の証明書が選択されました。");
                         return new ReturnValues(1, Constant.NUMBER_ZERO, "ISSUER_MISMATCH", "Issuer不一致", null, null);
                     }
-                    var listValues = new ArrayList { cartInfo.Item1, cartInfo.Item2 };
+                    var listValues = new ArrayList { certInfo.Item1, certInfo.Item2 };
                     returnValues = new ReturnValues(Constant.NUMBER_ZERO, Constant.NUMBER_ZERO, string.Empty, string.Empty, null, listValues);
                 }
                 else

@@ -398,20 +398,20 @@ public partial class ClientApi
 				}
 			}
 			#endregion
-			//起動した申請書のprocIdを取得
+			//起動した申請書のactionTypeを取得
 			var filterList = applyInfoBeanList.Where((x) =>
 			{
 				return x.procId.Equals(applyFormProcId);
 			});
 			// Single throws when no entry, or more than one entry, has applyFormProcId as its
 			// procId.
-			string procIdStr = filterList.Select((x) =>
+			string actionType = filterList.Select((x) =>
 			{
 				return x.actionType;
 			}).Single();
 			// When the selected entry's action type is "2", the form is read from the folder of the
 			// procId argument instead.
-			if (procIdStr.Equals("2"))
+			if (actionType.Equals("2"))
 			{
 				applyFormProcId = procId;
 			}
