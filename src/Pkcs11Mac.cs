@@ -84,13 +84,13 @@ namespace zentaLio
             var r = Functions.C_Initialize(0);
             // The accepted code lets a second OpenSession in the same process proceed instead of
             // failing.
-            if (JPKIMacNativeInterop.IsFailed(r) && r != 0x00000191) // 0x00000191 は多重初期化時の応答. 問題ない
+            if (JPKIMacNativeInterop.IsFailed(r) && r != ResultValues.CKR_CRYPTOKI_ALREADY_INITIALIZED) // 多重初期化時の応答. 問題ない
             {
                 ThrowPkcs11Exception(r, "C_Initialize");
             }
             // Set only when this call initialised the library, so CloseSession calls C_Finalize only
             // then and leaves another instance's open session alone.
-            bInitialized = r != 0x00000191;
+            bInitialized = r != ResultValues.CKR_CRYPTOKI_ALREADY_INITIALIZED;
 
             // スロット一覧取得
             ulong slotCount = 0;
