@@ -1181,9 +1181,7 @@ namespace zentaLio.application.windsys
                 reqStream.Write(postdata, 0, postdata.Length);
             }
 
-            using (HttpWebResponse response = (HttpWebResponse)AppliCommonUtility.GetResponseWithLog(req, nameof(saveTempDataManage), "SignatureAppli.cs"))
-            {
-            }
+            AppliCommonUtility.GetResponseWithLog(req, nameof(saveTempDataManage), "SignatureAppli.cs").Dispose();
         }
 
         /// <summary>
@@ -1235,9 +1233,7 @@ namespace zentaLio.application.windsys
 
             // Any HTTP failure surfaces as an exception from GetResponseWithLog. This method
             // returns nothing and lets it reach the caller.
-            using (HttpWebResponse response = (HttpWebResponse)AppliCommonUtility.GetResponseWithLog(req, nameof(saveTempData), "SignatureAppli.cs"))
-            {
-            }
+            AppliCommonUtility.GetResponseWithLog(req, nameof(saveTempData), "SignatureAppli.cs").Dispose();
         }
 
     }
