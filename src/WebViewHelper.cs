@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
 using System.Threading.Tasks;
 using CoreGraphics;
 using Foundation;
@@ -188,31 +190,9 @@ namespace zentaLio
             return string.Equals(host, domain, StringComparison.OrdinalIgnoreCase);
         }
 
-        private static string EscapeJsString(string s)
-        {
-            if (s == null)
-                return string.Empty;
-            var sb = new StringBuilder(s.Length);
-            foreach (var c in s)
-            {
-                switch (c)
-                {
-                    case '\\': sb.Append("\\\\"); break;
-                    case '"': sb.Append("\\\""); break;
-                    case '\n': sb.Append("\\n"); break;
-                    case '\r': sb.Append("\\r"); break;
-                    case '\u2028': sb.Append("\\u2028"); break;
-                    case '\u2029': sb.Append("\\u2029"); break;
-                    default:
-                        if (c < ' ')
-                            sb.Append("\\u" + ((int)c).ToString("x4"));
-                        else
-                            sb.Append(c);
-                        break;
-                }
-            }
-            return sb.ToString();
-        }
+        // A JSON string is also a JavaScript string literal; the relaxed encoder leaves Japanese
+        // text as it is.
+        private static readonly JsonSerializerOptions ScriptStringOptions = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         /// <summary>
         /// WKWebViewへクッキー情報のスレッドセーフな設定
@@ -288,7 +268,7 @@ namespace zentaLio
             // Every argument is escaped and wrapped in double quotes, so numbers arrive as
             // strings; example: args 1 and "a" give f("1", "a");.
             string argsStr = string.Join(", ", args
-                .Select(s => "\"" + EscapeJsString(s?.ToString()) + "\"")
+                .Select(s => JsonSerializer.Serialize(s?.ToString() ?? string.Empty, ScriptStringOptions))
                 .ToArray());
             string script = $"{scriptName}({argsStr});";
 
