@@ -111,7 +111,7 @@ internal class CertInfoFromC
         try
         {
             NativeMethods.JPKIGetBasicData(pGenData, ref basic);
-            name = basic.name;
+            name = Marshal.PtrToStringUni(basic.name);
             birthDay = Marshal.PtrToStringAnsi(basic.dateOfBirth);
         }
         catch (Exception e)
@@ -173,7 +173,7 @@ internal class CertInfoFromC
 		try
 		{
 			NativeMethods.JPKIGetBasicDataMac(pGenData, ref basic);
-			user_info[0] = basic.name.Substring(0);
+			user_info[0] = Marshal.PtrToStringUni(basic.name).Substring(0);
 			user_info[1] = Marshal.PtrToStringAnsi(basic.dateOfBirth);
 			// The release happens inside try, so native data is not freed if reading the fields
 			// throws.

@@ -54,7 +54,10 @@ namespace zentaLio
             List<string> communalProcIdList = new List<string>();
             foreach (ApplyInfoBean t in signProcIdApplyInfoList)
             {
-                communalProcIdList.Add(t.procId);
+                if (!communalProcIdList.Contains(t.procId))
+                {
+                    communalProcIdList.Add(t.procId);
+                }
             }
             if (!string.IsNullOrEmpty(copySrcProcIdListStr))
             {
@@ -288,7 +291,7 @@ namespace zentaLio
                                 AppliCommonUtility.SaveXml(baseConf, baseKouseiFilePath);
                             }
                         }
-                        // Add throws if the same procId appears twice in communalProcIdList.
+                        // communalProcIdList holds each procId once, so each is added once.
                         copiedKouseiFileNameListMap.Add(procId, copiedKouseiFileNameList);
                         copiedKouseiFileNameListMap2.Add(procId, attachedFabFileNameList);
                         removeKouseiFileNameListMap.Add(procId, removeKouseiFileNameList);

@@ -231,11 +231,12 @@ namespace zentaLio {
                 methodName = "copyAttachedFile";
                 foreach (string confFile in baseConfFiles) {
                     if (!"kousei.xml".Equals(Path.GetFileName(confFile))) {
-                        // Files created above are already in newAttach. Pre-existing attachment
-                        // kousei files are added here, and their source name is appended to
-                        // signedAttachedFilesMoto to keep the two lists aligned. If no procedure
-                        // matches, the alignment is lost.
-                        if (!newAttach.Contains(confFile)) {
+                        // Files created above are already in newAttach with their source name.
+                        // Pre-existing attachment kousei files are added here, and only their
+                        // source name is appended to signedAttachedFilesMoto to keep the two lists
+                        // aligned. If no procedure matches, the alignment is lost.
+                        bool isCreatedAbove = newAttach.Contains(confFile);
+                        if (!isCreatedAbove) {
                             newAttach.Add(confFile);
                         }
                         var xmlDataAppli = new XMLDataAppli();
@@ -250,7 +251,7 @@ namespace zentaLio {
                             List<string> confKouseiFileInfo = splitStringToList(confKouseiFileStr, kouseiFilesSeparator2, StringSplitOptions.None);
                             // The first 手続ID in the file is matched against the procId half of
                             // each pair. confProcIds[0] throws if the tag is absent.
-                            if (confKouseiFileInfo[0].Equals(confProcIds[0])) {
+                            if (!isCreatedAbove && confKouseiFileInfo[0].Equals(confProcIds[0])) {
                                 signedAttachedFilesMoto.Add(confKouseiFileInfo[1]);
                                 break;
                             }

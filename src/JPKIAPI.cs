@@ -11,8 +11,8 @@ namespace zentaLio;
 [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 internal struct JPKI_BasicData {
 
-    public string? name;
-    public string? address;
+    public System.IntPtr name;
+    public System.IntPtr address;
     /// <summary>
     /// These fields are native pointers and must be released through the matching Free call.
     /// </summary>

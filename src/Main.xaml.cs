@@ -975,7 +975,7 @@ namespace zentaLio
 							{
 								foreach (Cookie cookie in cookies)
 								{
-									webBrowser.SetSessionCookie(cookie);
+									await webBrowser.SetSessionCookie(cookie);
 									if (FormeGovLogger.isDebug()) { FormeGovLogger.writeDebugMessage("sync cookie to webview: " + cookie.Name); }
 								}
 								if (FormeGovLogger.isDebug()) { FormeGovLogger.writeDebugMessage("sync cookies to webview: count=" + cookies.Count.ToString()); }

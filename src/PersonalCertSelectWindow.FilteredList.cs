@@ -7,7 +7,7 @@ public partial class PersonalCertSelectWindow : Popup<UIResult>
 {
     public PersonalCertSelectWindow(List<CertInfo> certInfos, 
                                string subjCN,
-                               string issuerCN)
+                               string issuerCN) : this()
 	{
 		// A null issuer leaves the existing SelectIssuerCNs as they are. A blank one clears the
 		// list, and any other value becomes its comma-separated parts, trimmed.

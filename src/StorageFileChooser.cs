@@ -41,7 +41,12 @@ namespace zentaLio
                         fileName = String.Empty;
                     }
                 });
-                // Wait rethrows any picker exception wrapped in AggregateException.
+                // On the UI thread its run loop is pumped until the dialog closes, so the dialog can
+                // show. Wait rethrows any picker exception wrapped in AggregateException.
+                if (MainThread.IsMainThread)
+                {
+                    WebViewHelper.WaitForAsyncResult(task.GetAwaiter());
+                }
                 task.Wait();
                 cancellationTokenSource.Dispose();
 

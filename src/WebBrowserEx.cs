@@ -132,9 +132,9 @@ public class WebBrowserEx : WebView, IWebBrowserEx
         return Task.CompletedTask;
     }
 
-    public void SetSessionCookie(Cookie cookie)
+    public Task SetSessionCookie(Cookie cookie)
     {
-        WebViewHelper.SetCookie(PlatformWebView, cookie);
+        return WebViewHelper.SetCookie(PlatformWebView, cookie);
     }
 
     public Task<CookieCollection> GetCookieAsync(string url)

@@ -199,7 +199,7 @@ namespace zentaLio
         /// </summary>
         /// <param name="wv">WKWebView</param>
         /// <param name="ck">クッキー情報</param>
-        public static async void SetCookie(WKWebView wv, Cookie ck)
+        public static async Task SetCookie(WKWebView wv, Cookie ck)
         {
             var newCk = new NSHttpCookie(ck);
             await wv.Configuration.WebsiteDataStore.HttpCookieStore.SetCookieAsync(newCk);

@@ -41,6 +41,7 @@ public class AppStartTests
         ap.Prefixes.Add(url + "/");
         ap.Start();
         var heads = 0;
+        var terminal = Guid.NewGuid().ToString("N");
         _ = Task.Run(async () =>
         {
             while (ap.IsListening)
@@ -48,6 +49,7 @@ public class AppStartTests
                 var ctx = await ap.GetContextAsync();
                 if (ctx.Request.HttpMethod == "HEAD") heads++;
                 ctx.Response.StatusCode = ctx.Request.HttpMethod == "HEAD" ? (int)answer : 200;
+                ctx.Response.AppendHeader("Set-Cookie", "dalraRenTerminal=" + terminal + "; Path=/");
                 if (answer == HttpStatusCode.Unauthorized) ctx.Response.AddHeader("WWW-Authenticate", "Basic realm=\"ap\"");
                 if (answer == HttpStatusCode.ProxyAuthenticationRequired) ctx.Response.AddHeader("Proxy-Authenticate", "Basic realm=\"proxy\"");
                 ctx.Response.Close();
@@ -62,6 +64,8 @@ public class AppStartTests
             {
                 WaitForUrl(url + "/startup/");
                 Assert.Equal(1, heads);
+                // the loaded page's terminal cookie is kept for the next start
+                WaitFor(() => NSUserDefaults.StandardUserDefaults.StringForKey("dalraRen_dalraRenTerminal_Value") == terminal);
                 return;
             }
             var popup = WaitFor(() => Popup.Current);

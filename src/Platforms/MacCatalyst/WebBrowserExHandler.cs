@@ -227,7 +227,7 @@ public class WebBrowserExHandler : WebViewHandler
             try
             {
                 var newCookie = new System.Net.Cookie(kAuthCookie, var, path, domain);
-                WebViewHelper.SetCookie(_webView, newCookie);
+                WebViewHelper.WaitForAsyncResult(WebViewHelper.SetCookie(_webView, newCookie).GetAwaiter());
                 DbgLog.Log(true, "dalraRenTerminal Restored: {0}, {1}", path, domain);
             }
             catch (Exception e1)
@@ -798,6 +798,7 @@ public class WebBrowserExHandler : WebViewHandler
                 else
                 {
                     OnProgressChanged(kCompletedText, 100);
+                    OnCompletedProcess();
                 }
                 break;
             case WebViewPageLoadNotify.PageLoadEventArgs.LoadState.Failed:

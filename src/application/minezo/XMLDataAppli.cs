@@ -2870,8 +2870,9 @@ namespace zentaLio.application.minezo
                 // the target shorter than both the old and the new content.
                 bufferedStream = new BufferedStream(new FileStream(filePath, FileMode.Create));
                 bufferedStream.Write(bytes, 0, bytes.Length);
-                // The stream is flushed and closed only in the finally block; a write error
-                // surfacing during that dispose is logged there and never reaches the caller.
+                // Flushed here so that a write error reaches the catch below; the stream is closed
+                // in the finally block.
+                bufferedStream.Flush();
                 return;
             }
             catch (System.IO.IOException e)

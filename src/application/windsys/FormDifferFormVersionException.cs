@@ -11,8 +11,8 @@ public class FormDifferFormVersionException : FormApplicationWarningException
     //判定切替XML文書
     private string xmlDoc;
     /// <summary>
-    /// These shadow the base private fields of the same names and are serialized again under the
-    /// same keys as the base.
+    /// These shadow the base private fields of the same names and hold the same values, so they are
+    /// serialized once, by the base, and read back from its keys.
     /// </summary>
     private string method;
     private int line;
@@ -45,8 +45,6 @@ public class FormDifferFormVersionException : FormApplicationWarningException
     {
         base.GetObjectData(info, context);
         info.AddValue("xmlDoc", xmlDoc);
-        info.AddValue("method", method);
-        info.AddValue("line", line);
     }
     
     /// <summary>

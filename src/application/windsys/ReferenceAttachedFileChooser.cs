@@ -35,8 +35,12 @@ namespace zentaLio.application.windsys
 				FileTypes = customFileType
 			};
 			// Blocks the calling thread until the picker closes, so the method can return the path
-			// synchronously.
+			// synchronously. On the UI thread its run loop is pumped meanwhile, so the picker can show.
 			var task = Task.Run(async () => await FilePicker.Default.PickAsync(options));
+			if (MainThread.IsMainThread)
+			{
+				WebViewHelper.WaitForAsyncResult(task.GetAwaiter());
+			}
 			task.Wait();
 			// A null result means the user cancelled the picker, and the caller then gets an empty
 			// string.
